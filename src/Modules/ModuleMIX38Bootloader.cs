@@ -1,0 +1,33 @@
+using MixConfigurator.Communication;
+using MixConfigurator.Communication.BACnet;
+using System.IO.BACnet;
+using eldaLio.BACnetStack;
+
+namespace MixConfigurator.Modules
+{
+    public class ModuleMIX38Bootloader : BootloaderModule
+    {
+        public ModuleMIX38Bootloader(USB usb)
+            : base(usb)
+        {
+            updater.RunWorkerAsync("MIX38");
+        }
+
+        public ModuleMIX38Bootloader(BacNode node, BacnetClient comm, bool ipModule = false) : base(node, comm) { }
+
+        public static byte getId()
+        {
+            return 179;
+        }
+
+        public override string getName()
+        {
+            return "MIX38 Bootloader";
+        }
+
+        public static string getStaticString()
+        {
+            return "MIX38";
+        }
+    }
+}

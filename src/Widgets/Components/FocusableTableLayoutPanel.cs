@@ -1,0 +1,10 @@
+using System;
+using System.Windows.Forms;
+
+namespace MixConfigurator.Widgets.Components
+{
+  internal class FocusableTableLayoutPanel: TableLayoutPanel
+  {
+    public FocusableTableLayoutPanel() => this.Click += (EventHandler) ((sender, args) => (sender as Control).Focus());
+  }
+}
