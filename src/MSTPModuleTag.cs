@@ -1,4 +1,5 @@
 using MixConfigurator.Modules;
+using Module = MixConfigurator.Modules.Module;
 using System;
 using System.IO.BACnet;
 using System.Linq;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using MixConfigurator.Modules;
+using Module = MixConfigurator.Modules.Module;
 using MixConfigurator.Communication;
 
 namespace MixConfigurator

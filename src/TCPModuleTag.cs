@@ -1,4 +1,5 @@
 using MixConfigurator.Modules;
+using Module = MixConfigurator.Modules.Module;
 using MixConfigurator.Communication;
 using System;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Timers;
 using MixConfigurator.Communication;
 using MixConfigurator.Widgets;
 using MixConfigurator.Widgets.Components;
-using MixConfigurator.Meta;
 using System.IO.BACnet;
 
 namespace MixConfigurator.Modules

@@ -1,6 +1,5 @@
 using MixConfigurator.Classes;
 using MixConfigurator.Communication;
-using MixConfigurator.Drivers;
 using MixConfigurator.Widgets.Components;
 using System;
 using System.Drawing;

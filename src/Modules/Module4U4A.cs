@@ -3,7 +3,7 @@ using System.IO.BACnet;
 
 namespace MixConfigurator.Modules
 {
-    public class Module4U4A : Module
+    public partial class Module4U4A : Module
     {
         protected bool isBacNetSlave;
         protected bool isIpModule;

@@ -1,4 +1,3 @@
-using MixConfigurator.Classes;
 using System;
 using System.Windows.Forms;
 

@@ -6,7 +6,7 @@ using MixConfigurator.Widgets.Components;
 using SFAR.LED;
 namespace MixConfigurator.Modules
 {
-    public class Module4U4O : Module
+    public partial class Module4U4O : Module
     {
         protected override void updateControlsPageByPage(int page)
         {

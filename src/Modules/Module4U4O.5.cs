@@ -3,7 +3,6 @@
 using System;
 using System.Runtime;
 using System.IO.BACnet;
-using System.IO.BACnet.Serialize;
 using System.Collections.Generic;
 using MixConfigurator.Communication;
 using System.Windows.Forms;

@@ -1,9 +1,5 @@
-using MixConfigurator.Backup;
-using MixConfigurator.Data.Classes;
-using MixConfigurator.Data.Enums;
 using MixConfigurator.Widgets.Components;
-using MixConfigurator.Widgets.Interfaces;
-using EVMEMEX.LED;
+using SFAR.LED;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,5 +1,4 @@
 using MixConfigurator.Communication;
-using MixConfigurator.Models.Shared;
 using System.IO.BACnet;
 
 namespace MixConfigurator.Modules

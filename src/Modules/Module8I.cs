@@ -718,6 +718,7 @@ namespace MixConfigurator.Modules
 
             if (isBacnetModule)
             {
+                TextBox tb;
                 if (isIpModule)
                 {
                     label = new Label();
@@ -736,7 +737,7 @@ namespace MixConfigurator.Modules
                     label.Text = "Ip Address";
                     label.TextAlign = ContentAlignment.MiddleCenter;
                     tlpCOMM.Controls.Add(label, 0, i);
-                    TextBox tb = new BackColorChangingTextBox();
+                    tb = new BackColorChangingTextBox();
                     tb.AutoSize = true;
                     tb.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
                     tb.Name = "IP";
@@ -914,7 +915,7 @@ namespace MixConfigurator.Modules
                 label.Text = "User Baudrate";
                 label.TextAlign = ContentAlignment.MiddleCenter;
                 tlpCOMM.Controls.Add(label, 0, i);
-                TextBox tb = new BackColorChangingTextBox();
+                tb = new BackColorChangingTextBox();
                 tb.AutoSize = true;
                 tb.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
                 tb.Name = "USER_BAUDRATE";

@@ -6,9 +6,7 @@ using System.IO.Ports;
 using System.Threading;
 using System.Drawing;
 using System.IO.BACnet;
-using System.IO.BACnet.Serialize;
 using System.Net.Sockets;
-using System.IO.BACnet.Storage;
 using MixConfigurator.Widgets.Components;
 
 namespace MixConfigurator.Modules

@@ -6,9 +6,7 @@ using System.IO.BACnet;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using MixConfigurator.Functionality;
 using MixConfigurator.Classes;
-using MixConfigurator.UI;
 using MixConfigurator.Widgets.Components;
 using static System.Convert;
 

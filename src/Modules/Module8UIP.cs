@@ -6,7 +6,6 @@ using System.Drawing;
 using System.IO.BACnet;
 using System.Linq;
 using System.Windows.Forms;
-using MixConfigurator.Modules.Pages;
 
 namespace MixConfigurator.Modules
 {

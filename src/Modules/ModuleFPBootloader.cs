@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using System.IO.BACnet;
 using MixConfigurator.Communication;
-using System.IO.BACnet.Serialize;
 
 namespace MixConfigurator.Modules
 {

@@ -6,7 +6,7 @@ using MixConfigurator.Classes;
 
 namespace MixConfigurator.Modules
 {
-    public class ModuleLP : Module
+    public partial class ModuleLP : Module
     {
         protected override void updateControlsPageByPage(int page)
         {

@@ -1,16 +1,14 @@
-using MixConfigurator.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using MixConfigurator.Classes;
 using System.Text.RegularExpressions;
-using MixConfigurator.Version;
 using System.Collections.Concurrent;
 using System.Globalization;
 
 namespace MixConfigurator.Modules
 {
-	public class ModuleLP : Module
+	public partial class ModuleLP : Module
 	{
 		protected override void updateControls(int pageId)
 		{

@@ -1,5 +1,4 @@
 using System;
-using MixConfigurator.Profiles;
 using System.Windows.Forms;
 
 namespace MixConfigurator.Modules

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Globalization;
 using MixConfigurator.Properties;
 using MixConfigurator.Classes;
-using MixConfigurator.Tools;
 using MixConfigurator;
 
 namespace MixConfigurator.Modules

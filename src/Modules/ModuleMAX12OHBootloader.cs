@@ -1,5 +1,4 @@
 using System.IO.BACnet;
-using MixConfigurator.Classes;
 using MixConfigurator.Communication;
 
 namespace MixConfigurator.Modules {

@@ -6,7 +6,7 @@ using System.IO.BACnet;
 
 namespace MixConfigurator.Modules
 {
-    public class ModuleMIX18 : Module
+    public partial class ModuleMIX18 : Module
     {
         protected bool isBacNetSlave = false;
         protected bool isIpModule = false;

@@ -1,7 +1,5 @@
 using MixConfigurator.Communication;
-using MixConfigurator.Communication.BACnet;
 using System.IO.BACnet;
-using eldaLio.BACnetStack;
 
 namespace MixConfigurator.Modules
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using EVMEMEX.LED;
+using SFAR.LED;
 using System.Resources;
 using System.Reflection;
 using System.ComponentModel;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO.BACnet;
-using System.IO.BACnet.Storage;
 using MixConfigurator.Communication;
 using System.Globalization;
 

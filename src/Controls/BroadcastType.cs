@@ -1,0 +1,8 @@
+namespace MixConfigurator.Controls
+{
+    public enum BroadcastType
+    {
+        ReloadHighlight,
+        ReloadNormalize
+    }
+}

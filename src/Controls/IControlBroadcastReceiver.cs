@@ -1,0 +1,7 @@
+namespace MixConfigurator.Controls
+{
+    public interface IControlBroadcastReceiver
+    {
+        void BroadcastReceive(BroadcastType type);
+    }
+}

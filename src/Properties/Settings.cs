@@ -1,0 +1,27 @@
+using System.Configuration;
+
+namespace MixConfigurator.Properties
+{
+    /// <summary>
+    /// The program's settings (App.config, section MixConfigurator.Properties.Settings).
+    /// </summary>
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        private static readonly Settings defaultInstance = (Settings)Synchronized(new Settings());
+
+        public static Settings Default
+        {
+            get { return defaultInstance; }
+        }
+
+        /// <summary>
+        /// Modbus TCP send and receive timeout in milliseconds.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("1000")]
+        public string ModbusTCPTimeout
+        {
+            get { return (string)this["ModbusTCPTimeout"]; }
+        }
+    }
+}
