@@ -5,7 +5,8 @@
 //        [--tcp PORT] [--rtu /tmp/ttyMIX1] [--usb /tmp/ttyUSB1] [--bridge]
 //        [--bacnet-ip PORT] [--mstp /tmp/ttyMST1 --mac N] [--device-id N]
 // Serial links (--rtu, --usb) open one end of a socat pty pair (stubs/serial/pty-pair.sh) with a plain FileStream
-// (socat already makes the pty raw), so no LD_PRELOAD shim is needed here.
+// (socat already makes the pty raw), so no LD_PRELOAD shim is needed here (checked: Python raw-tty client and
+// Mono's SerialPort with stubs/serial/modemshim.so at the other end).
 // Every served request is printed as one line on stdout (flushed).
 using System;
 using System.Collections.Generic;
@@ -58,13 +59,21 @@ namespace DeviceStandIn
                 Device.Log("also eldaLio Bridge at unit 1" + (address == Bridge.UNIT ? " (the module's address 1 is hidden by it on TCP: use --address)" : ""));
 
             int links = 0;
-            if (Options.ContainsKey("tcp")) { new ModbusTcpServer(int.Parse(Options["tcp"]), device, bridge).Start(); links++; }
-            if (Options.ContainsKey("rtu")) { new ModbusRtuLink(Options["rtu"], device, bridge).Start(); links++; }
-            if (Options.ContainsKey("usb")) { new UsbHidLink(Options["usb"], device).Start(); links++; }
+            try
+            {
+                if (Options.ContainsKey("tcp")) { new ModbusTcpServer(int.Parse(Options["tcp"]), device, bridge).Start(); links++; }
+                if (Options.ContainsKey("rtu")) { new ModbusRtuLink(Options["rtu"], device, bridge).Start(); links++; }
+                if (Options.ContainsKey("usb")) { new UsbHidLink(Options["usb"], device).Start(); links++; }
 
-            // --- BACnet links (--bacnet-ip PORT, --mstp PTY --mac N, --device-id N): added by the BACnet worker. ---
-            // They read Program.Options and serve an object table built for device.Name / device.Type,
-            // logging with Device.Log, then count themselves in `links` like the links above.
+                // --- BACnet links (--bacnet-ip PORT, --mstp PTY --mac N, --device-id N): added by the BACnet worker. ---
+                // They read Program.Options and serve an object table built for device.Name / device.Type,
+                // logging with Device.Log, then count themselves in `links` like the links above.
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("cannot open a link: " + e.Message);
+                return 1;
+            }
 
             if (links == 0) return Usage("no link given (--tcp, --rtu, --usb, ...)");
             Thread.Sleep(Timeout.Infinite);

@@ -83,8 +83,10 @@ namespace DeviceStandIn
                         Array.Copy(image, img, imageSize);
                         string sha;
                         using (var h = SHA256.Create()) sha = BitConverter.ToString(h.ComputeHash(img)).Replace("-", "").ToLowerInvariant();
-                        Device.Log(string.Format("upload done: {0} bytes crc32 {1:x8} sha256 {2} ({3} chunks)",
-                            imageSize, Checksums.Crc32(img, imageSize), sha, chunks));
+                        int trimmed = imageSize;
+                        while (trimmed > 0 && img[trimmed - 1] == 0) trimmed--;   // BootloaderModule pads to 256 with zeros
+                        Device.Log(string.Format("upload done: {0} bytes crc32 {1:x8} sha256 {2} ({3} chunks; without trailing zero bytes: {4} bytes crc32 {5:x8})",
+                            imageSize, Checksums.Crc32(img, imageSize), sha, chunks, trimmed, Checksums.Crc32(img, trimmed)));
                         return;
                     }
                 default:
