@@ -27,12 +27,18 @@ namespace DeviceStandIn
             var t = new Thread(() =>
             {
                 byte[] buf = new byte[4096];
+                bool told = false;   // a closed pty (socat gone) is reported once, then polled slowly
                 while (true)
                 {
                     int n;
                     try { n = input.Read(buf, 0, buf.Length); }
-                    catch (IOException e) { Device.Log(label + " read error: " + e.Message); Thread.Sleep(200); continue; }
-                    if (n <= 0) { Thread.Sleep(20); continue; }
+                    catch (IOException e)
+                    {
+                        if (!told) Device.Log(label + " read error (pty closed?): " + e.Message);
+                        told = true; Thread.Sleep(200); continue;
+                    }
+                    if (n <= 0) { Thread.Sleep(200); continue; }
+                    told = false;
                     onData(buf, n);
                 }
             }) { IsBackground = true };
