@@ -65,9 +65,7 @@ namespace DeviceStandIn
                 if (Options.ContainsKey("rtu")) { new ModbusRtuLink(Options["rtu"], device, bridge).Start(); links++; }
                 if (Options.ContainsKey("usb")) { new UsbHidLink(Options["usb"], device).Start(); links++; }
 
-                // --- BACnet links (--bacnet-ip PORT, --mstp PTY --mac N, --device-id N): added by the BACnet worker. ---
-                // They read Program.Options and serve an object table built for device.Name / device.Type,
-                // logging with Device.Log, then count themselves in `links` like the links above.
+                links += BacnetServer.StartLinks(device);   // --bacnet-ip PORT, --mstp PTY --mac N, --device-id N
             }
             catch (Exception e)
             {
