@@ -9,7 +9,7 @@ namespace MixConfigurator
 
         #region Variables
 
-        static string logFilePath = $@"{PathHelper.AppPath}\Firmware\" ;
+        static string logFilePath = $@"{PathHelper.AppPath}/Firmware" ;
         #endregion Variables
 
 
@@ -22,8 +22,9 @@ namespace MixConfigurator
         {
             try
             {
-                string filePath = $"{logFilePath}\\logFile.txt";
-                string tempFilePath = $"{logFilePath}\\logFileTemp.txt";
+                Directory.CreateDirectory(logFilePath);
+                string filePath = $"{logFilePath}/logFile.txt";
+                string tempFilePath = $"{logFilePath}/logFileTemp.txt";
 
                 FileInfo logFileSize = new FileInfo(tempFilePath);
 

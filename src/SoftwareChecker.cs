@@ -17,7 +17,7 @@ namespace MixConfigurator
         private readonly bool validationMode;
         private readonly string remoteSoftwareUrl;
         private readonly string remoteFirmwaresUrl;
-        private static string firmwarePath = PathHelper.AppPath + "\\Firmware\\";
+        private static string firmwarePath = PathHelper.AppPath + "/Firmware";
         private Version newestVersion = new Version();
         private Version runVersion;
         private CollectibleBackgroundWorker sc = new CollectibleBackgroundWorker();
@@ -34,27 +34,27 @@ namespace MixConfigurator
             {
                 if(commandLine[1] != null && commandLine[1].Equals("FirmwareTestMode"))
                 {
-                    firmwarePath = PathHelper.AppPath + "\\Firmware\\";
+                    firmwarePath = PathHelper.AppPath + "/Firmware";
                     remoteSoftwareUrl = "https://softtest.vendor.example/eldaLio-Configurator/software/software.xml";
                     remoteFirmwaresUrl = "https://softtest.vendor.example/eldaLio-Configurator/firmware/firmwares.xml";
                 }
                 else if (commandLine[1] != null && commandLine[1].Equals("QD"))
                 {
                     validationMode = true;
-                    firmwarePath = PathHelper.AppPath + "\\Validation\\";
+                    firmwarePath = PathHelper.AppPath + "/Validation";
                     remoteSoftwareUrl = "https://support.vendor.example/eldaLio-Configurator/software/software.xml";
                     remoteFirmwaresUrl = "https://validation.vendor.example/eldaLio-Configurator/validation/firmwares.xml";
                 }
                 else
                 {
-                    firmwarePath = PathHelper.AppPath + "\\Firmware\\";
+                    firmwarePath = PathHelper.AppPath + "/Firmware";
                     remoteSoftwareUrl = "https://support.vendor.example/eldaLio-Configurator/software/software.xml";
                     remoteFirmwaresUrl = "https://support.vendor.example/eldaLio-Configurator/firmware/firmwares.xml";
                 }
             }
             else
             {
-                firmwarePath = PathHelper.AppPath + "\\Firmware\\";
+                firmwarePath = PathHelper.AppPath + "/Firmware";
                 remoteSoftwareUrl = "https://support.vendor.example/eldaLio-Configurator/software/software.xml";
                 remoteFirmwaresUrl = "https://support.vendor.example/eldaLio-Configurator/firmware/firmwares.xml";
             }
@@ -69,7 +69,7 @@ namespace MixConfigurator
         {
             String CurrentXmlTag = "";
             /* Check if there is new software version */
-            XmlTextReader softwareReader = new XmlTextReader(remoteSoftwareUrl);
+            XmlTextReader softwareReader = new XmlTextReader(UpdateServer.Map(remoteSoftwareUrl));
             softwareReader.DtdProcessing = DtdProcessing.Ignore;
             try
             {
@@ -93,7 +93,7 @@ namespace MixConfigurator
             }
             loadLocalFirmwares();
             remoteFirmwares.Clear();
-            XmlTextReader firmwareReader = new XmlTextReader(remoteFirmwaresUrl);
+            XmlTextReader firmwareReader = new XmlTextReader(UpdateServer.Map(remoteFirmwaresUrl));
             parseFirmwares(firmwareReader, remoteFirmwares);
             firmwareReader.Close();
 

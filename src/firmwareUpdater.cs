@@ -16,7 +16,7 @@ namespace MixConfigurator
 {
     public class firmwareUpdater
     {
-        private static string firmwarePath = PathHelper.AppPath + "\\Firmware\\";
+        private static string firmwarePath = PathHelper.AppPath + "/Firmware";
         private readonly string remoteFirmwaresUrl;
         TaskbarNotifier taskbarNotifier1 = new TaskbarNotifier();
         private CollectibleBackgroundWorker firmwareChecker = new CollectibleBackgroundWorker();
@@ -29,19 +29,19 @@ namespace MixConfigurator
             string[] args = Environment.GetCommandLineArgs();
             if (args.Length > 1){
                 if(args[1]!=null && args[1].Equals("FirmwareTestMode")){
-                    firmwarePath = PathHelper.AppPath + "\\Firmware\\";
+                    firmwarePath = PathHelper.AppPath + "/Firmware";
                     remoteFirmwaresUrl = "https://softtest.firmware-host.example/eldaLio-Configurator/firmware/firmwares.xml";
                 }else if(args[1]!=null && args[1].Equals("QD")){
-                    firmwarePath = PathHelper.AppPath + "\\Validation\\";
+                    firmwarePath = PathHelper.AppPath + "/Validation";
                     remoteFirmwaresUrl = "https://validation.firmware-host.example/eldaLio-Configurator/validation/firmwares.xml";
                 }
                 else{
-                    firmwarePath = PathHelper.AppPath + "\\Firmware\\";
+                    firmwarePath = PathHelper.AppPath + "/Firmware";
                     remoteFirmwaresUrl = "https://support.firmware-host.example/eldaLio-Configurator/firmware/firmwares.xml";
                 }
             }
             else{
-                firmwarePath = PathHelper.AppPath + "\\Firmware\\";
+                firmwarePath = PathHelper.AppPath + "/Firmware";
                 remoteFirmwaresUrl = "https://support.firmware-host.example/eldaLio-Configurator/firmware/firmwares.xml";
             }
 
@@ -273,14 +273,14 @@ namespace MixConfigurator
 
             //load remote firmwares
             remoteFirmwares.Clear();
-            XmlTextReader reader = new XmlTextReader(remoteFirmwaresUrl);
+            XmlTextReader reader = new XmlTextReader(UpdateServer.Map(remoteFirmwaresUrl));
             parseFirmwares(reader, remoteFirmwares);
             reader.Close();
             
-            if (File.Exists(firmwarePath + "\\firmwares.xml"))
+            if (File.Exists(firmwarePath + "/firmwares.xml"))
             {
                 //load old firmwares xml file
-                XmlTextReader localReader = new XmlTextReader(firmwarePath + "\\firmwares.xml");
+                XmlTextReader localReader = new XmlTextReader(firmwarePath + "/firmwares.xml");
                 parseFirmwares(localReader, localFirmwares);
                 localReader.Close();
 
@@ -296,33 +296,33 @@ namespace MixConfigurator
 
                             //download new firmware
                             WebClient webClient = new WebClient();
-                            webClient.DownloadFile(fwr.Value.url, firmwarePath + "\\" + Path.GetFileName(fwr.Value.url));
+                            webClient.DownloadFile(fwr.Value.url, firmwarePath + "/" + Path.GetFileName(fwr.Value.url));
 
                             //update firmwares.xml
-                            XDocument firmwareDoc = XDocument.Load(firmwarePath + "\\firmwares.xml");
+                            XDocument firmwareDoc = XDocument.Load(firmwarePath + "/firmwares.xml");
                             foreach (XElement module in firmwareDoc.Descendants("module").Where(module =>
                                 module.Element("name").Value == fwr.Key.name &&
                                 new Version(module.Element("reqversion").Value) == fwr.Key.reqFv))
 
                             {
                                 module.SetElementValue("version", fwr.Value.fv);
-                                module.SetElementValue("url", firmwarePath + "\\" + Path.GetFileName(fwr.Value.url));
-                                module.SetElementValue("changesurl", firmwarePath + "\\" + Path.GetFileName(fwr.Value.changesurl));
+                                module.SetElementValue("url", firmwarePath + "/" + Path.GetFileName(fwr.Value.url));
+                                module.SetElementValue("changesurl", firmwarePath + "/" + Path.GetFileName(fwr.Value.changesurl));
                                 module.SetElementValue("reqversion", fwr.Value.reqFv);
                             }
-                            firmwareDoc.Save(firmwarePath + "\\firmwares.xml");
+                            firmwareDoc.Save(firmwarePath + "/firmwares.xml");
                         }
                         else
                         {
                             Console.WriteLine(firmwarePath);
                             Console.WriteLine(fwr.Key.name + " aktualny");
 
-                            if (!File.Exists(firmwarePath + "\\" + Path.GetFileName(fwr.Value.url)))
+                            if (!File.Exists(firmwarePath + "/" + Path.GetFileName(fwr.Value.url)))
                             {
                                 Console.WriteLine("Brakuje pliku, ściągam");
                                 //download firmware tp bak
                                 WebClient webClient = new WebClient();
-                                webClient.DownloadFile(fwr.Value.url, firmwarePath + "\\" + Path.GetFileName(fwr.Value.url));
+                                webClient.DownloadFile(fwr.Value.url, firmwarePath + "/" + Path.GetFileName(fwr.Value.url));
                                 firmwares += fwr.Key.name + ", ";
                             }
                             else
@@ -330,12 +330,12 @@ namespace MixConfigurator
                                 //porównanie zawartości pliku
                                 WebClient webClient = new WebClient();
                                 byte[] remoteFileChecksum = webClient.DownloadData(fwr.Value.url);
-                                byte[] localFileChecksum = File.ReadAllBytes(firmwarePath + "\\" + Path.GetFileName(fwr.Value.url));
+                                byte[] localFileChecksum = File.ReadAllBytes(firmwarePath + "/" + Path.GetFileName(fwr.Value.url));
 
                                 if (!ArraysEqual(remoteFileChecksum, localFileChecksum))
                                 {
                                     Console.WriteLine("Błędny plik, ściągam");
-                                    webClient.DownloadFile(fwr.Value.url, firmwarePath + "\\" + Path.GetFileName(fwr.Value.url));
+                                    webClient.DownloadFile(fwr.Value.url, firmwarePath + "/" + Path.GetFileName(fwr.Value.url));
                                     firmwares += fwr.Key.name + ", ";
 
                                 }
@@ -349,19 +349,19 @@ namespace MixConfigurator
 
                         //download new firmware
                         WebClient webClient = new WebClient();
-                        webClient.DownloadFile(fwr.Value.url, firmwarePath + "\\" + Path.GetFileName(fwr.Value.url));
+                        webClient.DownloadFile(fwr.Value.url, firmwarePath + "/" + Path.GetFileName(fwr.Value.url));
                         firmwares += fwr.Key.name + ", ";
 
                         //update firmwares.xml
-                        XDocument firmwareDoc = XDocument.Load(firmwarePath + "\\firmwares.xml");
+                        XDocument firmwareDoc = XDocument.Load(firmwarePath + "/firmwares.xml");
                         firmwareDoc.Element("firmwares").Add(new XElement("module",
                            new XElement("name", fwr.Value.name),
                            new XElement("version", fwr.Value.fv),
                            new XElement("reqversion", fwr.Value.reqFv),
-                           new XElement("url", firmwarePath + "\\" + Path.GetFileName(fwr.Value.url)),
-                           new XElement("changesurl", firmwarePath + "\\" + Path.GetFileName(fwr.Value.changesurl))));
+                           new XElement("url", firmwarePath + "/" + Path.GetFileName(fwr.Value.url)),
+                           new XElement("changesurl", firmwarePath + "/" + Path.GetFileName(fwr.Value.changesurl))));
 
-                        firmwareDoc.Save(firmwarePath + "\\firmwares.xml");
+                        firmwareDoc.Save(firmwarePath + "/firmwares.xml");
                     }
                 }
             }
@@ -375,21 +375,21 @@ namespace MixConfigurator
                 foreach (KeyValuePair<DictKey, Firmware> fwr in remoteFirmwares)
                 {
                     WebClient webClient = new WebClient();
-                    webClient.DownloadFile(fwr.Value.url, firmwarePath + "\\" + Path.GetFileName(fwr.Value.url));
+                    webClient.DownloadFile(fwr.Value.url, firmwarePath + "/" + Path.GetFileName(fwr.Value.url));
 
                     firmwareDoc.Element("firmwares").Add(new XElement("module",
                        new XElement("name", fwr.Value.name),
                        new XElement("version", fwr.Value.fv),
                        new XElement("reqversion", fwr.Value.reqFv),
-                       new XElement("url", firmwarePath + "\\" + Path.GetFileName(fwr.Value.url)),
-                       new XElement("changesurl", firmwarePath + "\\" + Path.GetFileName(fwr.Value.changesurl))));
+                       new XElement("url", firmwarePath + "/" + Path.GetFileName(fwr.Value.url)),
+                       new XElement("changesurl", firmwarePath + "/" + Path.GetFileName(fwr.Value.changesurl))));
 
                     firmwares += fwr.Key.name + ", ";
                 }
-                firmwareDoc.Save(firmwarePath + "\\firmwares.xml");
+                firmwareDoc.Save(firmwarePath + "/firmwares.xml");
 
                 //load old firmwares xml file
-                XmlTextReader localReader = new XmlTextReader(firmwarePath + "\\firmwares.xml");
+                XmlTextReader localReader = new XmlTextReader(firmwarePath + "/firmwares.xml");
                 parseFirmwares(localReader, localFirmwares);
                 localReader.Close();
             }
@@ -503,7 +503,7 @@ namespace MixConfigurator
                             fwr.name = reader.Value;														
                             break;
                         case "url":
-                            fwr.url = reader.Value;																
+                            fwr.url = UpdateServer.Map(reader.Value);																
                             break;
 						case "reqversion":
 							fwr.reqFv = new Version(reader.Value);																

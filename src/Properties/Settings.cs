@@ -23,5 +23,15 @@ namespace MixConfigurator.Properties
         {
             get { return (string)this["ModbusTCPTimeout"]; }
         }
+
+        /// <summary>
+        /// Scheme and host (e.g. http://127.0.0.1:8765) that replace those of the update server's URLs; empty = the vendor's.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("")]
+        public string UpdateServer
+        {
+            get { return (string)this["UpdateServer"]; }
+        }
     }
 }
