@@ -23,5 +23,15 @@ namespace MixConfigurator.Properties
         {
             get { return (string)this["ModbusTCPTimeout"]; }
         }
+
+        /// <summary>
+        /// Device file of the USB HID module (stubs/UsbLibrary): a /dev/hidrawN, or the device stand-in's pty.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("/dev/hidraw0")]
+        public string UsbDevicePath
+        {
+            get { return (string)this["UsbDevicePath"]; }
+        }
     }
 }
