@@ -47,6 +47,9 @@ namespace MixConfigurator.Modules
 
         public enum LoopId { READ_WRITE_ALL = 1 }
 
+        /// <summary>Tab (register page) numbers of the pages laid out as measurements, communication, Ethernet settings.</summary>
+        protected enum Page { Measurements = 0, Communication = 1, EthernetSettings = 2 }
+
         /// <summary>Number of Modbus TCP sockets an IP module serves at once.</summary>
         public const int FREE_MODBUS_TCP_SOCKETS_COUNTER = 4;
 

@@ -1166,7 +1166,7 @@ namespace MixConfigurator.Modules
         protected override void updateControlsPageByPage(int page)
         {
             silentUpdate = true;
-            ControlCollection cc = this.GetControls().Controls;
+            Control.ControlCollection cc = this.GetControls().Controls;
             if (!isBacnetModule)
             {
                 switch (page)
@@ -1541,7 +1541,7 @@ namespace MixConfigurator.Modules
         protected override void updateControls(int pageId)
         {
             silentUpdate = true;
-            ControlCollection cc = this.GetControls().Controls;
+            Control.ControlCollection cc = this.GetControls().Controls;
             if (!isBacnetModule)
             {
                 switch (pageId)
@@ -1916,7 +1916,7 @@ namespace MixConfigurator.Modules
         {
             if(!isBacnetModule)
             { 
-                ControlCollection cc = this.GetControls().Controls;
+                Control.ControlCollection cc = this.GetControls().Controls;
                 ushort value = 0;
                 byte i;
                 Reg reg;
@@ -1973,7 +1973,7 @@ namespace MixConfigurator.Modules
         protected override void updateControlsWithDataFromFile(bool fileLoadedFromModbusDevice, int page)
         {
             silentUpdate = true;
-            ControlCollection cc = this.GetControls().Controls;
+            Control.ControlCollection cc = this.GetControls().Controls;
 
             if (!isBacnetModule)
             {
