@@ -35,7 +35,17 @@ namespace MixConfigurator.Modules
             {
                 owner.uiContext = SynchronizationContext.Current;
                 if (IsWrite(argument))
-                    owner.OnUi(owner.readControls);
+                {
+                    try
+                    {
+                        owner.readControls();
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorLogger.LogErrorFile(ex.ToString());
+                    }
+                }
+                owner.showFailed = false;
                 base.RunWorkerAsync(argument);
             }
         }
@@ -44,6 +54,7 @@ namespace MixConfigurator.Modules
         private volatile bool onlineActive;
         private volatile bool onlineRestart;
         private bool onlineSwitchCreated;
+        private volatile bool showFailed;
 
         private static bool IsWrite(object argument)
         {
@@ -75,6 +86,7 @@ namespace MixConfigurator.Modules
                 {
                     ErrorLogger.LogErrorFile(ex.ToString());
                     Status = "Error showing page " + page + ": " + ex.Message;
+                    showFailed = true;
                 }
                 finally
                 {
@@ -107,7 +119,7 @@ namespace MixConfigurator.Modules
             if (IsWrite(e.Argument))
                 ok = WriteChanged();
             bool readOk = ReadAll(worker);
-            if (ok && readOk)
+            if (ok && readOk && !showFailed)
                 Status = IsWrite(e.Argument) ? "Write successful" : "Read successful";
             e.Result = ok && readOk;
         }

@@ -71,6 +71,8 @@ namespace MixConfigurator.Tests
             }
             tcp = new TCP();
             Assert.True(tcp.Open("127.0.0.1", port) && tcp.tcpPortOpen, tcp.tcpStatus);
+            // The stand-in's memory starts at zero; a real 8I holds 1 stop bit and 8 data bits (registers 136, 137).
+            Assert.True(tcp.SendFc16(1, 136, 2, new short[] { 1, 8 }), tcp.tcpStatus);
             return device;
         }
 
