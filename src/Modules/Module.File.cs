@@ -13,7 +13,8 @@ namespace MixConfigurator.Modules
     {
         private const string FileHeader = "# MixConfigurator module configuration";
 
-        /// <summary>Writes every register kept in files (and every console setting and BACnet mirror) that has a value.</summary>
+        /// <summary>Writes every writable or tool-only register (and every console setting and BACnet mirror) that has a value;
+        /// read-only registers (measurements, counters, type) are not settings and stay out.</summary>
         public void SaveToFile(string path)
         {
             var sb = new StringBuilder();
@@ -21,7 +22,7 @@ namespace MixConfigurator.Modules
             sb.AppendLine("module\t" + Escape(getName()));
             sb.AppendLine("link\t" + (IsBacnetLink ? "BACnet" : "Modbus"));
             foreach (var pair in registers)
-                if (pair.Value.saveToFile && pair.Value.value != null)
+                if (IsSetting(pair.Value) && pair.Value.value != null)
                     sb.AppendLine("R\t" + Escape(pair.Key) + "\t" + Escape(ToText(pair.Value.value)));
             foreach (var pair in specialRegisters)
                 if (pair.Value.value != null)
@@ -40,17 +41,18 @@ namespace MixConfigurator.Modules
             if (lines.Length == 0 || lines[0] != FileHeader)
                 throw new InvalidDataException(path + " is not a MixConfigurator module configuration");
             bool fromModbus = true;
+            Status = "Loaded " + Path.GetFileName(path);
             foreach (string line in lines.Skip(1))
             {
                 string[] f = line.Split('\t');
                 if (f.Length == 2 && f[0] == "link") fromModbus = f[1] != "BACnet";
                 if (f.Length != 3) continue;
                 string name = Unescape(f[1]), text = Unescape(f[2]);
-                if (f[0] == "R" && registers.ContainsKey(name) && registers[name].saveToFile)
+                if (f[0] == "R" && registers.ContainsKey(name) && IsSetting(registers[name]))
                 {
                     Reg reg = registers[name];
                     reg.value = FromText(reg, text);
-                    reg.status = reg.type == RegisterType.RW && !reg.isVirtual ? RegisterStatus.Changed : RegisterStatus.Unblocked;
+                    reg.status = reg.isVirtual ? RegisterStatus.Unblocked : RegisterStatus.Changed;
                     registers[name] = reg;
                 }
                 else if (f[0] == "S" && specialRegisters.ContainsKey(name))
@@ -86,6 +88,11 @@ namespace MixConfigurator.Modules
                     silentUpdate = false;
                 }
             }
+        }
+
+        private static bool IsSetting(Reg reg)
+        {
+            return reg.type == RegisterType.RW || reg.isVirtual;
         }
 
         private static string ToText(object value)

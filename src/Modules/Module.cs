@@ -72,21 +72,23 @@ namespace MixConfigurator.Modules
             internal RegisterType type;
             internal bool isBacnet;
             internal bool isVirtual;
-            internal bool saveToFile;
+            /// <summary>Last constructor argument. What it meant is not evident from the modules (AAC20 passes false for every
+            /// register, settings included); kept, not used.</summary>
+            internal bool flag;
             internal BacnetObjectId objectId;
             internal BacnetPropertyIds property;
 
             public Reg(bool special)
             {
                 value = null; status = RegisterStatus.Unblocked; size = RegisterSize.str; page = -1; address = 0;
-                type = RegisterType.RW; isBacnet = false; isVirtual = true; saveToFile = true;
+                type = RegisterType.RW; isBacnet = false; isVirtual = true; flag = true;
                 objectId = new BacnetObjectId(); property = BacnetPropertyIds.PROP_PRESENT_VALUE;
             }
 
             public Reg(int page, int address, RegisterSize size = RegisterSize.u16, RegisterType type = RegisterType.RW, object value = null, bool flag = true)
             {
                 this.value = value; status = RegisterStatus.Unblocked; this.size = size; this.page = page;
-                this.address = (ushort)address; this.type = type; isBacnet = false; isVirtual = false; saveToFile = flag;
+                this.address = (ushort)address; this.type = type; isBacnet = false; isVirtual = false; this.flag = flag;
                 objectId = new BacnetObjectId(); property = BacnetPropertyIds.PROP_PRESENT_VALUE;
             }
 
@@ -98,7 +100,7 @@ namespace MixConfigurator.Modules
             public Reg(int page, BacnetObjectId objectId, BacnetPropertyIds property, RegisterType type, RegisterSize size = RegisterSize.u16, object value = null, bool flag = true)
             {
                 this.value = value; status = RegisterStatus.Unblocked; this.size = size; this.page = page; address = 0;
-                this.type = type; isBacnet = true; isVirtual = false; saveToFile = flag;
+                this.type = type; isBacnet = true; isVirtual = false; this.flag = flag;
                 this.objectId = objectId; this.property = property;
             }
         }

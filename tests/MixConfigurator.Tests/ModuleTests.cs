@@ -12,6 +12,9 @@ using Module = MixConfigurator.Modules.Module;
 
 namespace MixConfigurator.Tests
 {
+    /// <summary>WinForms (libgdiplus) must not be driven from two test threads at once: every test that builds controls
+    /// belongs to this collection.</summary>
+    [Collection("WinForms")]
     public class ModuleTests
     {
         /// <summary>Module8I as the tags build it, with its registers in reach of the test.</summary>
