@@ -10,11 +10,12 @@ using MixConfigurator.Modules;
 using Xunit;
 using Module = MixConfigurator.Modules.Module;
 
+// WinForms under Mono (libgdiplus, pango, the X11 driver) must not be driven from two test threads at once: tests that
+// build controls in parallel crash natively or leave Invoke/Post messages unpumped. So the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MixConfigurator.Tests
 {
-    /// <summary>WinForms (libgdiplus) must not be driven from two test threads at once: every test that builds controls
-    /// belongs to this collection.</summary>
-    [Collection("WinForms")]
     public class ModuleTests
     {
         /// <summary>Module8I as the tags build it, with its registers in reach of the test.</summary>
