@@ -46,7 +46,7 @@ namespace MixConfigurator
 
                 MethodInfo getSubtype = type.GetMethod("getSubType");
 
-                if ((moduleType == id) && ((getSubtype == null) || ((getSubtype != null) && ((byte)getSubtype.Invoke(null, null) == SubType))))
+                if ((moduleType == id) && ((getSubtype == null) || ((getSubtype != null) && ((ushort)getSubtype.Invoke(null, null) == SubType))))
                 {
                     try
                     {
