@@ -1,0 +1,121 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using MixConfigurator.Communication;
+using MixConfigurator.Modules;
+using Xunit;
+
+namespace MixConfigurator.Tests
+{
+    /// <summary>stubs/DeviceStandIn serving Modbus TCP on a loopback port, and a TCP link to it.</summary>
+    internal sealed class TcpStandIn : IDisposable
+    {
+        private static int nextPort = 15020 + Process.GetCurrentProcess().Id % 1000 * 20;
+        private readonly Process process;
+        public readonly TCP Tcp = new TCP();
+
+        public TcpStandIn(string type, string version)
+        {
+            int port = Interlocked.Increment(ref nextPort);
+            string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+            string exe = Path.Combine(root, "stubs/DeviceStandIn/bin/Debug/net48/DeviceStandIn.exe");
+            process = Process.Start(new ProcessStartInfo("mono", string.Format("{0} --type {1} --version {2} --tcp {3}", exe, type, version, port))
+            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            process.OutputDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            Wait(() => Tcp.Open("127.0.0.1", port, false), 10000);
+        }
+
+        /// <summary>Stores a register value in the stand-in (FC16) before the module reads it.</summary>
+        public void Set(ushort address, short value)
+        {
+            Assert.True(Tcp.SendFc16(1, address, 1, new short[] { value }), Tcp.tcpStatus);
+        }
+
+        public static void Wait(Func<bool> done, int milliseconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(watch.ElapsedMilliseconds < milliseconds, "timed out");
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+        }
+
+        public void Dispose()
+        {
+            Tcp.Close();
+            if (!process.HasExited) process.Kill();
+            process.Dispose();
+        }
+    }
+
+    public class ModulePiecesTests
+    {
+        /// <summary>Builds the module of the device type as the TCP scan does, reads all pages and returns the text of a control.</summary>
+        private static string ReadAndShow(TcpStandIn standIn, short type, string control)
+        {
+            Module module = new TcpModuleTag(1, type, standIn.Tcp).module;
+            Assert.NotNull(module);
+            module.StartReading();
+            TcpStandIn.Wait(() => !module.IsBusy, 20000);
+            return module.GetControls().Controls.Find(control, true)[0].Text;
+        }
+
+        [Fact]
+        public void Module4U4OShowsTheWatchdogAndFirmwareOfTheDevice()
+        {
+            using (var standIn = new TcpStandIn("85", "6.1"))
+            {
+                standIn.Set(0x8C, 345);     // WATCHDOG_TIME_CFG
+                Assert.Equal("345", ReadAndShow(standIn, 85, "watchdog"));
+                Assert.Equal("6.1", ReadAndShow(standIn, 85, "FirmwareVersion"));
+            }
+        }
+
+        [Fact]
+        public void Module4U4AShowsTheAnalogOutputValueOfTheDevice()
+        {
+            using (var standIn = new TcpStandIn("86", "5.2"))
+            {
+                standIn.Set(0x78, 4321);    // AO1_VALUE
+                Assert.Equal("4321", ReadAndShow(standIn, 86, "AO0Value"));
+            }
+        }
+
+        [Fact]
+        public void Module2DShowsTheWatchdogAndFirmwareOfTheDevice()
+        {
+            using (var standIn = new TcpStandIn("115", "4.3"))
+            {
+                standIn.Set(21, 900);       // WATCHDOG
+                Assert.Equal("900", ReadAndShow(standIn, 115, "WATCHDOG"));
+                Assert.Equal("4.3", ReadAndShow(standIn, 115, "FIRMWARE_VERSION"));
+            }
+        }
+
+        [Fact]
+        public void Module2D1BShowsTheWatchdogOfTheDevice()
+        {
+            using (var standIn = new TcpStandIn("114", "5.2"))
+            {
+                standIn.Set(21, 777);       // WATCHDOG
+                Assert.Equal("777", ReadAndShow(standIn, 114, "WATCHDOG"));
+            }
+        }
+
+        [Fact]
+        public void ModuleMIX18ShowsTheOutputWatchdogOfTheDevice()
+        {
+            using (var standIn = new TcpStandIn("50", "5.2"))
+            {
+                standIn.Set(140, 1234);     // WATCHDOG-DO (page 1)
+                Assert.Equal("1234", ReadAndShow(standIn, 50, "watchdog_do"));
+            }
+        }
+    }
+}
