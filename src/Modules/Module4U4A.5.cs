@@ -53,7 +53,7 @@ namespace MixConfigurator.Modules
             {
                 return;
             }
-            int fw = ((ushort)registers["MODULE_TYPE_VERSION"].value & 0xFF00) >> 8;
+            int fw = (Convert.ToUInt16(registers["MODULE_TYPE_VERSION"].value) & 0xFF00) >> 8;
             Version fwVersion = new Version(string.Format("{0}.{1}", fw / 10, fw % 10));
             switch (page)
             {
@@ -61,7 +61,7 @@ namespace MixConfigurator.Modules
                     for (int i = 0; i < noOfUI; i++)
                     {
                         if (registers["UNIVERSAL_INPUT_FLAG"].value != null)
-                            ((LED)controls.Find(string.Format("UI{0}State", i), true)[0]).Active = ((ushort)registers["UNIVERSAL_INPUT_FLAG"].value & (1 << i)) != 0;
+                            ((LED)controls.Find(string.Format("UI{0}State", i), true)[0]).Active = (Convert.ToUInt16(registers["UNIVERSAL_INPUT_FLAG"].value) & (1 << i)) != 0;
                         if (registers[string.Format("UI{0}_VOLTAGE", i)].value != null)
                             ((Label)controls.Find(string.Format("UI{0}Voltage", i), true)[0]).Text = string.Format("{0} mV", registers[string.Format("UI{0}_VOLTAGE", i)].value);
                         Reg cfg = registers[string.Format("UI{0}_TEMP_CFG", i + 1)];
@@ -79,7 +79,7 @@ namespace MixConfigurator.Modules
                             ((TextBox)controls.Find(string.Format("UI{0}Filter", i), true)[0]).Text = registers[string.Format("UI{0}_FILTER_CFG", i + 1)].value.ToString();
                         if (Shown(registers["UNIVERSAL_INPUT_RESOLUTION_FLAG"], online))
                         {
-                            bool bits16 = ((ushort)registers["UNIVERSAL_INPUT_RESOLUTION_FLAG"].value & (1 << i)) != 0;
+                            bool bits16 = (Convert.ToUInt16(registers["UNIVERSAL_INPUT_RESOLUTION_FLAG"].value) & (1 << i)) != 0;
                             ((RadioButton)controls.Find(string.Format("UI{0}Resolution12", i), true)[0]).Checked = !bits16;
                             ((RadioButton)controls.Find(string.Format("UI{0}Resolution16", i), true)[0]).Checked = bits16;
                         }
@@ -90,9 +90,9 @@ namespace MixConfigurator.Modules
                     for (int i = 0; i < noOfAO; i++)
                     {
                         if (Shown(registers["ANALOG_OUTPUT_FLAG"], online))
-                            ((CheckBox)controls.Find(string.Format("AO{0}State", i), true)[0]).Checked = ((ushort)registers["ANALOG_OUTPUT_FLAG"].value & (1 << i)) != 0;
+                            ((CheckBox)controls.Find(string.Format("AO{0}State", i), true)[0]).Checked = (Convert.ToUInt16(registers["ANALOG_OUTPUT_FLAG"].value) & (1 << i)) != 0;
                         if (Shown(registers["ANALOG_OUTPUT_FLAG_STATEONPOWERUP"], online))
-                            ((CheckBox)controls.Find(string.Format("AO{0}DefState", i), true)[0]).Checked = ((ushort)registers["ANALOG_OUTPUT_FLAG_STATEONPOWERUP"].value & (1 << i)) != 0;
+                            ((CheckBox)controls.Find(string.Format("AO{0}DefState", i), true)[0]).Checked = (Convert.ToUInt16(registers["ANALOG_OUTPUT_FLAG_STATEONPOWERUP"].value) & (1 << i)) != 0;
                         if (Shown(registers[string.Format("AO{0}_VALUE", i + 1)], online))
                             ((TextBox)controls.Find(string.Format("AO{0}Value", i), true)[0]).Text = registers[string.Format("AO{0}_VALUE", i + 1)].value.ToString();
                         if (Shown(registers[string.Format("AO{0}_VALUE_ONPOWERUP", i + 1)], online))
@@ -101,7 +101,7 @@ namespace MixConfigurator.Modules
                             ((Label)controls.Find(string.Format("AO{0}CfgLbl", i), true)[0]).Text = AO_TYPES[Convert.ToUInt16(registers[string.Format("AO{0}_CFG", i + 1)].value) % AO_TYPES.Length];
                         if (registers[string.Format("AO{0}_HAND_VALUE", i)].value != null && registers["OUTPUT_HAND_STATUS"].value != null)
                             ((AnalogHandLabel)controls.Find(string.Format("AO{0}HandState", i), true)[0]).setState(Convert.ToUInt16(registers[string.Format("AO{0}_HAND_VALUE", i)].value),
-                                ((ushort)registers["OUTPUT_HAND_STATUS"].value & (1 << i)) != 0);
+                                (Convert.ToUInt16(registers["OUTPUT_HAND_STATUS"].value) & (1 << i)) != 0);
                     }
                     if (Shown(registers["WATCHDOG-AO"], online))
                         ((TextBox)controls.Find("watchdog", true)[0]).Text = registers["WATCHDOG-AO"].value.ToString();
@@ -129,7 +129,7 @@ namespace MixConfigurator.Modules
             ((Label)controls.Find("FirmwareVersion", true)[0]).Text = fwVersion.ToString();
             if (fwVersion >= new Version("5.6") && registers["HARDWARE_VERSION"].value != null)
             {
-                int hw = (ushort)registers["HARDWARE_VERSION"].value;
+                int hw = Convert.ToUInt16(registers["HARDWARE_VERSION"].value);
                 ((Label)controls.Find("HARDWARE_VERSION", true)[0]).Text = string.Format("{0}.{1}", hw / 10, hw % 10);
             }
             else if (fwVersion < new Version("5.6"))
@@ -141,21 +141,22 @@ namespace MixConfigurator.Modules
                 CheckBox biasing = (CheckBox)controls.Find("RS485_BIASING", true)[0];
                 biasing.Enabled = fwVersion >= new Version("6.0");
                 if (biasing.Enabled && Shown(registers["STOP_BITS"], online))
-                    biasing.Checked = ((ushort)registers["STOP_BITS"].value & 0x100) == 0x100;
+                    biasing.Checked = (Convert.ToUInt16(registers["STOP_BITS"].value) & 0x100) == 0x100;
             }
 
             TextBox actual = (TextBox)controls.Find("actualBaudrate", true)[0];
-            int dip = registers["CFG_DIP_SWITCH"].value != null ? (ushort)registers["CFG_DIP_SWITCH"].value : 0;
+            int dip = registers["CFG_DIP_SWITCH"].value != null ? Convert.ToUInt16(registers["CFG_DIP_SWITCH"].value) : 0;
             int[] dipBaudrates = { 0, 19200, 4800, 57600, 76800, 38400, 9600, 115200 };
             if ((dip & 0x07) != 0)
                 actual.Text = dipBaudrates[dip & 0x07] + " baud";
             else if (registers["USER_BAUDRATE"].value != null)
-                actual.Text = ((ushort)registers["USER_BAUDRATE"].value * 10) + " baud";
+                actual.Text = (Convert.ToUInt16(registers["USER_BAUDRATE"].value) * 10) + " baud";
 
             isBacNetSlave = ((dip >> 3) & 0x03) == 3;
             string[] protocols = { "Modbus RTU", "BACnet", "Modbus ASCII", isIpModule ? "BACnet" : "BACnet SLAVE" };
             string protocol = protocols[(dip >> 3) & 0x03];
-            ((TextBox)controls.Find("ProtocolType", true)[0]).Text = protocol;
+            if (!isIpModule)
+                ((TextBox)controls.Find("ProtocolType", true)[0]).Text = protocol;
 
             bool modbus = protocol.Contains("Modbus");
             foreach (string name in new string[] { "stopbits", "databits", "parity", "response" })
@@ -163,7 +164,7 @@ namespace MixConfigurator.Modules
             if (modbus)
             {
                 if (Shown(registers["STOP_BITS"], online))
-                    ((ComboBox)controls.Find("stopbits", true)[0]).SelectedIndex = ((ushort)registers["STOP_BITS"].value & 0xFF) == 2 ? 1 : 0;
+                    ((ComboBox)controls.Find("stopbits", true)[0]).SelectedIndex = (Convert.ToUInt16(registers["STOP_BITS"].value) & 0xFF) == 2 ? 1 : 0;
                 if (Shown(registers["DATA_BITS"], online))
                     ((ComboBox)controls.Find("databits", true)[0]).SelectedIndex = Convert.ToUInt16(registers["DATA_BITS"].value) - 7;
                 if (Shown(registers["PARITY_BITS"], online))
@@ -183,11 +184,11 @@ namespace MixConfigurator.Modules
                 ((TextBox)controls.Find("baudrate", true)[0]).Text = registers["USER_BAUDRATE"].value.ToString();
             if (!isIpModule && registers["ADDR_DIP_SWITCH"].value != null)
                 ((TextBox)controls.Find("ModbusAddress", true)[0]).Text = registers["ADDR_DIP_SWITCH"].value.ToString();
-            if (Shown(registers["BACNET_DEVICE_ID_LO"], online) && Shown(registers["BACNET_DEVICE_ID_HI"], online))
+            if (!isIpModule && Shown(registers["BACNET_DEVICE_ID_LO"], online) && Shown(registers["BACNET_DEVICE_ID_HI"], online))
             {
-                uint deviceId = ((uint)(ushort)registers["BACNET_DEVICE_ID_HI"].value << 16) + (ushort)registers["BACNET_DEVICE_ID_LO"].value;
+                uint deviceId = ((uint)Convert.ToUInt16(registers["BACNET_DEVICE_ID_HI"].value) << 16) + Convert.ToUInt16(registers["BACNET_DEVICE_ID_LO"].value);
                 if (deviceId == 0xFFFFFFFF && registers["ADDR_DIP_BACNET"].value != null)
-                    ((TextBox)controls.Find("BacnetId", true)[0]).Text = (((isBacNetSlave && !isIpModule) ? 826128 : 826000) + (ushort)registers["ADDR_DIP_BACNET"].value).ToString();
+                    ((TextBox)controls.Find("BacnetId", true)[0]).Text = (((isBacNetSlave && !isIpModule) ? 826128 : 826000) + Convert.ToUInt16(registers["ADDR_DIP_BACNET"].value)).ToString();
                 else if (deviceId != 0xFFFFFFFF)
                     ((TextBox)controls.Find("BacnetId", true)[0]).Text = deviceId.ToString();
             }
@@ -199,7 +200,7 @@ namespace MixConfigurator.Modules
             }
             if (registers["LIVE_TIME_HI"].value != null && registers["LIVE_TIME_LO"].value != null)
             {
-                TimeSpan liveTime = TimeSpan.FromSeconds(((uint)(ushort)registers["LIVE_TIME_HI"].value << 16) + (ushort)registers["LIVE_TIME_LO"].value);
+                TimeSpan liveTime = TimeSpan.FromSeconds(((uint)Convert.ToUInt16(registers["LIVE_TIME_HI"].value) << 16) + Convert.ToUInt16(registers["LIVE_TIME_LO"].value));
                 ((TextBox)controls.Find("LIVE_TIME", true)[0]).Text = liveTime.CustomTimeSpan();
             }
             CheckIfModbusErrorsEnabled(fwVersion, "5.0", controls);

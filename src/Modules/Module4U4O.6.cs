@@ -116,7 +116,7 @@ namespace MixConfigurator.Modules
                 registers.Add(string.Format("UI{0}_VOLTAGE", i), new Reg(0, 0x56 + i, RegisterSize.u16, RegisterType.RO));
                 registers.Add(string.Format("UI{0}_TEMP", i), new Reg(0, 0x5E + i, RegisterSize.s16, RegisterType.RO));
                 registers.Add(string.Format("UI{0}_RESISTANCE", i), new Reg(0, 0x66 + 2 * i, RegisterSize.u32, RegisterType.RO));
-                registers.Add(string.Format("UI{0}_TEMP_CFG", i + 1), new Reg(0, 0x96ul + (ulong)i, RegisterSize.s16, RegisterType.RW, (uint)1));
+                registers.Add(string.Format("UI{0}_TEMP_CFG", i + 1), new Reg(0, 0x96ul + (ulong)i, RegisterSize.s16, RegisterType.RW, (short)1));
                 registers.Add(string.Format("UI{0}_FILTER_CFG", i + 1), new Reg(0, 0x9Eul + (ulong)i, RegisterSize.u16, RegisterType.RW));
                 registers.Add(string.Format("UI{0}_INPUT_MODE", i + 1), new Reg(0, 0xAAul + (ulong)i, RegisterSize.u16, RegisterType.RW, (ushort)0));
                 registers.Add(string.Format("UI{0}_TIME", i + 1), new Reg(0, 0xAEul + (ulong)i, RegisterSize.u16, RegisterType.RW, (ushort)0));

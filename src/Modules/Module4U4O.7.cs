@@ -23,7 +23,7 @@ namespace MixConfigurator.Modules
                     silentUpdate = false;
                     return;
                 }
-                int fwVersion = ((ushort)registers["MODULE_TYPE_VERSION"].value & 0xFF00) >> 8;
+                int fwVersion = (Convert.ToUInt16(registers["MODULE_TYPE_VERSION"].value) & 0xFF00) >> 8;
                 Version fwToUse = new Version(string.Format("{0}.{1}", fwVersion / 10, fwVersion % 10));
                 switch (pageId)
                 {
@@ -31,9 +31,9 @@ namespace MixConfigurator.Modules
                         for (byte i = 0; i < noOfUI; i++)
                         {
                             if (registers["UNIVERSAL_INPUT_FLAG"].value != null)
-                                ((LED)CC.Find(string.Format("UI{0}State", i), true)[0]).Active = Convert.ToBoolean((ushort)registers["UNIVERSAL_INPUT_FLAG"].value & (1 << i));
+                                ((LED)CC.Find(string.Format("UI{0}State", i), true)[0]).Active = Convert.ToBoolean(Convert.ToUInt16(registers["UNIVERSAL_INPUT_FLAG"].value) & (1 << i));
                             if (registers[string.Format("UI{0}_VOLTAGE", i)].value != null)
-                                ((Label)CC.Find(string.Format("UI{0}Voltage", i), true)[0]).Text = string.Format("{0} mV", (ushort)registers[string.Format("UI{0}_VOLTAGE", i)].value);
+                                ((Label)CC.Find(string.Format("UI{0}Voltage", i), true)[0]).Text = string.Format("{0} mV", Convert.ToUInt16(registers[string.Format("UI{0}_VOLTAGE", i)].value));
 
                             if (registers[string.Format("UI{0}_TEMP_CFG", i + 1)].value != null)
                             {
@@ -67,12 +67,12 @@ namespace MixConfigurator.Modules
                                 ((TextBox)CC.Find(string.Format("UI{0}Filter", i), true)[0]).Text = Convert.ToUInt16(reg.value).ToString();
 
                             if (registers["INPUT_BLOCKING"].value != null && registers["INPUT_BLOCKING"].status == RegisterStatus.OK)
-                                ((CheckBox)CC.Find(string.Format("UI{0}Block", i), true)[0]).Checked = Convert.ToBoolean((ushort)registers["INPUT_BLOCKING"].value & (1 << i));
+                                ((CheckBox)CC.Find(string.Format("UI{0}Block", i), true)[0]).Checked = Convert.ToBoolean(Convert.ToUInt16(registers["INPUT_BLOCKING"].value) & (1 << i));
                             if (registers["DIGITAL_COMMAND"].value != null && registers["DIGITAL_COMMAND"].status == RegisterStatus.OK)
-                                ((CheckBox)CC.Find(string.Format("UI{0}Flag", i), true)[0]).Checked = Convert.ToBoolean((ushort)registers["DIGITAL_COMMAND"].value & (1 << i));
+                                ((CheckBox)CC.Find(string.Format("UI{0}Flag", i), true)[0]).Checked = Convert.ToBoolean(Convert.ToUInt16(registers["DIGITAL_COMMAND"].value) & (1 << i));
                             if (registers["UNIVERSAL_INPUT_RESOLUTION_FLAG"].value != null && registers["UNIVERSAL_INPUT_RESOLUTION_FLAG"].status == RegisterStatus.OK)
                             {
-                                bool bits16 = Convert.ToBoolean((ushort)registers["UNIVERSAL_INPUT_RESOLUTION_FLAG"].value & (1 << i));
+                                bool bits16 = Convert.ToBoolean(Convert.ToUInt16(registers["UNIVERSAL_INPUT_RESOLUTION_FLAG"].value) & (1 << i));
                                 ((RadioButton)CC.Find(string.Format("UI{0}Resolution12", i), true)[0]).Checked = !bits16;
                                 ((RadioButton)CC.Find(string.Format("UI{0}Resolution16", i), true)[0]).Checked = bits16;
                             }
@@ -90,39 +90,39 @@ namespace MixConfigurator.Modules
                         for (byte i = 0; i < noOfDO; i++)
                         {
                             if (registers["DIGITAL_OUTPUT"].value != null && registers["DIGITAL_OUTPUT"].status == RegisterStatus.OK)
-                                ((CheckBox)CC.Find(string.Format("DO{0}State", i), true)[0]).Checked = Convert.ToBoolean((ushort)registers["DIGITAL_OUTPUT"].value & (1 << i));
+                                ((CheckBox)CC.Find(string.Format("DO{0}State", i), true)[0]).Checked = Convert.ToBoolean(Convert.ToUInt16(registers["DIGITAL_OUTPUT"].value) & (1 << i));
                             if (registers["DIGITAL_OUTPUT_STATEONPOWERUP"].value != null && registers["DIGITAL_OUTPUT_STATEONPOWERUP"].status == RegisterStatus.OK)
-                                ((CheckBox)CC.Find(string.Format("DO{0}DefState", i), true)[0]).Checked = Convert.ToBoolean((ushort)registers["DIGITAL_OUTPUT_STATEONPOWERUP"].value & (1 << i));
+                                ((CheckBox)CC.Find(string.Format("DO{0}DefState", i), true)[0]).Checked = Convert.ToBoolean(Convert.ToUInt16(registers["DIGITAL_OUTPUT_STATEONPOWERUP"].value) & (1 << i));
                             if (registers["OUTPUT_HAND_STATUS"].value != null)
-                                ((HandLabel)CC.Find(string.Format("DO{0}HandState", i), true)[0]).setState((ushort)(((ushort)registers["OUTPUT_HAND_STATUS"].value & (3 << i * 2)) >> i * 2));
+                                ((HandLabel)CC.Find(string.Format("DO{0}HandState", i), true)[0]).setState((ushort)((Convert.ToUInt16(registers["OUTPUT_HAND_STATUS"].value) & (3 << i * 2)) >> i * 2));
                         }
                         if (registers["WATCHDOG_TIME_CFG"].value != null && registers["WATCHDOG_TIME_CFG"].status == RegisterStatus.OK)
-                            ((TextBox)CC.Find("watchdog", true)[0]).Text = ((ushort)registers["WATCHDOG_TIME_CFG"].value).ToString();
+                            ((TextBox)CC.Find("watchdog", true)[0]).Text = (Convert.ToUInt16(registers["WATCHDOG_TIME_CFG"].value)).ToString();
                         break;
                     case 2:
                         ((Label)CC.Find("FirmwareVersion", true)[0]).Text = string.Format("{0}.{1}", fwVersion / 10, fwVersion % 10);
                         if (fwToUse >= new Version("5.6") && registers["HARDWARE_VERSION"].value != null)
                         {
-                            int hwVersion = (ushort)registers["HARDWARE_VERSION"].value;
+                            int hwVersion = Convert.ToUInt16(registers["HARDWARE_VERSION"].value);
                             ((Label)CC.Find("HARDWARE_VERSION", true)[0]).Text = string.Format("{0}.{1}", hwVersion / 10, hwVersion % 10);
                         }
                         else if (fwToUse < new Version("5.6"))
                             ((Label)CC.Find("HARDWARE_VERSION", true)[0]).Text = "Not supported by this firmware";
 
                         if (registers["USER_BAUDRATE"].value != null && registers["USER_BAUDRATE"].status == RegisterStatus.OK)
-                            ((TextBox)CC.Find("baudrate", true)[0]).Text = ((ushort)registers["USER_BAUDRATE"].value).ToString();
+                            ((TextBox)CC.Find("baudrate", true)[0]).Text = (Convert.ToUInt16(registers["USER_BAUDRATE"].value)).ToString();
                         if (registers["RESPONSE_DELAY"].value != null && registers["RESPONSE_DELAY"].status == RegisterStatus.OK && ((TextBox)CC.Find("response", true)[0]).Enabled)
-                            ((TextBox)CC.Find("response", true)[0]).Text = ((ushort)registers["RESPONSE_DELAY"].value).ToString();
+                            ((TextBox)CC.Find("response", true)[0]).Text = (Convert.ToUInt16(registers["RESPONSE_DELAY"].value)).ToString();
                         if (!isIpModule && registers["ADDR_DIP_SWITCH"].value != null)
-                            ((TextBox)CC.Find("ModbusAddress", true)[0]).Text = ((ushort)registers["ADDR_DIP_SWITCH"].value).ToString();
+                            ((TextBox)CC.Find("ModbusAddress", true)[0]).Text = (Convert.ToUInt16(registers["ADDR_DIP_SWITCH"].value)).ToString();
                         if (registers["BACNET_DEVICE_ID_HI"].value != null && registers["BACNET_DEVICE_ID_LO"].value != null
                             && registers["BACNET_DEVICE_ID_HI"].status == RegisterStatus.OK && registers["BACNET_DEVICE_ID_LO"].status == RegisterStatus.OK)
                         {
-                            uint deviceId = ((uint)(ushort)registers["BACNET_DEVICE_ID_HI"].value << 16) + (ushort)registers["BACNET_DEVICE_ID_LO"].value;
+                            uint deviceId = ((uint)Convert.ToUInt16(registers["BACNET_DEVICE_ID_HI"].value) << 16) + Convert.ToUInt16(registers["BACNET_DEVICE_ID_LO"].value);
                             if (deviceId == uint.MaxValue)
                             {
                                 if (registers["ADDR_DIP_SWITCH"].value != null)
-                                    ((TextBox)CC.Find("BacnetId", true)[0]).Text = (((isBacNetSlave && !isIpModule) ? 826128 : 826000) + (ushort)registers["ADDR_DIP_SWITCH"].value).ToString();
+                                    ((TextBox)CC.Find("BacnetId", true)[0]).Text = (((isBacNetSlave && !isIpModule) ? 826128 : 826000) + Convert.ToUInt16(registers["ADDR_DIP_SWITCH"].value)).ToString();
                             }
                             else
                                 ((TextBox)CC.Find("BacnetId", true)[0]).Text = deviceId.ToString();
@@ -135,7 +135,7 @@ namespace MixConfigurator.Modules
                             ((TextBox)CC.Find("TRANSMITTED_FRAME_COUNTER", true)[0]).Text = ((uint)registers["TRANSMITTED_FRAME_COUNTER"].value).ToString();
                         if (registers["LIVE_TIME_HI"].value != null && registers["LIVE_TIME_LO"].value != null)
                         {
-                            TimeSpan liveTime = TimeSpan.FromSeconds(((uint)(ushort)registers["LIVE_TIME_HI"].value << 16) + (ushort)registers["LIVE_TIME_LO"].value);
+                            TimeSpan liveTime = TimeSpan.FromSeconds(((uint)Convert.ToUInt16(registers["LIVE_TIME_HI"].value) << 16) + Convert.ToUInt16(registers["LIVE_TIME_LO"].value));
                             ((TextBox)CC.Find("LIVE_TIME", true)[0]).Text = liveTime.CustomTimeSpan();
                         }
                         CheckIfModbusErrorsEnabled(fwToUse, "5.0", CC);
