@@ -48,7 +48,7 @@ namespace MixConfigurator.Modules
                         break;
 
                     case 1:     // I/O -> DOs
-                        if (registers["DIGITAL_OUTPUT"].value != null && registers["DIGITAL_OUTPUT_STATEONPWERUP"].value != null)
+                        if (registers["DIGITAL_OUTPUT"].value != null && registers["DIGITAL_OUTPUT_STATEONPOWERUP"].value != null)
                         {
                             for (byte i = 0; i < noOfDO; i++)
                             {

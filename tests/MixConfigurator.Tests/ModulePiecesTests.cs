@@ -26,13 +26,26 @@ namespace MixConfigurator.Tests
             { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             process.OutputDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
-            Wait(() => Tcp.Open("127.0.0.1", port, false), 10000);
+            Wait(() => Listening(port), 10000);
+            Assert.True(Tcp.Open("127.0.0.1", port, false), Tcp.tcpStatus);
         }
 
         /// <summary>Stores a register value in the stand-in (FC16) before the module reads it.</summary>
         public void Set(ushort address, short value)
         {
             Assert.True(Tcp.SendFc16(1, address, 1, new short[] { value }), Tcp.tcpStatus);
+        }
+
+        private static bool Listening(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port)) return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
         }
 
         public static void Wait(Func<bool> done, int milliseconds)
