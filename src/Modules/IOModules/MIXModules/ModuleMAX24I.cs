@@ -129,6 +129,7 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
             registers.Add("DATA_BITS", new Reg(commPage, 137, RegisterSize.u16, RegisterType.RW));
             registers.Add("PARITY_BITS", new Reg(commPage, 138, RegisterSize.u16, RegisterType.RW));
             registers.Add("RESPONSE_DELAY", new Reg(commPage, 139, RegisterSize.u16, RegisterType.RW));
+            specialRegisters.Add("CF", new SpecialReg(commPage));
 
             int bacnetPage = isIpModule ? commPage + 1 : commPage;
             registers.Add("BACNET_DEVICE_ID_LO", new Reg(bacnetPage, 133, RegisterSize.u16, RegisterType.RW));
