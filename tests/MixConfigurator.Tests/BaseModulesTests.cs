@@ -57,21 +57,21 @@ namespace MixConfigurator.Tests
             psi.RedirectStandardOutput = true;
             using (Process standIn = Process.Start(psi))
             {
-                standIn.OutputDataReceived += (s, e) => { };
+                ManualResetEvent listening = new ManualResetEvent(false);
+                standIn.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("listening")) listening.Set(); };
                 standIn.BeginOutputReadLine();
                 TCP tcp = new TCP();
                 Module module = null;
                 try
                 {
-                    Stopwatch sw = Stopwatch.StartNew();
-                    while (!tcp.Open("127.0.0.1", port, false) && sw.ElapsedMilliseconds < 10000)
-                        Thread.Sleep(200);
+                    Assert.True(listening.WaitOne(10000), "stand-in not listening");
+                    Assert.True(tcp.Open("127.0.0.1", port, false), tcp.tcpStatus);
                     Assert.True(tcp.SendFc16(1, start, (ushort)values.Length, values), tcp.tcpStatus);
                     module = (Module)Activator.CreateInstance(moduleType, new object[] { (byte)1, tcp });
                     Control page = module.GetControls();
                     Assert.False(shown(page));
                     module.StartReading();
-                    sw.Restart();
+                    Stopwatch sw = Stopwatch.StartNew();
                     while (!shown(page) && sw.ElapsedMilliseconds < 10000)
                     {
                         Application.DoEvents();
