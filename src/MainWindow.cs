@@ -34,20 +34,20 @@ namespace MixConfigurator
         private const string LinkRtu = "Modbus RTU", LinkTcp = "Modbus TCP", LinkUsb = "USB", LinkMstp = "BACnet MS/TP", LinkBacnetIp = "BACnet/IP";
 
         private softwareChecker checker;
-        private readonly ComboBox linkComboBox = new ComboBox();
+        internal readonly ComboBox linkComboBox = new ComboBox();
         private readonly TextBox portTextBox = new TextBox();
         private readonly ComboBox baudComboBox = new ComboBox();
         private readonly ComboBox parityComboBox = new ComboBox();
         private readonly ComboBox dataBitsComboBox = new ComboBox();
         private readonly ComboBox stopBitsComboBox = new ComboBox();
-        private readonly TextBox ipTextBox = new TextBox();
-        private readonly TextBox ipPortTextBox = new TextBox();
+        internal readonly TextBox ipTextBox = new TextBox();
+        internal readonly TextBox ipPortTextBox = new TextBox();
         private readonly TextBox addressesTextBox = new TextBox();
         private readonly TextBox deviceIdTextBox = new TextBox();
         private readonly ComboBox variantComboBox = new ComboBox();
         private readonly Button connectButton = new Button();
         private readonly Button disconnectButton = new Button();
-        private readonly ListBox deviceList = new ListBox();
+        internal readonly ListBox deviceList = new ListBox();
         private readonly Panel modulePanel = new Panel();
         private readonly FlowLayoutPanel connectionPanel = new FlowLayoutPanel();
         private readonly Dictionary<Control, Label> fieldLabels = new Dictionary<Control, Label>();
@@ -207,7 +207,7 @@ namespace MixConfigurator
 
         #region Connect and find modules
 
-        private void Connect()
+        internal void Connect()
         {
             Disconnect();
             string link = (string)linkComboBox.SelectedItem;
@@ -353,6 +353,7 @@ namespace MixConfigurator
             string message = parameters.CheckTransmissionSettings();
             if (message != string.Empty)
             {
+                SetStatus(message);
                 MessageBox.Show(message, "BACnet MS/TP", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
@@ -367,6 +368,7 @@ namespace MixConfigurator
             string message = parameters.CheckTransmissionSettings();
             if (message != string.Empty)
             {
+                SetStatus(message);
                 MessageBox.Show(message, "BACnet/IP", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }

@@ -16,10 +16,11 @@ namespace MixConfigurator.Tests
         private static int nextPort = 15020 + Process.GetCurrentProcess().Id % 1000 * 20;
         private readonly Process process;
         public readonly TCP Tcp = new TCP();
+        public readonly int Port;
 
         public TcpStandIn(string type, string version)
         {
-            int port = Interlocked.Increment(ref nextPort);
+            int port = Port = Interlocked.Increment(ref nextPort);
             string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
             string exe = Path.Combine(root, "stubs/DeviceStandIn/bin/Debug/net48/DeviceStandIn.exe");
             process = Process.Start(new ProcessStartInfo("mono", string.Format("{0} --type {1} --version {2} --tcp {3}", exe, type, version, port))
