@@ -497,7 +497,7 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
             Version firmwareVersion = GetFirmwareVersion();
             ChangeOpenSocketsVisibility(firmwareVersion >= lowestFirmwareVersionWithDHCP);
             ChangeDHCPVisibility(firmwareVersion >= lowestFirmwareVersionWithDHCP);
-            if (devInterface == DeviceInterface.TCP || devInterface == DeviceInterface.USB)
+            if (devInterface == DeviceInterface.TCP)
             {
                 Control.ControlCollection controls = GetControls().Controls;
                 if (firmwareVersion >= new Version("4.0"))
@@ -570,7 +570,7 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
             base.updateControls(pageId);
 
             silentUpdate = true;
-            if (devInterface == DeviceInterface.TCP || devInterface == DeviceInterface.USB)
+            if (devInterface == DeviceInterface.TCP)
             {
                 // when control page is updated
                 Control.ControlCollection controls = GetControls().Controls;
