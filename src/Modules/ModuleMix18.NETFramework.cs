@@ -343,7 +343,7 @@ namespace MixConfigurator.Modules
                         {
                             ((TextBox)cc.Find($"ERROR_FRAMES_COUNTER", true)[0]).Text = ((UInt32)registers[$"ERROR_FRAMES_COUNTER"].value).ToString();
                         }
-                        if (registers[$"TRANSMITTED_FRAMES_COUNTER"].value != null)
+                        if (registers[$"TRANSMITTED_FRAME_COUNTER"].value != null)
                         {
                             ((TextBox)cc.Find($"TRANSMITTED_FRAME_COUNTER", true)[0]).Text = ((UInt32)registers[$"TRANSMITTED_FRAME_COUNTER"].value).ToString();
                         }
