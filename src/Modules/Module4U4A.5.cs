@@ -184,7 +184,7 @@ namespace MixConfigurator.Modules
                 ((TextBox)controls.Find("baudrate", true)[0]).Text = registers["USER_BAUDRATE"].value.ToString();
             if (!isIpModule && registers["ADDR_DIP_SWITCH"].value != null)
                 ((TextBox)controls.Find("ModbusAddress", true)[0]).Text = registers["ADDR_DIP_SWITCH"].value.ToString();
-            if (!isIpModule && Shown(registers["BACNET_DEVICE_ID_LO"], online) && Shown(registers["BACNET_DEVICE_ID_HI"], online))
+            if (Shown(registers["BACNET_DEVICE_ID_LO"], online) && Shown(registers["BACNET_DEVICE_ID_HI"], online))
             {
                 uint deviceId = ((uint)Convert.ToUInt16(registers["BACNET_DEVICE_ID_HI"].value) << 16) + Convert.ToUInt16(registers["BACNET_DEVICE_ID_LO"].value);
                 if (deviceId == 0xFFFFFFFF && registers["ADDR_DIP_BACNET"].value != null)
