@@ -25,6 +25,16 @@ namespace MixConfigurator.Properties
         }
 
         /// <summary>
+        /// Scheme and host (e.g. http://127.0.0.1:8765) that replace those of the update server's URLs; empty = the vendor's.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("")]
+        public string UpdateServer
+        {
+            get { return (string)this["UpdateServer"]; }
+        }
+
+        /// <summary>
         /// Device file of the USB HID module (stubs/UsbLibrary): a /dev/hidrawN, or the device stand-in's pty.
         /// </summary>
         [ApplicationScopedSetting]
