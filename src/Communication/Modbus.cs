@@ -244,8 +244,8 @@ namespace MixConfigurator.Communication
         {
             if (this.serialPort.IsOpen)
             {
-                //Function 16 request is 9 + 2*registers + CRC
-                byte[] message = new byte[9 + 2 * registers + 2];
+                //Function 16 request: address, FC, start, count, byte count, 2*registers, CRC
+                byte[] message = new byte[9 + 2 * registers];
                 message[6] = (byte)(registers * 2);
                 //Add bytes for register values (hi byte first);
                 for (int i = 0; i < registers; i++)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
@@ -14,6 +15,7 @@ namespace MixConfigurator.Tests
         public readonly string Near, Far;
         private readonly Process socat;
         private Process standIn;
+        public readonly List<string> StandInLog = new List<string>();
 
         public PtyPair(string name)
         {
@@ -27,7 +29,22 @@ namespace MixConfigurator.Tests
         public void StartStandIn(string arguments)
         {
             string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
-            standIn = Start("mono", string.Format("{0} {1} {2}", Path.Combine(root, "stubs/DeviceStandIn/bin/Debug/net48/DeviceStandIn.exe"), arguments, Far));
+            standIn = Start("mono", string.Format("{0} {1} {2}", Path.Combine(root, "stubs/DeviceStandIn/bin/Debug/net48/DeviceStandIn.exe"), arguments, Far), true);
+            Process p = standIn;
+            new Thread(() =>
+            {
+                string line;
+                while ((line = p.StandardOutput.ReadLine()) != null)
+                {
+                    Console.WriteLine(line);
+                    lock (StandInLog) StandInLog.Add(line);
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public bool StandInPrinted(string text)
+        {
+            lock (StandInLog) return StandInLog.Exists(line => line.Contains(text));
         }
 
         public static void Wait(Func<bool> done)
@@ -37,10 +54,9 @@ namespace MixConfigurator.Tests
                 Thread.Sleep(100);
         }
 
-        private static Process Start(string file, string arguments)
+        private static Process Start(string file, string arguments, bool readOutput = false)
         {
-            // output is not redirected: the stand-in's log lines go to the runner's output
-            ProcessStartInfo info = new ProcessStartInfo(file, arguments) { UseShellExecute = false };
+            ProcessStartInfo info = new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = readOutput };
             info.EnvironmentVariables.Remove("LD_PRELOAD");
             return Process.Start(info);
         }

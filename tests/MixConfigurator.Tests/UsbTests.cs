@@ -1,4 +1,9 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using FCU_Updater.Helpers;
 using MixConfigurator.Communication;
+using MixConfigurator.Modules;
 using Xunit;
 
 namespace MixConfigurator.Tests
@@ -27,6 +32,49 @@ namespace MixConfigurator.Tests
                 Assert.True(usb.SendFc3(200, 40, ref read), usb.usbStatus);
                 Assert.Equal(written, read);
                 usb.Close();
+            }
+        }
+
+        // BootloaderModule pads the file to 256 bytes and sends it in 32-byte chunk reports; the stand-in prints what arrived.
+        [Fact]
+        public void BootloaderUploadArrivesWhole()
+        {
+            byte[] firmware = new byte[1000];
+            new Random(7).NextBytes(firmware);
+            firmware[999] = 0xFF;
+            byte[] image = new byte[1024];
+            firmware.CopyTo(image, 0);
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, firmware);
+            string store = Path.Combine(PathHelper.AppPath, "Firmware");
+            Directory.CreateDirectory(store);
+            string xml = Path.Combine(store, "firmwares.xml");
+            File.WriteAllText(xml, "<firmwares><module><name>8I</name><version>5.2</version><reqversion>0.0</reqversion><url>"
+                + file + "</url><changesurl>/fw/8I.txt</changesurl></module></firmwares>");
+            try
+            {
+                using (PtyPair pty = new PtyPair("UsbBoot"))
+                {
+                    pty.StartStandIn("--type eldaLio-B-8I-BOOT --version 1.0 --usb");
+                    Properties.Settings.Default["UsbDevicePath"] = pty.Near;
+                    USB usb = new USB();
+                    PtyPair.Wait(() => usb.Open());
+                    Assert.Equal((byte)209, usb.moduleType);
+
+                    new Module8IBootloader(usb);
+                    string sha;
+                    using (SHA256 h = SHA256.Create())
+                        sha = BitConverter.ToString(h.ComputeHash(image)).Replace("-", "").ToLowerInvariant();
+                    PtyPair.Wait(() => pty.StandInPrinted("upload done"));
+                    Assert.True(pty.StandInPrinted("upload done: 1024 bytes"), string.Join("\n", pty.StandInLog));
+                    Assert.True(pty.StandInPrinted("sha256 " + sha + " (32 chunks; without trailing zero bytes: 1000 bytes"));
+                    usb.Close();
+                }
+            }
+            finally
+            {
+                File.Delete(xml);
+                File.Delete(file);
             }
         }
     }
