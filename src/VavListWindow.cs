@@ -29,9 +29,10 @@ namespace MixConfigurator
             grid.Dock = DockStyle.Fill;
             grid.AllowUserToAddRows = false;
             grid.RowHeadersVisible = false;
+            grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
             grid.Columns.Add(new DataGridViewCheckBoxColumn { Name = "Selected", HeaderText = "Selected" });
             grid.Columns.Add(new DataGridViewCheckBoxColumn { Name = "Balancing", HeaderText = "Balancing" });
-            foreach (string column in new[] { "Position", "Name", "Address", "Vendor", "Model", "Software", "Status", "Mode", "Damper", "Measured flow" })
+            foreach (string column in new[] { "Position", "Name", "Address", "Vendor", "Model", "Software", "Status", "Mode", "Flow setpoint", "Damper", "Measured flow" })
             {
                 grid.Columns.Add(new DataGridViewTextBoxColumn { Name = column, HeaderText = column, ReadOnly = true });
             }
@@ -98,7 +99,7 @@ namespace MixConfigurator
         /// <summary>
         /// Runs a command on every checked device; an error from a device is shown, then the rows are read again.
         /// </summary>
-        private void ForChecked(Action<IListable> command)
+        internal void ForChecked(Action<IListable> command)
         {
             foreach (IListable device in devices)
             {
@@ -146,8 +147,9 @@ namespace MixConfigurator
             {
                 string status = d.ReadStatus();
                 float? damper = d.GetDamper();
+                float? flowSetpoint = d.GetSettingParameter(SettingsParameters.SetFlow);
                 grid.Rows.Add(d.IsChecked(), d.IsBalChecked(), d.GetPosition(), d.GetName(), d.GetMacAddress(), d.GetVendor(), d.GetModel(), d.GetSWVersion(),
-                    status, d.GetMode(), damper.HasValue ? damper.Value.ToString(CultureInfo.InvariantCulture) : "", d.GetMeasuredFlow().ToString(CultureInfo.InvariantCulture));
+                    status, d.GetMode(), flowSetpoint.HasValue ? flowSetpoint.Value.ToString(CultureInfo.InvariantCulture) : "", damper.HasValue ? damper.Value.ToString(CultureInfo.InvariantCulture) : "", d.GetMeasuredFlow().ToString(CultureInfo.InvariantCulture));
             }
             grid.CellValueChanged += Grid_CellValueChanged;
         }
