@@ -389,7 +389,7 @@ namespace MixConfigurator.Modules {
                             if (registers["VAV_CONFIGURATION_SETPOINT"].value != null & (registers["VAV_CONFIGURATION_SETPOINT"].status == RegisterStatus.Unblocked))
                                 (ctrs.Find("VAV_CONFIGURATION_SETPOINT", true)[0] as TextBox).Text = (Convert.ToSingle(registers["VAV_CONFIGURATION_SETPOINT"].value) / 10.0f).ToString("0.0", CultureInfo.InvariantCulture);
                             if (registers["VAV_CONFIGURATION_CO2"].value != null & (registers["VAV_CONFIGURATION_CO2"].status == RegisterStatus.Unblocked))
-                                (ctrs.Find("VAV_CONFIGURATION_CO2", true)[0] as ComboBox).SelectedIndex = short.Parse(registers["VAV_CONFIGURATION_CO2"].value.ToString());
+                                (ctrs.Find("VAV_CONFIGURATION_CO2", true)[0] as TextBox).Text = registers["VAV_CONFIGURATION_CO2"].value.ToString();
 
                             if (registers["VAV_CONFIGURATION_HEATER_PRIORITY"].value != null & (registers["VAV_CONFIGURATION_HEATER_PRIORITY"].status == RegisterStatus.Unblocked))
                                 (ctrs.Find("VAV_CONFIGURATION_HEATER_PRIORITY", true)[0] as ComboBox).SelectedIndex = short.Parse(registers["VAV_CONFIGURATION_HEATER_PRIORITY"].value.ToString());
