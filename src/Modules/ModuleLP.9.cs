@@ -56,7 +56,7 @@ namespace MixConfigurator.Modules
             AddLpTextBox(tlp, ref row, "Exit Edit Time [s]", "EXIT_EDIT_TIME", true);
             AddLpTextBox(tlp, ref row, "Exit Menu Time [s]", "EXIT_MENU_TIME", true);
             AddLpTextBox(tlp, ref row, "Refresh Time [s]", "REFRESH_TIME", true);
-            AddLpTextBox(tlp, ref row, "Model", "MODEL_NAME", false).Text = GetLpName();
+            AddLpTextBox(tlp, ref row, "Model", "MODEL_NAME", false);
             AddLpTextBox(tlp, ref row, "Uptime", "LIVE_TIME", false);
             AddLpLabel(tlp, row, "Firmware Version");
             AddLpLabel(tlp, row++, "?.?", 1).Name = "FirmwareVersion";
