@@ -15,7 +15,7 @@ namespace MixConfigurator.Modules
 			silentUpdate = true;
 			bool imperial = onlineSwitch.Checked;
 
-			ControlCollection controls = GetControls().Controls;			
+			Control.ControlCollection controls = GetControls().Controls;			
 
 			if (!det_VAV)
 			{
