@@ -15,7 +15,7 @@ namespace MixConfigurator.Modules
 
         /// <summary>Writes every writable or tool-only register (and every console setting and BACnet mirror) that has a value;
         /// read-only registers (measurements, counters, type) are not settings and stay out.</summary>
-        public void SaveToFile(string path)
+        public virtual void SaveToFile(string path)
         {
             var sb = new StringBuilder();
             sb.AppendLine(FileHeader);
@@ -35,7 +35,7 @@ namespace MixConfigurator.Modules
 
         /// <summary>Reads a file written by SaveToFile into the registers of this module (names it does not have are skipped);
         /// writable values become Changed. Then every page is shown through updateControlsWithDataFromFile.</summary>
-        public void LoadFromFile(string path)
+        public virtual void LoadFromFile(string path)
         {
             string[] lines = File.ReadAllLines(path, Encoding.UTF8);
             if (lines.Length == 0 || lines[0] != FileHeader)
