@@ -167,6 +167,7 @@ namespace MixConfigurator
             SetFieldVisible(ipPortTextBox, ip);
             SetFieldVisible(addressesTextBox, link == LinkRtu || link == LinkTcp);
             SetFieldVisible(deviceIdTextBox, link == LinkMstp);
+            SetFieldVisible(variantComboBox, link != LinkUsb);
             ipPortTextBox.Text = link == LinkBacnetIp ? "47808" : "502";
             addressesTextBox.Text = link == LinkRtu ? "1-247" : "1";
             if (link == LinkMstp)
