@@ -77,5 +77,42 @@ namespace MixConfigurator.Tests
                 File.Delete(file);
             }
         }
+
+        // The LP bootloader (239) names its firmware by the SUBTYPE register read at Open: subtype 1 (CP) gets the CP file.
+        [Fact]
+        public void LpBootloaderUploadsTheFirmwareOfItsSubtype()
+        {
+            string lp = Path.GetTempFileName(), cp = Path.GetTempFileName();
+            File.WriteAllBytes(lp, new byte[] { 1, 2, 3 });
+            byte[] cpImage = new byte[600];
+            cpImage[599] = 9;
+            File.WriteAllBytes(cp, cpImage);
+            string xml = Path.Combine(PathHelper.AppPath, "Firmware", "firmwares.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(xml));
+            File.WriteAllText(xml, "<firmwares><module><name>LP</name><version>2.4</version><reqversion>0.0</reqversion><url>" + lp
+                + "</url><changesurl>/fw/LP.txt</changesurl></module><module><name>CP</name><version>2.2</version><reqversion>0.0</reqversion><url>"
+                + cp + "</url><changesurl>/fw/CP.txt</changesurl></module></firmwares>");
+            try
+            {
+                using (PtyPair pty = new PtyPair("UsbLpBoot"))
+                {
+                    pty.StartStandIn("--type \"CP BOOT\" --subtype 1 --usb");
+                    Properties.Settings.Default["UsbDevicePath"] = pty.Near;
+                    USB usb = new USB();
+                    PtyPair.Wait(() => usb.Open());
+                    new ModuleLPBootloader(usb);
+                    PtyPair.Wait(() => pty.StandInPrinted("upload done"));
+                    Assert.True(pty.StandInPrinted("upload done: 768 bytes"), string.Join("\n", pty.StandInLog));
+                    Assert.True(pty.StandInPrinted("without trailing zero bytes: 600 bytes"));
+                    usb.Close();
+                }
+            }
+            finally
+            {
+                File.Delete(xml);
+                File.Delete(lp);
+                File.Delete(cp);
+            }
+        }
     }
 }
