@@ -34,6 +34,8 @@ namespace MixConfigurator.Modules
             createControls();
         }
 
+        public Module2D1B(USB usb) : this(usb, false) { }
+
         public Module2D1B(USB usb, bool ipModule = false) : base(usb)
         {
             createRegisters();

@@ -20,7 +20,10 @@ namespace MixConfigurator.Modules
             CreateControls();
         }
 
-        public ModuleAAC20(MixConfigurator.Communication.USB usb) : base(usb) {}
+        public ModuleAAC20(MixConfigurator.Communication.USB usb) : base(usb) {
+            CreateRegisters();
+            CreateControls();
+        }
 
         public ModuleAAC20(byte addr, MixConfigurator.Communication.TCP tcp) : base(addr, tcp) {
             CreateRegisters();

@@ -51,6 +51,8 @@ namespace MixConfigurator.Modules
 			CreateControls();
 		}
 
+		public ModuleFCU(BacNode type, BacnetClient comm) : this(type, comm, false) { }
+
 		public ModuleFCU(BacNode type, BacnetClient comm, bool ipModule = false) : base(type, comm)
 		{
 			isIpModule = ipModule;

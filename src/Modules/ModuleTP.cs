@@ -278,6 +278,7 @@ namespace MixConfigurator.Modules
 
 		private void AddDeviceObjects(int pageId)
 		{
+			this.registers.Add("DEVICE_TYPE", new Reg(true));
 			this.registers.Add("BEEPER_ACTIVE", new Reg(pageId, new System.IO.BACnet.BacnetObjectId(System.IO.BACnet.BacnetObjectTypes.OBJECT_BINARY_OUTPUT, 0),
 			                                            System.IO.BACnet.BacnetPropertyIds.PROP_PRESENT_VALUE, RegisterType.RW, RegisterSize.u16));
 			this.registers.Add("PANEL_OFF", new Reg(pageId, new System.IO.BACnet.BacnetObjectId(System.IO.BACnet.BacnetObjectTypes.OBJECT_BINARY_OUTPUT, 9),
@@ -510,7 +511,7 @@ namespace MixConfigurator.Modules
 		#endregion
 
 		#region BACnet constructor
-		public ModuleTP(BacNode bacNode, System.IO.BACnet.BacnetClient comm) : base(bacNode, comm)
+		public ModuleTP(BacNode bacNode, System.IO.BACnet.BacnetClient comm) : this(bacNode, comm, false)
 		{
 		}
 		#endregion
