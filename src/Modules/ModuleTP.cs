@@ -539,7 +539,7 @@ namespace MixConfigurator.Modules
 			
 			ushort response_delay;
 			UInt16.TryParse(rs485ResponseDelayTextBox.Text, out response_delay);
-			SetUShort("REPLY_DELAY", response_delay);
+			if (!isBacnetModule) SetUShort("REPLY_DELAY", response_delay);
 
 			if (!isBacnetModule)
 			{
