@@ -336,11 +336,11 @@ namespace MixConfigurator
             foreach (Type type in Assembly.GetExecutingAssembly().GetTypes().Where(t => t.IsSubclassOf(typeof(Module))))
             {
                 MethodInfo getId = type.GetMethod("getId");
-                if (!type.IsAbstract && getId != null && (byte)getId.Invoke(null, null) == usb.moduleType && type.GetConstructor(new[] { typeof(USB) }) != null
+                if (!type.IsAbstract && getId != null && (byte)getId.Invoke(null, null) == usb.moduleType && type.GetConstructors().Any(c => c.GetParameters().Length > 0 && c.GetParameters()[0].ParameterType == typeof(USB) && c.GetParameters().Skip(1).All(p => p.IsOptional))
                     && (type.GetMethod("getSubType") == null || (ushort)type.GetMethod("getSubType").Invoke(null, null) == usb.moduleSubtype
                         || (usb.moduleSubtype != ModuleFCU18.getSubtypeValue() && type != typeof(ModuleFCU18))))
                 {
-                    tag.module = (Module)Activator.CreateInstance(type, new object[] { usb });
+                    tag.module = (Module)Activator.CreateInstance(type, BindingFlags.OptionalParamBinding | BindingFlags.Instance | BindingFlags.Public | BindingFlags.CreateInstance, null, new object[] { usb }, null);
                     break;
                 }
             }

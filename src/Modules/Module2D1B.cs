@@ -34,8 +34,6 @@ namespace MixConfigurator.Modules
             createControls();
         }
 
-        public Module2D1B(USB usb) : this(usb, false) { }
-
         public Module2D1B(USB usb, bool ipModule = false) : base(usb)
         {
             createRegisters();
