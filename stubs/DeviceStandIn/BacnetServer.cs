@@ -24,7 +24,7 @@ namespace DeviceStandIn
 			OBJECT_ID = BacnetApplicationTags.BACNET_APPLICATION_TAG_OBJECT_ID;
 
 		readonly Device device;
-		readonly uint deviceId;
+		uint deviceId;
 		readonly BacnetClient client;
 		readonly string link;
 		readonly Dictionary<string, BacnetValue> written = new Dictionary<string, BacnetValue>();
@@ -222,6 +222,15 @@ namespace DeviceStandIn
 			BacnetValue old; bool readOnly; BacnetErrorClasses ec; BacnetErrorCodes code;
 			string what = "BACnet " + link + " WriteProperty " + obj + " " + prop + " = " + (values.Count > 0 ? values[0].Value : "") + " from " + adr;
 			if (!Lookup(obj, prop, out old, out readOnly, out ec, out code)) { }
+			else if (obj.type == BacnetObjectTypes.OBJECT_DEVICE && prop == BacnetPropertyIds.PROP_OBJECT_IDENTIFIER && values.Count == 1
+				&& values[0].Value is BacnetObjectId && ((BacnetObjectId)values[0].Value).type == BacnetObjectTypes.OBJECT_DEVICE)
+			{
+				// the device's instance number is changed by writing its object identifier
+				deviceId = ((BacnetObjectId)values[0].Value).instance;
+				Device.Log(what + " -> ok, device " + deviceId);
+				sender.SimpleAckResponse(adr, BacnetConfirmedServices.SERVICE_CONFIRMED_WRITE_PROPERTY, invokeId);
+				return;
+			}
 			else if (readOnly) { ec = BacnetErrorClasses.ERROR_CLASS_PROPERTY; code = BacnetErrorCodes.ERROR_CODE_WRITE_ACCESS_DENIED; }
 			else if (values.Count != 1 || !Coerce(values[0], old.Tag, out old)) { ec = BacnetErrorClasses.ERROR_CLASS_PROPERTY; code = BacnetErrorCodes.ERROR_CODE_INVALID_DATA_TYPE; }
 			else
