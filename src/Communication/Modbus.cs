@@ -292,6 +292,29 @@ namespace MixConfigurator.Communication
             }
         }
 
+        public bool SendFc100_Reset(byte address)
+        {
+            if (this.serialPort.IsOpen)
+            {
+                //Function 100 sub-function 0x00 (reload settings): address, FC, sub-function, CRC
+                byte[] message = new byte[5];
+                message[2] = 0x00;
+                BuildMessage(address, 100, ref message);
+
+                //Function 100 response: address, FC, one byte, CRC
+                if (Request(message, 5, "Error in write event: ") == null)
+                    return false;
+
+                modbusStatus = "Write successful";
+                return true;
+            }
+            else
+            {
+                this.modbusStatus = "Serial port not open";
+                return false;
+            }
+        }
+
         public string FC_SFAR_CMD_CONSOLE_GET(byte address, string key)
         {
             return SendConsole(address, string.Format(".get {0}\n", StripLineBreaks(key)));

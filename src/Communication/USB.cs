@@ -204,6 +204,14 @@ namespace MixConfigurator.Communication
             return true;
         }
 
+        public bool SendFc100_Reset()
+        {
+            if (Request(new byte[] { 100, 0x00 }, "Error in write event: ") == null)
+                return false;
+            usbStatus = "Write successful";
+            return true;
+        }
+
         public string FC_SFAR_CMD_CONSOLE_GET(string key)
         {
             return SendConsole(string.Format(".get {0}\n", StripLineBreaks(key)));
