@@ -244,7 +244,7 @@ namespace MixConfigurator.Communication
         {
             if (this.serialPort.IsOpen)
             {
-                //Function 16 request is 7 + 2*registers + CRC
+                //Function 16 request: address, FC, start, count, byte count, 2*registers, CRC
                 byte[] message = new byte[9 + 2 * registers];
                 message[6] = (byte)(registers * 2);
                 //Add bytes for register values (hi byte first);
@@ -279,6 +279,29 @@ namespace MixConfigurator.Communication
                 BuildMessage(address, 90, ref message);
 
                 //Function 90 response: address, FC, one byte, CRC
+                if (Request(message, 5, "Error in write event: ") == null)
+                    return false;
+
+                modbusStatus = "Write successful";
+                return true;
+            }
+            else
+            {
+                this.modbusStatus = "Serial port not open";
+                return false;
+            }
+        }
+
+        public bool SendFc100_Reset(byte address)
+        {
+            if (this.serialPort.IsOpen)
+            {
+                //Function 100 sub-function 0x00 (reload settings): address, FC, sub-function, CRC
+                byte[] message = new byte[5];
+                message[2] = 0x00;
+                BuildMessage(address, 100, ref message);
+
+                //Function 100 response: address, FC, one byte, CRC
                 if (Request(message, 5, "Error in write event: ") == null)
                     return false;
 
