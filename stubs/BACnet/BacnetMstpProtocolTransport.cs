@@ -224,6 +224,7 @@ namespace System.IO.BACnet
 				MstpFrame f = Receive((int)(end - Now));
 				if (f == null) return false;
 				if (f.Type == BacnetMstpFrameTypes.FRAME_TYPE_REPLY_TO_POLL_FOR_MASTER && f.Destination == ts && f.Source == station) return true;
+				Handle(f); // e.g. the other master's own Poll-For-Master: answer it, or two sole masters never find each other
 			}
 			return false;
 		}

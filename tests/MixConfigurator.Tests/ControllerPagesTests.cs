@@ -7,7 +7,7 @@ using Module = MixConfigurator.Modules.Module;
 namespace MixConfigurator.Tests
 {
     // FCU, FCU18, TP, FP and AAC20 pages read from the device stand-in over Modbus TCP, the module built as the TCP scan builds it.
-    public class i13cTests
+    public class ControllerPagesTests
     {
         /// <summary>Builds the module as the main window does (type, and register 49 as subtype for 110), reads every page
         /// and returns the text of the control found by name, or held in the module's field of that name.</summary>

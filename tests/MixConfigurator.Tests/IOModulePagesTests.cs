@@ -5,7 +5,7 @@ namespace MixConfigurator.Tests
 {
     // The pages of 8I-IP, 8U, 8U-IP, 4O-H, 4O-H-IP, 4I4O-H-IP, 12O-H-IP and 24I-IP, built as the Modbus TCP scan builds
     // them, show what the device stand-in holds (a register, or a console setting of the IP tab) after a page read.
-    public class i13aTests
+    public class IOModulePagesTests
     {
         /// <summary>Stores a console setting (key, or null) and a register (address, value; -1 for none) in the stand-in,
         /// reads every page and returns the control's text.</summary>

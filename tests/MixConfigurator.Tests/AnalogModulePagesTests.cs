@@ -5,7 +5,7 @@ namespace MixConfigurator.Tests
 {
     // The pages of the IP variants, 4TO-H and MG-IP, built as the Modbus TCP scan builds them, show what the device
     // stand-in holds after a page read (Module.StartReading).
-    public class i13bTests
+    public class AnalogModulePagesTests
     {
         /// <summary>Stores the registers (address, value pairs) in the stand-in, reads every page and returns the control's text.</summary>
         private static string Shown(string type, string version, string control, params short[] registers)
