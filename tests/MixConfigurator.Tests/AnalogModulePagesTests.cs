@@ -15,11 +15,7 @@ namespace MixConfigurator.Tests
                 standIn.Set(137, 8);    // DATA_BITS: the RS485 page shows 7 or 8 data bits
                 for (int i = 0; i < registers.Length; i += 2)
                     standIn.Set((ushort)registers[i], registers[i + 1]);
-                Module module = new TcpModuleTag(1, short.Parse(type), standIn.Tcp).module;
-                module.StartReading();
-                TcpStandIn.Wait(() => !module.IsBusy, 20000);
-                Assert.Equal("Read successful", module.Status);
-                return module.GetControls().Controls.Find(control, true)[0].Text;
+                return standIn.ReadAndShow(short.Parse(type), control);
             }
         }
 

@@ -18,11 +18,7 @@ namespace MixConfigurator.Tests
                     standIn.Set((ushort)address, value);
                 if (key != null)
                     Assert.NotNull(standIn.Tcp.FC_SFAR_CMD_CONSOLE_SET(1, key, setting));
-                Module module = new TcpModuleTag(1, short.Parse(type), standIn.Tcp).module;
-                module.StartReading();
-                TcpStandIn.Wait(() => !module.IsBusy, 20000);
-                Assert.Equal("Read successful", module.Status);
-                return module.GetControls().Controls.Find(control, true)[0].Text;
+                return standIn.ReadAndShow(short.Parse(type), control);
             }
         }
 

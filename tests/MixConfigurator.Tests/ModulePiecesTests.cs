@@ -2,11 +2,13 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using MixConfigurator.Communication;
 using MixConfigurator.Modules;
 using Xunit;
+using Module = MixConfigurator.Modules.Module;
 
 namespace MixConfigurator.Tests
 {
@@ -60,6 +62,19 @@ namespace MixConfigurator.Tests
             }
         }
 
+        /// <summary>Builds the module of the type (and subtype) as the TCP scan does, reads every page and returns the text of
+        /// the control found by name, or held in the module's field of that name.</summary>
+        public string ReadAndShow(short type, string control, int subType = 0)
+        {
+            Module module = new TcpModuleTag(1, type, Tcp, subType, 0).module;
+            Assert.NotNull(module);
+            module.StartReading();
+            Wait(() => !module.IsBusy, 20000);
+            Control[] found = module.GetControls().Controls.Find(control, true);
+            if (found.Length > 0) return found[0].Text;
+            return ((Control)module.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module)).Text;
+        }
+
         public void Dispose()
         {
             Tcp.Close();
@@ -70,15 +85,6 @@ namespace MixConfigurator.Tests
 
     public class ModulePiecesTests
     {
-        /// <summary>Builds the module of the device type as the TCP scan does, reads all pages and returns the text of a control.</summary>
-        private static string ReadAndShow(TcpStandIn standIn, short type, string control)
-        {
-            Module module = new TcpModuleTag(1, type, standIn.Tcp).module;
-            Assert.NotNull(module);
-            module.StartReading();
-            TcpStandIn.Wait(() => !module.IsBusy, 20000);
-            return module.GetControls().Controls.Find(control, true)[0].Text;
-        }
 
         [Fact]
         public void Module4U4OShowsTheWatchdogAndFirmwareOfTheDevice()
@@ -86,8 +92,8 @@ namespace MixConfigurator.Tests
             using (var standIn = new TcpStandIn("85", "6.1"))
             {
                 standIn.Set(0x8C, 345);     // WATCHDOG_TIME_CFG
-                Assert.Equal("345", ReadAndShow(standIn, 85, "watchdog"));
-                Assert.Equal("6.1", ReadAndShow(standIn, 85, "FirmwareVersion"));
+                Assert.Equal("345", standIn.ReadAndShow(85, "watchdog"));
+                Assert.Equal("6.1", standIn.ReadAndShow(85, "FirmwareVersion"));
             }
         }
 
@@ -97,7 +103,7 @@ namespace MixConfigurator.Tests
             using (var standIn = new TcpStandIn("86", "5.2"))
             {
                 standIn.Set(0x78, 4321);    // AO1_VALUE
-                Assert.Equal("4321", ReadAndShow(standIn, 86, "AO0Value"));
+                Assert.Equal("4321", standIn.ReadAndShow(86, "AO0Value"));
             }
         }
 
@@ -107,8 +113,8 @@ namespace MixConfigurator.Tests
             using (var standIn = new TcpStandIn("115", "4.3"))
             {
                 standIn.Set(21, 900);       // WATCHDOG
-                Assert.Equal("900", ReadAndShow(standIn, 115, "WATCHDOG"));
-                Assert.Equal("4.3", ReadAndShow(standIn, 115, "FIRMWARE_VERSION"));
+                Assert.Equal("900", standIn.ReadAndShow(115, "WATCHDOG"));
+                Assert.Equal("4.3", standIn.ReadAndShow(115, "FIRMWARE_VERSION"));
             }
         }
 
@@ -118,7 +124,7 @@ namespace MixConfigurator.Tests
             using (var standIn = new TcpStandIn("114", "5.2"))
             {
                 standIn.Set(21, 777);       // WATCHDOG
-                Assert.Equal("777", ReadAndShow(standIn, 114, "WATCHDOG"));
+                Assert.Equal("777", standIn.ReadAndShow(114, "WATCHDOG"));
             }
         }
 
@@ -128,7 +134,7 @@ namespace MixConfigurator.Tests
             using (var standIn = new TcpStandIn("50", "5.2"))
             {
                 standIn.Set(140, 1234);     // WATCHDOG-DO (page 1)
-                Assert.Equal("1234", ReadAndShow(standIn, 50, "watchdog_do"));
+                Assert.Equal("1234", standIn.ReadAndShow(50, "watchdog_do"));
             }
         }
     }
