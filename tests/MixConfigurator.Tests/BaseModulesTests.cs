@@ -1,11 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Windows.Forms;
-using MixConfigurator.Communication;
 using MixConfigurator.Modules;
 using MixConfigurator.Modules.IOModules.MAXModules;
 using MixConfigurator.Modules.IOModules.MIXModules;
@@ -47,55 +41,23 @@ namespace MixConfigurator.Tests
         // Starts the stand-in of the given type, writes values at start, builds the module as TcpModuleTag does and reads page 0.
         static bool ReadsPage(Type moduleType, int deviceType, short[] values, ushort start, Func<Control, bool> shown)
         {
-            int port = FreePort();
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "MixConfigurator.sln")))
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("stubs/DeviceStandIn/bin/Debug/net48/DeviceStandIn.exe --type {0} --tcp {1}", deviceType, port));
-            psi.WorkingDirectory = root;
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            using (Process standIn = Process.Start(psi))
+            using (TcpStandIn standIn = new TcpStandIn(deviceType.ToString(), "5.2"))
             {
-                ManualResetEvent listening = new ManualResetEvent(false);
-                standIn.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("listening")) listening.Set(); };
-                standIn.BeginOutputReadLine();
-                TCP tcp = new TCP();
-                Module module = null;
+                Assert.True(standIn.Tcp.SendFc16(1, start, (ushort)values.Length, values), standIn.Tcp.tcpStatus);
+                Module module = (Module)Activator.CreateInstance(moduleType, new object[] { (byte)1, standIn.Tcp });
                 try
                 {
-                    Assert.True(listening.WaitOne(10000), "stand-in not listening");
-                    Assert.True(tcp.Open("127.0.0.1", port, false), tcp.tcpStatus);
-                    Assert.True(tcp.SendFc16(1, start, (ushort)values.Length, values), tcp.tcpStatus);
-                    module = (Module)Activator.CreateInstance(moduleType, new object[] { (byte)1, tcp });
                     Control page = module.GetControls();
                     Assert.False(shown(page));
                     module.StartReading();
-                    Stopwatch sw = Stopwatch.StartNew();
-                    while (!shown(page) && sw.ElapsedMilliseconds < 10000)
-                    {
-                        Application.DoEvents();
-                        Thread.Sleep(20);
-                    }
+                    TcpStandIn.Wait(() => !module.IsBusy, 10000);
                     return shown(page);
                 }
                 finally
                 {
-                    if (module != null)
-                        module.StopWorkers();
-                    tcp.Close();
-                    standIn.Kill();
+                    module.StopWorkers();
                 }
             }
-        }
-
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
     }
 }
