@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 using MixConfigurator.Controls;
+using MixConfigurator.Widgets.Components;
 
 namespace MixConfigurator.Modules
 {
@@ -255,5 +256,172 @@ namespace MixConfigurator.Modules
             if (c != null) c.ForeColor = Color.Red;
             ControlBroadcast.Broadcast(BroadcastType.ReloadHighlight, GetControls());
         }
+    
+
+        #region building a page from controls bound to registers
+
+        protected TableLayoutPanel NewTable(string name, int columns, int rows)
+        {
+            TableLayoutPanel tlp = new FocusableTableLayoutPanel();
+            tlp.Name = name;
+            tlp.AutoSize = true;
+            tlp.ColumnCount = columns;
+            for (int x = 0; x < columns; ++x)
+                tlp.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+            tlp.Padding = new Padding(10);
+            tlp.Location = new Point(0, 0);
+            tlp.RowCount = rows;
+            for (int y = 0; y < rows; ++y)
+                tlp.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            return tlp;
+        }
+
+        protected Label AddLabel(TableLayoutPanel tlp, string text, int column, int row)
+        {
+            Label l = new Label();
+            l.AutoSize = true;
+            l.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            l.Text = text;
+            l.TextAlign = ContentAlignment.MiddleCenter;
+            tlp.Controls.Add(l, column, row);
+            return l;
+        }
+
+        protected void AddTitle(TableLayoutPanel tlp, string text, ref int row)
+        {
+            tlp.SetColumnSpan(AddLabel(tlp, string.Empty, 0, row++), 2);
+            tlp.SetColumnSpan(AddLabel(tlp, text, 0, row++), 2);
+        }
+
+        protected TextBox AddTextBox(TableLayoutPanel tlp, string name, string text, bool readOnly, int column, int row)
+        {
+            TextBox tb = readOnly ? new TextBox() : new BackColorChangingTextBox();
+            tb.AutoSize = true;
+            tb.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            tb.Name = name;
+            tb.Text = text;
+            tb.ReadOnly = readOnly;
+            tlp.Controls.Add(tb, column, row);
+            return tb;
+        }
+
+        /// <summary>An editable number bound to a register: blocked while edited, Changed when left with a new value.</summary>
+        protected TextBox BoundTextBox(TableLayoutPanel tlp, string name, string regName, int column, int row, bool u32)
+        {
+            TextBox tb = AddTextBox(tlp, name, "0", false, column, row);
+            string oldValue = null;
+            tb.Enter += (s, e) =>
+            {
+                SetStatus(RegisterStatus.Blocked, regName);
+                oldValue = tb.Text;
+            };
+            tb.Leave += (s, e) =>
+            {
+                if (silentUpdate)
+                    return;
+                if (tb.Text.Equals(oldValue))
+                {
+                    SetStatus(RegisterStatus.Unblocked, regName);
+                    return;
+                }
+                uint v;
+                if (registers[regName].size == RegisterSize.str)
+                    SetValue(regName, tb.Text);
+                else if (uint.TryParse(tb.Text, out v) && (u32 || v <= ushort.MaxValue))
+                    SetValue(regName, u32 ? (object)v : (ushort)v);
+                else
+                {
+                    tb.Text = oldValue;
+                    SetStatus(RegisterStatus.Unblocked, regName);
+                    return;
+                }
+                if (tlp.Name == "tlpCOMM")
+                    MarkReload(tb);
+            };
+            return tb;
+        }
+
+        /// <summary>A choice bound to a register holding SelectedIndex + offset.</summary>
+        protected void BoundComboBox(TableLayoutPanel tlp, string name, string regName, string[] items, int offset, int column, int row)
+        {
+            ComboBox cb = new ComboBox();
+            cb.Items.AddRange(items);
+            cb.AutoSize = true;
+            cb.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            cb.DropDownStyle = ComboBoxStyle.DropDownList;
+            cb.SelectedIndex = name == "databits" ? 1 : 0;
+            cb.Name = name;
+            cb.Enter += (s, e) => SetStatus(RegisterStatus.Blocked, regName);
+            cb.SelectedIndexChanged += (s, e) =>
+            {
+                if (silentUpdate)
+                    return;
+                ushort v = (ushort)(cb.SelectedIndex + offset);
+                if (regName == "STOP_BITS" && registers[regName].value != null)
+                    v |= (ushort)((ushort)registers[regName].value & 0x100);
+                SetValue(regName, v);
+                MarkReload(cb);
+            };
+            tlp.Controls.Add(cb, column, row);
+        }
+
+        protected CheckBox OnOffButton(TableLayoutPanel tlp, string name, int column, int row)
+        {
+            CheckBox cb = new CheckBox();
+            cb.AutoSize = true;
+            cb.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            cb.Name = name;
+            cb.Appearance = Appearance.Button;
+            cb.Text = "OFF";
+            cb.TextAlign = ContentAlignment.MiddleCenter;
+            cb.CheckedChanged += (a, b) => { cb.Text = cb.Checked ? "ON" : "OFF"; };
+            tlp.Controls.Add(cb, column, row);
+            return cb;
+        }
+
+        protected void MarkReload(Control changed)
+        {
+            changed.ForeColor = Color.Red;
+            Control.ControlCollection cc = GetControls().Controls;
+            Button reload = cc.Find("reloadSettings", true)[0] as Button;
+            reload.ForeColor = Color.Red;
+            reload.Text = "! Reload Settings !";
+            (cc.Find("reloadSettingsInfoLabel", true)[0] as Label).Text = "It is necessary to perform reload settings action AFTER writing information to the module in order to save changed settings.";
+        }
+
+        protected void SetValue(string regName, object value, bool changed = true)
+        {
+            Reg reg = registers[regName];
+            reg.value = value;
+            if (changed)
+                reg.status = RegisterStatus.Changed;
+            registers[regName] = reg;
+        }
+
+        protected void SetStatus(RegisterStatus status, params string[] regNames)
+        {
+            foreach (string regName in regNames)
+            {
+                Reg reg = registers[regName];
+                reg.status = status;
+                registers[regName] = reg;
+            }
+        }
+
+        protected bool Shown(string regName, bool onlyIdle)
+        {
+            return registers[regName].value != null && (!onlyIdle || registers[regName].status == RegisterStatus.Idle);
+        }
+
+        protected static bool IsOn(object value)
+        {
+            if (value is bool)
+                return (bool)value;
+            double d;
+            return double.TryParse(value.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d)
+                ? d != 0 : value.ToString().ToLower() == "active";
+        }
+
+        #endregion
     }
 }

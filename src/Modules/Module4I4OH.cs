@@ -426,13 +426,13 @@ namespace MixConfigurator.Modules
                         object state = isBacnetModule ? registers[string.Format("DI{0}", i + 1)].value : Bit("DIGITAL_INPUT", i);
                         if (state != null)
                             (cc.Find(string.Format("DI{0}State", i), true)[0] as LED).Active = IsOn(state);
-                        ShowText(cc, string.Format("DI{0}Counter", i), string.Format("DI{0}_COUNTER", i + 1), onlyIdle);
+                        UpdateTextBox(string.Format("DI{0}Counter", i), string.Format("DI{0}_COUNTER", i + 1), !onlyIdle);
                         if (!isBacnetModule && Shown("COUNTER_RESET_FLAG", onlyIdle))
                             (cc.Find(string.Format("DI{0}Reset", i), true)[0] as CheckBox).Checked = IsOn(Bit("COUNTER_RESET_FLAG", i));
                         if (isBacnetModule)
                         {
                             foreach (string o in new[] { "INPUT_MODE", "MODE_TIME", "COMMAND", "BLOCK_INPUT" })
-                                ShowText(cc, string.Format("DI-{0}_{1}", i + 1, o), string.Format("DI-{0}_{1}", i + 1, o), onlyIdle);
+                                UpdateTextBox(string.Format("DI-{0}_{1}", i + 1, o), string.Format("DI-{0}_{1}", i + 1, o), !onlyIdle);
                         }
                     }
                     break;
@@ -450,7 +450,7 @@ namespace MixConfigurator.Modules
                         if (hand != null)
                             (cc.Find(string.Format("DO{0}HandState", i), true)[0] as HandLabel).setState(Convert.ToUInt16(hand));
                     }
-                    ShowText(cc, "watchdog", isBacnetModule ? "WATCHDOG-DO" : "WATCHDOG_TIME_CFG", onlyIdle);
+                    UpdateTextBox("watchdog", isBacnetModule ? "WATCHDOG-DO" : "WATCHDOG_TIME_CFG", !onlyIdle);
                     break;
                 case commPage:
                     if (isBacnetModule)
@@ -504,8 +504,8 @@ namespace MixConfigurator.Modules
                 (cc.Find("databits", true)[0] as ComboBox).SelectedIndex = (ushort)registers["DATA_BITS"].value == 7 ? 0 : 1;
             if (registers["PARITY_BITS"].value != null && Shown("PARITY_BITS", onlyIdle) && (ushort)registers["PARITY_BITS"].value < 5)
                 (cc.Find("parity", true)[0] as ComboBox).SelectedIndex = (ushort)registers["PARITY_BITS"].value;
-            ShowText(cc, "response", "RESPONSE_DELAY", onlyIdle);
-            ShowText(cc, "baudrate", "USER_BAUDRATE", onlyIdle);
+            UpdateTextBox("response", "RESPONSE_DELAY", !onlyIdle);
+            UpdateTextBox("baudrate", "USER_BAUDRATE", !onlyIdle);
             if (!isIpModule)
             {
                 if (registers["ADDR_DIP_SWITCH"].value != null)
@@ -520,7 +520,7 @@ namespace MixConfigurator.Modules
                 }
             }
             foreach (string name in new[] { "RECEIVED_FRAMES_COUNTER", "ERROR_FRAMES_COUNTER", "TRANSMITTED_FRAME_COUNTER" })
-                ShowText(cc, name, name, false);
+                UpdateTextBox(name, name, true);
             if (registers["LIVE_TIME_LO"].value != null && registers["LIVE_TIME_HI"].value != null)
                 (cc.Find("LIVE_TIME", true)[0] as TextBox).Text = TimeSpan.FromSeconds(((uint)(ushort)registers["LIVE_TIME_HI"].value << 16) + (ushort)registers["LIVE_TIME_LO"].value).CustomTimeSpan();
         }
@@ -535,11 +535,11 @@ namespace MixConfigurator.Modules
                 (cc.Find("HARDWARE_VERSION", true)[0] as Label).Text = Convert.ToDouble(registers["HARDWARE_VERSION"].value).ToString("0.0", System.Globalization.CultureInfo.InvariantCulture);
             if (registers["BAUDRATE"].value != null)
                 (cc.Find("baudrateBacnet", true)[0] as TextBox).Text = registers["BAUDRATE"].value.ToString();
-            ShowText(cc, "USER_BAUDRATE", "USER_BAUDRATE", onlyIdle);
+            UpdateTextBox("USER_BAUDRATE", "USER_BAUDRATE", !onlyIdle);
             if (isIpModule)
             {
                 foreach (string name in new[] { "IP", "MASK", "GATEWAY", "HTTP_PORT", "UDP_PORT" })
-                    ShowText(cc, name, name, onlyIdle);
+                    UpdateTextBox(name, name, !onlyIdle);
             }
         }
 
@@ -587,124 +587,6 @@ namespace MixConfigurator.Modules
 
         #region control and register helpers
 
-        private TableLayoutPanel NewTable(string name, int columns, int rows)
-        {
-            TableLayoutPanel tlp = new FocusableTableLayoutPanel();
-            tlp.Name = name;
-            tlp.AutoSize = true;
-            tlp.ColumnCount = columns;
-            for (int x = 0; x < columns; ++x)
-                tlp.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
-            tlp.Padding = new Padding(10);
-            tlp.Location = new Point(0, 0);
-            tlp.RowCount = rows;
-            for (int y = 0; y < rows; ++y)
-                tlp.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-            return tlp;
-        }
-
-        private Label AddLabel(TableLayoutPanel tlp, string text, int column, int row)
-        {
-            Label l = new Label();
-            l.AutoSize = true;
-            l.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            l.Text = text;
-            l.TextAlign = ContentAlignment.MiddleCenter;
-            tlp.Controls.Add(l, column, row);
-            return l;
-        }
-
-        private void AddTitle(TableLayoutPanel tlp, string text, ref int row)
-        {
-            tlp.SetColumnSpan(AddLabel(tlp, string.Empty, 0, row++), 2);
-            tlp.SetColumnSpan(AddLabel(tlp, text, 0, row++), 2);
-        }
-
-        private TextBox AddTextBox(TableLayoutPanel tlp, string name, string text, bool readOnly, int column, int row)
-        {
-            TextBox tb = readOnly ? new TextBox() : new BackColorChangingTextBox();
-            tb.AutoSize = true;
-            tb.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            tb.Name = name;
-            tb.Text = text;
-            tb.ReadOnly = readOnly;
-            tlp.Controls.Add(tb, column, row);
-            return tb;
-        }
-
-        /// <summary>An editable number bound to a register: blocked while edited, Changed when left with a new value.</summary>
-        private TextBox BoundTextBox(TableLayoutPanel tlp, string name, string regName, int column, int row, bool u32)
-        {
-            TextBox tb = AddTextBox(tlp, name, "0", false, column, row);
-            tb.Enter += (s, e) =>
-            {
-                SetStatus(RegisterStatus.Blocked, regName);
-                oldValue = tb.Text;
-            };
-            tb.Leave += (s, e) =>
-            {
-                if (silentUpdate)
-                    return;
-                if (tb.Text.Equals(oldValue))
-                {
-                    SetStatus(RegisterStatus.Unblocked, regName);
-                    return;
-                }
-                uint v;
-                if (registers[regName].size == RegisterSize.str)
-                    SetValue(regName, tb.Text);
-                else if (uint.TryParse(tb.Text, out v) && (u32 || v <= ushort.MaxValue))
-                    SetValue(regName, u32 ? (object)v : (ushort)v);
-                else
-                {
-                    tb.Text = oldValue;
-                    SetStatus(RegisterStatus.Unblocked, regName);
-                    return;
-                }
-                if (tlp.Name == "tlpCOMM")
-                    MarkReload(tb);
-            };
-            return tb;
-        }
-
-        /// <summary>A choice bound to a register holding SelectedIndex + offset.</summary>
-        private void BoundComboBox(TableLayoutPanel tlp, string name, string regName, string[] items, int offset, int column, int row)
-        {
-            ComboBox cb = new ComboBox();
-            cb.Items.AddRange(items);
-            cb.AutoSize = true;
-            cb.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            cb.DropDownStyle = ComboBoxStyle.DropDownList;
-            cb.SelectedIndex = name == "databits" ? 1 : 0;
-            cb.Name = name;
-            cb.Enter += (s, e) => SetStatus(RegisterStatus.Blocked, regName);
-            cb.SelectedIndexChanged += (s, e) =>
-            {
-                if (silentUpdate)
-                    return;
-                ushort v = (ushort)(cb.SelectedIndex + offset);
-                if (regName == "STOP_BITS" && registers[regName].value != null)
-                    v |= (ushort)((ushort)registers[regName].value & 0x100);
-                SetValue(regName, v);
-                MarkReload(cb);
-            };
-            tlp.Controls.Add(cb, column, row);
-        }
-
-        private CheckBox OnOffButton(TableLayoutPanel tlp, string name, int column, int row)
-        {
-            CheckBox cb = new CheckBox();
-            cb.AutoSize = true;
-            cb.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            cb.Name = name;
-            cb.Appearance = Appearance.Button;
-            cb.Text = "OFF";
-            cb.TextAlign = ContentAlignment.MiddleCenter;
-            cb.CheckedChanged += (a, b) => { cb.Text = cb.Checked ? "ON" : "OFF"; };
-            tlp.Controls.Add(cb, column, row);
-            return cb;
-        }
-
         /// <summary>An output button: one bit of a Modbus register, or one BACnet object per output.</summary>
         private void OutputButton(TableLayoutPanel tlp, string name, string modbusReg, string buttonFormat, string bacnetFormat, int column, int row)
         {
@@ -718,16 +600,6 @@ namespace MixConfigurator.Modules
                 else
                     SetValue(string.Format(bacnetFormat, row), (uint)(cb.Checked ? 1 : 0));
             };
-        }
-
-        private void MarkReload(Control changed)
-        {
-            changed.ForeColor = Color.Red;
-            Control.ControlCollection cc = GetControls().Controls;
-            Button reload = cc.Find("reloadSettings", true)[0] as Button;
-            reload.ForeColor = Color.Red;
-            reload.Text = "! Reload Settings !";
-            (cc.Find("reloadSettingsInfoLabel", true)[0] as Label).Text = "It is necessary to perform reload settings action AFTER writing information to the module in order to save changed settings.";
         }
 
         private ushort CollectBits(Control.ControlCollection cc, string buttonFormat, int count)
@@ -746,49 +618,10 @@ namespace MixConfigurator.Modules
             SetValue(regName, CollectBits(GetControls().Controls, buttonFormat, count));
         }
 
-        private void SetValue(string regName, object value, bool changed = true)
-        {
-            Reg reg = registers[regName];
-            reg.value = value;
-            if (changed)
-                reg.status = RegisterStatus.Changed;
-            registers[regName] = reg;
-        }
-
-        private void SetStatus(RegisterStatus status, params string[] regNames)
-        {
-            foreach (string regName in regNames)
-            {
-                Reg reg = registers[regName];
-                reg.status = status;
-                registers[regName] = reg;
-            }
-        }
-
-        private bool Shown(string regName, bool onlyIdle)
-        {
-            return registers[regName].value != null && (!onlyIdle || registers[regName].status == RegisterStatus.Idle);
-        }
-
         private object Bit(string regName, int bit)
         {
             object v = registers[regName].value;
             return v == null ? null : (object)((Convert.ToUInt32(v) >> bit) & 1);
-        }
-
-        private static bool IsOn(object value)
-        {
-            if (value is bool)
-                return (bool)value;
-            double d;
-            return double.TryParse(value.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d)
-                ? d != 0 : value.ToString().ToLower() == "active";
-        }
-
-        private void ShowText(Control.ControlCollection cc, string controlName, string regName, bool onlyIdle)
-        {
-            if (Shown(regName, onlyIdle))
-                (cc.Find(controlName, true)[0] as TextBox).Text = registers[regName].value.ToString();
         }
 
         #endregion
