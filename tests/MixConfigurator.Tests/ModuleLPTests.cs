@@ -15,8 +15,7 @@ namespace MixConfigurator.Tests
                 standIn.Set(17, 1);
                 standIn.Set(18, 8);
                 standIn.Set(216, 7);
-                Assert.Equal("7", standIn.ReadAndShow(Devices.GetDeviceId("eldaLio-B-LP"), "REFRESH_TIME"));
-                Assert.Equal("5.2", standIn.ReadAndShow(Devices.GetDeviceId("eldaLio-B-LP"), "FirmwareVersion"));
+                Assert.Equal(new[] { "7", "5.2" }, standIn.ReadAndShow(Devices.GetDeviceId("eldaLio-B-LP"), 0, "REFRESH_TIME", "FirmwareVersion"));
             }
         }
     }

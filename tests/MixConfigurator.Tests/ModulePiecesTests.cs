@@ -10,8 +10,7 @@ namespace MixConfigurator.Tests
             using (var standIn = new TcpStandIn("85", "6.1"))
             {
                 standIn.Set(0x8C, 345);     // WATCHDOG_TIME_CFG
-                Assert.Equal("345", standIn.ReadAndShow(85, "watchdog"));
-                Assert.Equal("6.1", standIn.ReadAndShow(85, "FirmwareVersion"));
+                Assert.Equal(new[] { "345", "6.1" }, standIn.ReadAndShow(85, 0, "watchdog", "FirmwareVersion"));
             }
         }
 
@@ -31,8 +30,7 @@ namespace MixConfigurator.Tests
             using (var standIn = new TcpStandIn("115", "4.3"))
             {
                 standIn.Set(21, 900);       // WATCHDOG
-                Assert.Equal("900", standIn.ReadAndShow(115, "WATCHDOG"));
-                Assert.Equal("4.3", standIn.ReadAndShow(115, "FIRMWARE_VERSION"));
+                Assert.Equal(new[] { "900", "4.3" }, standIn.ReadAndShow(115, 0, "WATCHDOG", "FIRMWARE_VERSION"));
             }
         }
 

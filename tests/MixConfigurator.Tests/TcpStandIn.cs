@@ -66,13 +66,22 @@ namespace MixConfigurator.Tests
         /// the control found by name, or held in the module's field of that name.</summary>
         public string ReadAndShow(short type, string control, int subType = 0)
         {
+            return ReadAndShow(type, subType, control)[0];
+        }
+
+        /// <summary>The same for several controls of one page read.</summary>
+        public string[] ReadAndShow(short type, int subType, params string[] controls)
+        {
             Module module = new TcpModuleTag(1, type, Tcp, subType, 0).module;
             Assert.NotNull(module);
             module.StartReading();
             Wait(() => !module.IsBusy, 20000);
-            Control[] found = module.GetControls().Controls.Find(control, true);
-            if (found.Length > 0) return found[0].Text;
-            return ((Control)module.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module)).Text;
+            return Array.ConvertAll(controls, control =>
+            {
+                Control[] found = module.GetControls().Controls.Find(control, true);
+                if (found.Length > 0) return found[0].Text;
+                return ((Control)module.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module)).Text;
+            });
         }
 
         public void Dispose()
