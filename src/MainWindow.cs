@@ -340,7 +340,9 @@ namespace MixConfigurator
                     && (type.GetMethod("getSubType") == null || (ushort)type.GetMethod("getSubType").Invoke(null, null) == usb.moduleSubtype
                         || (usb.moduleSubtype != ModuleFCU18.getSubtypeValue() && type != typeof(ModuleFCU18))))
                 {
-                    tag.module = (Module)Activator.CreateInstance(type, BindingFlags.OptionalParamBinding | BindingFlags.Instance | BindingFlags.Public | BindingFlags.CreateInstance, null, new object[] { usb }, null);
+                    // the (USB) constructor where the class has one (Mono's binder would otherwise take (USB, bool = false))
+                    tag.module = (Module)(type.GetConstructor(new[] { typeof(USB) }) != null ? Activator.CreateInstance(type, new object[] { usb })
+                        : Activator.CreateInstance(type, BindingFlags.OptionalParamBinding | BindingFlags.Instance | BindingFlags.Public | BindingFlags.CreateInstance, null, new object[] { usb }, null));
                     break;
                 }
             }
