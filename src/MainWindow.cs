@@ -518,8 +518,17 @@ namespace MixConfigurator
             {
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
-                    openModule.LoadFromFile(dialog.FileName);
-                    SetStatus("Loaded " + dialog.FileName);
+                    try
+                    {
+                        openModule.LoadFromFile(dialog.FileName);
+                        SetStatus("Loaded " + dialog.FileName);
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorLogger.LogErrorFile(ex.ToString());
+                        SetStatus(ex.Message);
+                        MessageBox.Show(ex.Message, "Load configuration", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
                 }
             }
         }
@@ -537,8 +546,16 @@ namespace MixConfigurator
             if (newId == 0)
             {
                 string text = tag.BacnetId.ToString();
-                if (InputBox.ShowDialog("New BACnet device id", ref text) != DialogResult.OK || !uint.TryParse(text, out newId))
+                if (InputBox.ShowDialog("New BACnet device id", ref text) != DialogResult.OK)
                 {
+                    return false;
+                }
+                if (!uint.TryParse(text, out newId))
+                {
+                    if (!silent)
+                    {
+                        MessageBox.Show("BACnet ID must be a number from 0 to 4194302.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
                     return false;
                 }
             }

@@ -13,6 +13,9 @@ namespace MixConfigurator.Modules
     {
         private Panel panel;
 
+        /// <summary>True once a page was shown from the device's registers (or from a loaded file).</summary>
+        private bool pageShown;
+
         /// <summary>The root control of the module page (the online switch on top, the module's tabs below).</summary>
         public Control GetControls()
         {
@@ -166,11 +169,13 @@ namespace MixConfigurator.Modules
             return v == null ? (ushort)0 : unchecked((ushort)ToLong(v));
         }
 
-        /// <summary>Sets the register from the user's input (ignored while controls are being updated) and marks it Changed.</summary>
+        /// <summary>Sets the register from the user's input (ignored while controls are being updated, and before a page was
+        /// shown: values set while the page is built are not the user's) and marks it Changed when the value differs.</summary>
         protected void SetUShort(string regName, ushort value)
         {
-            if (silentUpdate) return;
+            if (silentUpdate || !pageShown) return;
             Reg reg = registers[regName];
+            if (Typed(reg, value).Equals(reg.value)) return;
             reg.value = Typed(reg, value);
             reg.status = RegisterStatus.Changed;
             registers[regName] = reg;
@@ -178,7 +183,7 @@ namespace MixConfigurator.Modules
 
         protected void SetRegisterBit(string regName, byte bit, bool value)
         {
-            if (silentUpdate) return;
+            if (silentUpdate || !pageShown) return;
             Reg reg = registers[regName];
             long v = reg.value == null ? 0 : ToLong(reg.value);
             v = value ? v | (1L << bit) : v & ~(1L << bit);

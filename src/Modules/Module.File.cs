@@ -86,6 +86,7 @@ namespace MixConfigurator.Modules
                 finally
                 {
                     silentUpdate = false;
+                    pageShown = true;
                 }
             }
         }

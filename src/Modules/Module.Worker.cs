@@ -91,6 +91,7 @@ namespace MixConfigurator.Modules
                 finally
                 {
                     silentUpdate = false;
+                    pageShown = true;
                 }
             });
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.IO.BACnet;
 using System.Windows.Forms;
 using MixConfigurator.Communication;
@@ -202,9 +203,17 @@ namespace MixConfigurator.Modules
         }
 
         /// <summary>Registers → controls after a configuration file was loaded. fileLoadedFromModbusDevice tells whether the
-        /// file was saved from a module reached over Modbus (RTU/TCP/USB) rather than over BACnet.</summary>
+        /// file was saved from a module reached over Modbus (RTU/TCP/USB) rather than over BACnet. Unless a module shows files
+        /// itself, the page is shown as after a full read, with the loaded values in the types a read gives.</summary>
         protected virtual void updateControlsWithDataFromFile(bool fileLoadedFromModbusDevice, int page)
         {
+            foreach (string name in registers.Keys.Where(n => registers[n].page == page).ToList())
+            {
+                Reg reg = registers[name];
+                reg.value = Typed(reg, reg.value);
+                registers[name] = reg;
+            }
+            updateControlsPageByPage(page);
         }
 
         protected virtual void OnCreateModule()

@@ -1055,15 +1055,18 @@ namespace MixConfigurator.Modules
 			((Button)GetControls().Controls.Find("reloadSettings", true)[0]).ForeColor = Color.Black;
 			((Label)GetControls().Controls.Find("reloadSettingsInfoLabel", true)[0]).Text = string.Empty;
 
-			Reg baudRateReg = registers["BOUD_RATE"];
-			baudRateReg.status = RegisterStatus.Changed;
-			UInt16 br = 0;
-			TextBox TboxBaudRate = (TextBox)GetControls().Controls.Find("baudrate", true)[0];
-			if(!UInt16.TryParse(TboxBaudRate.Text, out br)) {
-				TboxBaudRate.Text = "0";
+			if (!isBacnetModule)
+			{
+				Reg baudRateReg = registers["BOUD_RATE"];
+				baudRateReg.status = RegisterStatus.Changed;
+				UInt16 br = 0;
+				TextBox TboxBaudRate = (TextBox)GetControls().Controls.Find("baudrate", true)[0];
+				if(!UInt16.TryParse(TboxBaudRate.Text, out br)) {
+					TboxBaudRate.Text = "0";
+				}
+				baudRateReg.value = br;
+				registers["BOUD_RATE"] = baudRateReg;
 			}
-			baudRateReg.value = br;
-			registers["BOUD_RATE"] = baudRateReg;
 			foreach (var c in ((TableLayoutPanel)GetControls().Controls.Find("tlpCOMM", true)[0]).Controls)
 			{
 				if (c is TextBox)

@@ -1,5 +1,7 @@
+using System.Windows.Forms;
 using MixConfigurator.Modules;
 using Xunit;
+using Module = MixConfigurator.Modules.Module;
 
 namespace MixConfigurator.Tests
 {
@@ -36,6 +38,23 @@ namespace MixConfigurator.Tests
             {
                 standIn.Set(0xDF, 17);                      // DEVICE_EXIT_EDIT_TIME
                 Assert.Equal("17", standIn.ReadAndShow(112, "deviceExitEditTimeTextBox"));
+            }
+        }
+
+        [Fact]
+        public void TpShowsTheDeviceSettingsAndOnlineModeWritesNoneOfThem()
+        {
+            using (var standIn = new TcpStandIn("112", "5.2"))
+            {
+                standIn.Set(0x641, 2);                      // FAN_MODE; DEVICE_CONFIGURATION (0xCC) stays 0, the page builds 9
+                Module tp = standIn.Read(112);
+                Assert.Equal(2, ((ComboBox)TcpStandIn.Find(tp, "fanModeComboBox")).SelectedIndex);
+                ((CheckBox)TcpStandIn.Find(tp, "onlineSwitch")).Checked = true;
+                TcpStandIn.Wait(() => tp.Status == "Online", 10000);   // after the round's write
+                tp.StopWorkers();
+                TcpStandIn.Wait(() => !tp.IsBusy, 10000);
+                Assert.Equal(2, standIn.Get(0x641));
+                Assert.Equal(0, standIn.Get(0xCC));
             }
         }
 

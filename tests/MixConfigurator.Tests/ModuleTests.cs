@@ -173,5 +173,31 @@ namespace MixConfigurator.Tests
             }
             finally { File.Delete(path); }
         }
+
+        [Fact]
+        public void AFileLoadedOfflineIsShownAndWrittenAndAWrongFileIsRefused()
+        {
+            string path = Path.GetTempFileName();
+            using (var standIn = new TcpStandIn("83", "5.2"))
+            {
+                try
+                {
+                    standIn.Set(137, 8); standIn.Set(139, 77);        // DATA_BITS, RESPONSE_DELAY
+                    Module page = standIn.Read(83);                   // 4I4O-H, its updateControlsWithDataFromFile is the base's
+                    page.SaveToFile(path);
+                    standIn.Set(139, 12);
+                    Run(page, x => x.StartReading());
+                    page.LoadFromFile(path);
+                    Assert.Equal("77", TcpStandIn.Find(page, "response").Text);
+                    Run(page, x => x.WriteToDevice());
+                    Assert.Equal(77, standIn.Get(139));
+
+                    File.WriteAllText(path, "not a configuration");
+                    Assert.Throws<InvalidDataException>(() => page.LoadFromFile(path));
+                    Assert.Equal("77", TcpStandIn.Find(page, "response").Text);
+                }
+                finally { File.Delete(path); }
+            }
+        }
     }
 }

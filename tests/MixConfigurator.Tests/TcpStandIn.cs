@@ -72,16 +72,34 @@ namespace MixConfigurator.Tests
         /// <summary>The same for several controls of one page read.</summary>
         public string[] ReadAndShow(short type, int subType, params string[] controls)
         {
+            Module module = Read(type, subType);
+            return Array.ConvertAll(controls, control => Find(module, control).Text);
+        }
+
+        /// <summary>The module of the type as the TCP scan builds it, every page read.</summary>
+        public Module Read(short type, int subType = 0)
+        {
             Module module = new TcpModuleTag(1, type, Tcp, subType, 0).module;
             Assert.NotNull(module);
             module.StartReading();
             Wait(() => !module.IsBusy, 20000);
-            return Array.ConvertAll(controls, control =>
-            {
-                Control[] found = module.GetControls().Controls.Find(control, true);
-                if (found.Length > 0) return found[0].Text;
-                return ((Control)module.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module)).Text;
-            });
+            return module;
+        }
+
+        /// <summary>The control of the page found by name, or held in the module's field of that name.</summary>
+        public static Control Find(Module module, string control)
+        {
+            Control[] found = module.GetControls().Controls.Find(control, true);
+            if (found.Length > 0) return found[0];
+            return (Control)module.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module);
+        }
+
+        /// <summary>A register value the stand-in holds.</summary>
+        public short Get(ushort address)
+        {
+            short[] value = new short[1];
+            Assert.True(Tcp.SendFc3(1, address, 1, ref value), Tcp.tcpStatus);
+            return value[0];
         }
 
         public void Dispose()
