@@ -1,104 +1,108 @@
 using System;
-using System.Collections.Generic;
-using System.IO.BACnet;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using FCU_Updater.Helpers;
+using MixConfigurator.Modules;
 using Xunit;
 
 namespace MixConfigurator.Tests
 {
-	public class BacnetTests
-	{
-		// A tiny server on the library: one stored REAL present value of AV 3, unknown objects get an Error.
-		static BacnetClient StartServer(int port, Dictionary<string, BacnetValue> store)
-		{
-			BacnetClient server = new BacnetClient(new BacnetIpUdpProtocolTransport(port, "127.0.0.1"));
-			server.OnWhoIs += (s, adr, lo, hi) => s.Iam(4711);
-			server.OnReadPropertyRequest += (s, adr, id, obj, prop, idx) =>
-			{
-				BacnetValue v;
-				if (store.TryGetValue(obj + "/" + prop, out v)) s.ReadPropertyResponse(adr, id, obj, prop, idx, new[] { v });
-				else s.ErrorResponse(adr, BacnetConfirmedServices.SERVICE_CONFIRMED_READ_PROPERTY, id, BacnetErrorClasses.ERROR_CLASS_OBJECT, BacnetErrorCodes.ERROR_CODE_UNKNOWN_OBJECT);
-			};
-			server.OnWritePropertyRequest += (s, adr, id, obj, prop, idx, values, prio) =>
-			{
-				store[obj + "/" + prop] = values[0];
-				s.SimpleAckResponse(adr, BacnetConfirmedServices.SERVICE_CONFIRMED_WRITE_PROPERTY, id);
-			};
-			server.Start();
-			return server;
-		}
+    /// <summary>BACnet/IP and MS/TP through the main window, against stubs/DeviceStandIn.</summary>
+    public class BacnetTests
+    {
+        /// <summary>Connects a main window on the link (port: the UDP port or the serial port), runs join (if given) once it is
+        /// connected, runs the test on the first device it lists and closes the window, which disconnects.</summary>
+        static void Connected(string link, string port, Action<MainWindow, ModuleTag> test, Action join = null)
+        {
+            using (MainWindow window = new MainWindow())
+            {
+                try
+                {
+                    Assert.NotEqual(IntPtr.Zero, window.Handle);   // made by Show in the program; the I-Am answers are shown through it
+                    window.linkComboBox.SelectedItem = link;
+                    window.ipPortTextBox.Text = port;
+                    ((TextBox)typeof(MainWindow).GetField("portTextBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window)).Text = port;
+                    window.Connect();
+                    join?.Invoke();
+                    TcpStandIn.Wait(() => window.deviceList.Items.Count > 0, 10000);
+                    test(window, (ModuleTag)window.deviceList.Items[0]);
+                }
+                finally
+                {
+                    window.Close();
+                }
+            }
+        }
 
-		[Fact]
-		public void WhoIsReadWriteRoundTripOverBacnetIp()
-		{
-			Dictionary<string, BacnetValue> store = new Dictionary<string, BacnetValue>();
-			BacnetObjectId av3 = new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_VALUE, 3);
-			store[av3 + "/" + BacnetPropertyIds.PROP_PRESENT_VALUE] = new BacnetValue(BacnetApplicationTags.BACNET_APPLICATION_TAG_REAL, 1.5f);
-			using (BacnetClient server = StartServer(47891, store))
-			{
-				BacnetClient client = new BacnetClient(new BacnetIpUdpProtocolTransport(47891, "127.0.0.1"), 1000, 2);
-				BacnetAddress device = null;
-				uint deviceId = 0;
-				System.Threading.ManualResetEvent found = new System.Threading.ManualResetEvent(false);
-				client.OnIam += (s, adr, id, maxApdu, seg, vendor) => { device = adr; deviceId = id; found.Set(); };
-				client.Start();
-				try
-				{
-					client.WhoIs();
-					Assert.True(found.WaitOne(2000), "no I-Am");
-					Assert.Equal(4711u, deviceId);
+        /// <summary>The same on BACnet/IP, against the stand-in started with the arguments on a UDP port of its own.</summary>
+        static void ConnectedOverIp(string standIn, Action<MainWindow, ModuleTag> test)
+        {
+            int port = TcpStandIn.NewPort();
+            using (TcpStandIn.Start(standIn + " --bacnet-ip " + port, "BACnet IP: device"))
+                Connected("BACnet/IP", port.ToString(), test);
+        }
 
-					IList<BacnetValue> values;
-					Assert.True(client.ReadPropertyRequest(device, av3, BacnetPropertyIds.PROP_PRESENT_VALUE, out values));
-					Assert.Equal(1.5f, values[0].Value);
+        /// <summary>Opens the device's page as a click in the list does and waits for its read.</summary>
+        static void Open(MainWindow window, ModuleTag tag)
+        {
+            window.deviceList.SelectedItem = tag;
+            TcpStandIn.Wait(() => !tag.module.IsBusy, 20000);
+            Assert.Equal("Read successful", tag.module.Status);
+        }
 
-					Assert.True(client.WritePropertyRequest(device, av3, BacnetPropertyIds.MYPROP_IP,
-						new[] { new BacnetValue(BacnetApplicationTags.BACNET_APPLICATION_TAG_CHARACTER_STRING, "192.168.1.7") }));
-					Assert.True(client.ReadPropertyRequest(device, av3, BacnetPropertyIds.MYPROP_IP, out values));
-					Assert.Equal("192.168.1.7", values[0].Value);
+        [Fact]
+        public void BacnetIpConnectListsTheDeviceAndItsPageReadsIt()
+        {
+            ConnectedOverIp("--type TP --version 4.7 --device-id 4711", (window, tag) =>
+            {
+                Assert.Equal("TP (4711:127.0.0.1)", tag.ToString());
+                Open(window, tag);
+                Assert.Equal("4.7", TcpStandIn.Shown(tag.module, "deviceFirmwareVersionLabel"));
 
-					Exception e = Assert.Throws<Exception>(() => client.ReadPropertyRequest(device,
-						new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_INPUT, 9), BacnetPropertyIds.PROP_PRESENT_VALUE, out values));
-					Assert.Equal("Error from device: ERROR_CLASS_OBJECT - ERROR_CODE_UNKNOWN_OBJECT", e.Message);
-				}
-				finally { client.Dispose(); }
-			}
-		}
+                // an IP address this computer does not have: the error is shown and written to the error log
+                string log = Path.Combine(PathHelper.AppPath, "Firmware/logFile.txt");
+                File.Delete(log);
+                window.ipTextBox.Text = "192.0.2.1";
+                Assert.Equal("Connection", TcpStandIn.ClosingMessageBoxes(window.Connect));
+                Assert.Contains(window.toolStripStatusLabel1.Text, File.ReadAllText(log));
+            });
+        }
 
-		[Fact]
-		public void NoAnswerIsFalseAfterTimeout()
-		{
-			BacnetClient client = new BacnetClient(new BacnetIpUdpProtocolTransport(47892, "127.0.0.1"), 100, 2);
-			client.Start();
-			try
-			{
-				IList<BacnetValue> values;
-				BacnetAddress nobody = new BacnetAddress(BacnetAddressTypes.IP, 0, new byte[] { 127, 0, 0, 1, 0xBA, 0xC9 });
-				Assert.False(client.ReadPropertyRequest(nobody, new BacnetObjectId(BacnetObjectTypes.OBJECT_DEVICE, 1), BacnetPropertyIds.PROP_MODEL_NAME, out values));
-			}
-			finally { client.Dispose(); }
-		}
+        [Fact]
+        public void FcuPageOverBacnetIpPreparesReloadSettings()
+        {
+            ConnectedOverIp("--type eldaLio-B-FCU", (window, tag) =>
+            {
+                Open(window, tag);
+                ((ModuleFCU)tag.module).prepare_reload();
+            });
+        }
 
-		[Fact]
-		public void MstpFrameCrcsAreCheckedAndCorruptFramesDropped()
-		{
-			// Header CRC example of the standard: Token 0x05 -> 0x10 has CRC 0x8C; data 01 22 30 has data CRC 0x42EF, sent as ~ = 0xBD10.
-			byte[] token = MstpFrame.Encode(BacnetMstpFrameTypes.FRAME_TYPE_TOKEN, 0x10, 0x05, null, 0);
-			Assert.Equal(0x8C, token[7]);
-			byte[] frame = MstpFrame.Encode(BacnetMstpFrameTypes.FRAME_TYPE_BACNET_DATA_NOT_EXPECTING_REPLY, 3, 1, new byte[] { 0x01, 0x22, 0x30 }, 3);
-			Assert.Equal(0xBD10, (ushort)(frame[11] | (frame[12] << 8)));
+        [Fact]
+        public void MstpConnectListsTheDeviceAndItsPageReadsIt()
+        {
+            // The device joins the line after the window, at MAC 0: its I-Am comes once the window (MAC 1, its own device id) has
+            // polled it into the token ring, which it closes by polling MAC 1 first; so the window's model read is answered at once.
+            using (PtyPair pty = new PtyPair("Mstp"))
+                Connected("BACnet MS/TP", pty.Near, (window, tag) =>
+                {
+                    Assert.Equal("8I (826000:0)", tag.ToString());
+                    Open(window, tag);
+                    Assert.Equal("38400", TcpStandIn.Shown(tag.module, "baudrateBacnet"));
+                }, () => pty.StartStandIn("--type eldaLio-B-8I --version 5.6 --mac 0 --mstp"));
+        }
 
-			MstpFrameParser parser = new MstpFrameParser();
-			List<MstpFrame> got = parser.Feed(frame, frame.Length);
-			Assert.Single(got);
-			Assert.Equal(new byte[] { 0x01, 0x22, 0x30 }, got[0].Data);
-
-			byte[] badData = (byte[])frame.Clone();
-			badData[9] ^= 0x10;
-			byte[] badHeader = (byte[])frame.Clone();
-			badHeader[3] = 4;
-			Assert.Empty(parser.Feed(badData, badData.Length));
-			Assert.Empty(parser.Feed(badHeader, badHeader.Length));
-			Assert.Single(parser.Feed(token, token.Length)); // resyncs on the next good frame
-		}
-	}
+        [Fact]
+        public void ChangedBacnetIdIsTheDevicesNewId()
+        {
+            ConnectedOverIp("--type TP --device-id 4711", (window, tag) =>
+            {
+                Open(window, tag);
+                Assert.True(window.ChangeDeviceBacnetId(true, 4712));
+                TcpStandIn.Wait(() => window.deviceList.Items.Count > 0, 10000);
+                Assert.Equal("TP (4712:127.0.0.1)", window.deviceList.Items[0].ToString());
+            });
+        }
+    }
 }

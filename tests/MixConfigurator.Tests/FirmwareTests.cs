@@ -1,5 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using EVMEMEX.ModulyModbus.Konfigurator;
 using FCU_Updater.Helpers;
 using Xunit;
 
@@ -7,6 +12,84 @@ namespace MixConfigurator.Tests
 {
     public class FirmwareTests
     {
+        static readonly string Store = Path.Combine(PathHelper.AppPath, "Firmware");
+        static readonly string Served = Path.Combine(TcpStandIn.Root, "stubs/update-server/eldaLio-Configurator/firmware/files");
+
+        /// <summary>Serves stubs/update-server on loopback with the UpdateServer setting pointed at it and runs the test with an
+        /// empty firmware store; afterwards the files of the update server leave the store, the popups close and the setting
+        /// is restored.</summary>
+        static void WithUpdateServer(Action test)
+        {
+            int port = TcpStandIn.NewPort();
+            string setting = Properties.Settings.Default.UpdateServer;
+            Action clean = () =>
+            {
+                foreach (string file in Directory.GetFiles(Served).Select(Path.GetFileName).Concat(new[] { "firmwares.xml" }))
+                    File.Delete(Path.Combine(Store, file));
+                foreach (TaskbarNotifier popup in Application.OpenForms.OfType<TaskbarNotifier>().ToList())
+                    popup.Dispose();
+            };
+            clean();
+            using (new TcpStandIn("python3", string.Format("-u -m http.server --bind 127.0.0.1 {0} --directory {1}/stubs/update-server", port, TcpStandIn.Root), "Serving HTTP"))
+            {
+                Properties.Settings.Default["UpdateServer"] = "http://127.0.0.1:" + port;
+                try
+                {
+                    test();
+                }
+                finally
+                {
+                    Properties.Settings.Default["UpdateServer"] = setting;
+                    clean();
+                }
+            }
+        }
+
+        // The program is started (its Main, in this domain) and its main window closed once the check's popup shows.
+        [Fact]
+        public void SoftwareCheckAtStartUpFindsTheNewerVersionAndTheNewFirmwares()
+        {
+            WithUpdateServer(() =>
+            {
+                string[] shown = null;
+                Stopwatch watch = Stopwatch.StartNew();
+                using (Timer poll = new Timer { Interval = 100 })
+                {
+                    poll.Tick += (s, e) =>
+                    {
+                        TaskbarNotifier popup = Application.OpenForms.OfType<TaskbarNotifier>().FirstOrDefault(f => f.Visible);
+                        if (popup == null && watch.ElapsedMilliseconds < 10000) return;
+                        poll.Stop();
+                        if (popup != null)
+                            shown = Array.ConvertAll(new[] { "title", "content" }, f => (string)typeof(TaskbarNotifier).GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup));
+                        foreach (MainWindow window in Application.OpenForms.OfType<MainWindow>().ToList())
+                            window.Close();
+                    };
+                    poll.Start();
+                    AppDomain.CurrentDomain.ExecuteAssembly(typeof(MainWindow).Assembly.Location);
+                }
+                Assert.NotNull(shown);
+                Assert.Equal("New software and firmware", shown[0]);
+                Assert.Contains("There are also 30 new firmwares", shown[1]);   // 32 files, MIX18 and MIX38 counted once
+            });
+        }
+
+        [Fact]
+        public void DownloadNewestFirmwaresStoresTheServedFiles()
+        {
+            WithUpdateServer(() =>
+            {
+                using (MainWindow window = new MainWindow())
+                {
+                    ((ToolStripMenuItem)window.MainMenuStrip.Items[1]).DropDownItems[0].PerformClick();   // Firmware > Download Newest Firmwares
+                    TcpStandIn.Wait(() => window.toolStripStatusLabel1.Text != "Downloading firmwares...", 20000);
+                    Assert.Equal("Firmware store updated", window.toolStripStatusLabel1.Text);
+                }
+                foreach (string file in Directory.GetFiles(Served))
+                    Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(Store, Path.GetFileName(file))));
+            });
+        }
+
         [Fact]
         public void FirmwareStoreGivesNewestFirmwareForModuleAndNothingForUnknownModule()
         {

@@ -1,5 +1,3 @@
-using System.Linq;
-using System.Windows.Forms;
 using Xunit;
 
 namespace MixConfigurator.Tests
@@ -26,24 +24,10 @@ namespace MixConfigurator.Tests
         {
             using (MainWindow window = new MainWindow())
             {
-                string shown = null;
-                Timer closer = new Timer { Interval = 100 };
-                closer.Tick += (s, e) =>
-                {
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainWindow));
-                    if (box != null)
-                    {
-                        shown = box.Text;
-                        box.Close();
-                    }
-                };
-                closer.Start();
                 window.linkComboBox.SelectedItem = "BACnet/IP";
                 window.ipTextBox.Text = "300.1.1";
                 window.ipPortTextBox.Text = "0";
-                window.Connect();
-                closer.Stop();
-                Assert.Equal("BACnet/IP", shown);
+                Assert.Equal("BACnet/IP", TcpStandIn.ClosingMessageBoxes(window.Connect));
                 Assert.Equal("Wrong parameters: IP Address port ", window.toolStripStatusLabel1.Text);
                 Assert.Empty(window.deviceList.Items);
             }

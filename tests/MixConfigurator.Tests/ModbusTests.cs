@@ -54,10 +54,11 @@ namespace MixConfigurator.Tests
                 Thread.Sleep(100);
         }
 
-        private static Process Start(string file, string arguments, bool readOutput = false)
+        /// <summary>Starts socat, or the stand-in (its output read; it keeps the serial shim, which its MS/TP link needs).</summary>
+        private static Process Start(string file, string arguments, bool standIn = false)
         {
-            ProcessStartInfo info = new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = readOutput };
-            info.EnvironmentVariables.Remove("LD_PRELOAD");
+            ProcessStartInfo info = new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = standIn };
+            if (!standIn) info.EnvironmentVariables.Remove("LD_PRELOAD");
             return Process.Start(info);
         }
 
@@ -66,6 +67,8 @@ namespace MixConfigurator.Tests
             foreach (Process p in new[] { standIn, socat })
                 if (p != null && !p.HasExited)
                     p.Kill();
+            File.Delete(Near);   // socat, killed, leaves its links
+            File.Delete(Far);
         }
     }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net.Sockets;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -9,27 +9,26 @@ using MixConfigurator.Communication;
 using MixConfigurator.Modules;
 using Xunit;
 using Module = MixConfigurator.Modules.Module;
+using Timer = System.Windows.Forms.Timer;
 
 namespace MixConfigurator.Tests
 {
-    /// <summary>stubs/DeviceStandIn serving Modbus TCP on a loopback port, and a TCP link to it.</summary>
+    /// <summary>stubs/DeviceStandIn serving Modbus TCP on a loopback port, and a TCP link to it; or any program on loopback.</summary>
     internal sealed class TcpStandIn : IDisposable
     {
         private static int nextPort = 15020 + Process.GetCurrentProcess().Id % 1000 * 20;
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+        private static readonly string Exe = Path.Combine(Root, "stubs/DeviceStandIn/bin/Debug/net48/DeviceStandIn.exe");
         private readonly Process process;
         public readonly TCP Tcp = new TCP();
         public readonly int Port;
 
-        public TcpStandIn(string type, string version)
+        public TcpStandIn(string type, string version) : this(NewPort(), type, version) { }
+
+        private TcpStandIn(int port, string type, string version)
+            : this("mono", string.Format("{0} --type {1} --version {2} --tcp {3}", Exe, type, version, port), "tcp listening")
         {
-            int port = Port = Interlocked.Increment(ref nextPort);
-            string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
-            string exe = Path.Combine(root, "stubs/DeviceStandIn/bin/Debug/net48/DeviceStandIn.exe");
-            process = Process.Start(new ProcessStartInfo("mono", string.Format("{0} --type {1} --version {2} --tcp {3}", exe, type, version, port))
-            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            process.OutputDataReceived += (s, e) => { };
-            process.BeginOutputReadLine();
-            Wait(() => Listening(port), 10000);
+            Port = port;
             Assert.True(Tcp.Open("127.0.0.1", port, false), Tcp.tcpStatus);
         }
 
@@ -39,16 +38,33 @@ namespace MixConfigurator.Tests
             Assert.True(Tcp.SendFc16(1, address, 1, new short[] { value }), Tcp.tcpStatus);
         }
 
-        private static bool Listening(int port)
+        /// <summary>Starts stubs/DeviceStandIn with the arguments and waits until it prints ready.</summary>
+        public static TcpStandIn Start(string arguments, string ready)
         {
-            try
+            return new TcpStandIn("mono", Exe + " " + arguments, ready);
+        }
+
+        /// <summary>Starts a program and waits until it prints a line containing ready (its output is dropped); Dispose ends it.</summary>
+        public TcpStandIn(string file, string arguments, string ready)
+        {
+            process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            ManualResetEvent started = new ManualResetEvent(false);
+            DataReceivedEventHandler read = (s, e) => { if (e.Data != null && e.Data.Contains(ready)) started.Set(); };
+            process.OutputDataReceived += read;
+            process.ErrorDataReceived += read;
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            if (!started.WaitOne(10000))
             {
-                using (new TcpClient("127.0.0.1", port)) return true;
+                Dispose();
+                throw new Exception(file + " " + arguments + " did not start");
             }
-            catch (SocketException)
-            {
-                return false;
-            }
+        }
+
+        /// <summary>A loopback port of this test run (derived from the process id).</summary>
+        public static int NewPort()
+        {
+            return Interlocked.Increment(ref nextPort);
         }
 
         public static void Wait(Func<bool> done, int milliseconds)
@@ -60,6 +76,27 @@ namespace MixConfigurator.Tests
                 Application.DoEvents();
                 Thread.Sleep(50);
             }
+        }
+
+        /// <summary>Runs the action, closing each message box it shows; returns the caption of the last one.</summary>
+        public static string ClosingMessageBoxes(Action action)
+        {
+            string shown = null;
+            using (Timer closer = new Timer { Interval = 100 })
+            {
+                closer.Tick += (s, e) =>
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainWindow));
+                    if (box != null)
+                    {
+                        shown = box.Text;
+                        box.Close();
+                    }
+                };
+                closer.Start();
+                action();
+            }
+            return shown;
         }
 
         /// <summary>Builds the module of the type (and subtype) as the TCP scan does, reads every page and returns the text of
@@ -76,12 +113,15 @@ namespace MixConfigurator.Tests
             Assert.NotNull(module);
             module.StartReading();
             Wait(() => !module.IsBusy, 20000);
-            return Array.ConvertAll(controls, control =>
-            {
-                Control[] found = module.GetControls().Controls.Find(control, true);
-                if (found.Length > 0) return found[0].Text;
-                return ((Control)module.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module)).Text;
-            });
+            return Array.ConvertAll(controls, control => Shown(module, control));
+        }
+
+        /// <summary>The text of the module page's control found by name, or held in the module's field of that name.</summary>
+        public static string Shown(Module module, string control)
+        {
+            Control[] found = module.GetControls().Controls.Find(control, true);
+            if (found.Length > 0) return found[0].Text;
+            return ((Control)module.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module)).Text;
         }
 
         public void Dispose()
