@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.IO.BACnet;
+using System.Linq;
 using System.Windows.Forms;
 using MixConfigurator.Communication;
 
