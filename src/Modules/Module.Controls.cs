@@ -175,8 +175,9 @@ namespace MixConfigurator.Modules
         {
             if (silentUpdate || !pageShown) return;
             Reg reg = registers[regName];
-            if (Typed(reg, value).Equals(reg.value)) return;
-            reg.value = Typed(reg, value);
+            object typed = Typed(reg, value);
+            if (typed.Equals(reg.value)) return;
+            reg.value = typed;
             reg.status = RegisterStatus.Changed;
             registers[regName] = reg;
         }
