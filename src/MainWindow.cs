@@ -550,7 +550,7 @@ namespace MixConfigurator
                 {
                     return false;
                 }
-                if (!uint.TryParse(text, out newId))
+                if (!uint.TryParse(text, out newId) || newId > 4194302)
                 {
                     if (!silent)
                     {

@@ -298,71 +298,77 @@ namespace MixConfigurator.Modules
         /// written (Changed) keep their value. Stops at the first failure.</summary>
         protected bool ReadPage(int page)
         {
-            foreach (string name in registers.Keys.ToList())
+            lock (LinkLock)
             {
-                Reg reg = registers[name];
-                if (reg.page != page || !IsTransferred(reg)) continue;
-                object value;
-                if (!ReadRegister(name, reg, out value)) return false;
-                reg = registers[name];
-                if (reg.status == RegisterStatus.Blocked || reg.status == RegisterStatus.Changed)
+                foreach (string name in registers.Keys.ToList())
                 {
-                    reg.value = Typed(reg, reg.value);
+                    Reg reg = registers[name];
+                    if (reg.page != page || !IsTransferred(reg)) continue;
+                    object value;
+                    if (!ReadRegister(name, reg, out value)) return false;
+                    reg = registers[name];
+                    if (reg.status == RegisterStatus.Blocked || reg.status == RegisterStatus.Changed)
+                    {
+                        reg.value = Typed(reg, reg.value);
+                    }
+                    else
+                    {
+                        reg.value = value;
+                        reg.status = RegisterStatus.Unblocked;
+                    }
+                    registers[name] = reg;
                 }
-                else
+                if (IsBacnetLink) return true;
+                foreach (string key in specialRegisters.Keys.ToList())
                 {
-                    reg.value = value;
-                    reg.status = RegisterStatus.Unblocked;
+                    if (specialRegisters[key].page != page) continue;
+                    string text = ConsoleGet(key);
+                    if (text == null) return Fail("Error reading " + key + ": " + LinkStatus());
+                    SpecialReg sr = specialRegisters[key];
+                    if (sr.status == RegisterStatus.Blocked || sr.status == RegisterStatus.Changed) continue;
+                    sr.value = text;
+                    sr.status = RegisterStatus.Unblocked;
+                    specialRegisters[key] = sr;
                 }
-                registers[name] = reg;
+                return true;
             }
-            if (IsBacnetLink) return true;
-            foreach (string key in specialRegisters.Keys.ToList())
-            {
-                if (specialRegisters[key].page != page) continue;
-                string text = ConsoleGet(key);
-                if (text == null) return Fail("Error reading " + key + ": " + LinkStatus());
-                SpecialReg sr = specialRegisters[key];
-                if (sr.status == RegisterStatus.Blocked || sr.status == RegisterStatus.Changed) continue;
-                sr.value = text;
-                sr.status = RegisterStatus.Unblocked;
-                specialRegisters[key] = sr;
-            }
-            return true;
         }
 
         /// <summary>Writes every register and console setting that is Changed; each written one is then in step.
         /// Read-only and tool-only registers just lose the mark. False if any write failed (those stay Changed).</summary>
         protected bool WriteChanged()
         {
-            bool ok = true;
-            foreach (string name in registers.Keys.ToList())
+            lock (LinkLock)
             {
-                Reg reg = registers[name];
-                if (reg.status != RegisterStatus.Changed) continue;
-                if (reg.type == RegisterType.RW && IsTransferred(reg) && reg.value != null)
+                bool ok = true;
+                foreach (string name in registers.Keys.ToList())
                 {
-                    reg.value = Typed(reg, reg.value);
+                    Reg reg = registers[name];
+                    if (reg.status != RegisterStatus.Changed) continue;
+                    if (reg.type == RegisterType.RW && IsTransferred(reg) && reg.value != null)
+                    {
+                        reg.value = Typed(reg, reg.value);
+                        registers[name] = reg;
+                        if (!WriteRegister(name, reg)) { ok = false; continue; }
+                    }
+                    reg = registers[name];
+                    reg.status = RegisterStatus.Unblocked;
                     registers[name] = reg;
-                    if (!WriteRegister(name, reg)) { ok = false; continue; }
                 }
-                reg = registers[name];
-                reg.status = RegisterStatus.Unblocked;
-                registers[name] = reg;
-            }
-            if (!IsBacnetLink)
-            {
-                foreach (string key in specialRegisters.Keys.ToList())
+                if (!IsBacnetLink)
                 {
-                    SpecialReg sr = specialRegisters[key];
-                    if (sr.status != RegisterStatus.Changed || sr.value == null) continue;
-                    if (!ConsoleSet(key, sr.value)) { ok = false; Fail("Error writing " + key + ": " + LinkStatus()); continue; }
-                    sr = specialRegisters[key];
-                    sr.status = RegisterStatus.Unblocked;
-                    specialRegisters[key] = sr;
+                    foreach (string key in specialRegisters.Keys.ToList())
+                    {
+                        SpecialReg sr = specialRegisters[key];
+                        if (sr.status != RegisterStatus.Changed || sr.value == null) continue;
+                        if (!ConsoleSet(key, sr.value)) { ok = false; Fail("Error writing " + key + ": " + LinkStatus()); continue; }
+                        sr = specialRegisters[key];
+                        sr.status = RegisterStatus.Unblocked;
+                        specialRegisters[key] = sr;
+                    }
                 }
+                return ok;
             }
-            return ok;
         }
 
         /// <summary>Writes one register now (a command), whatever its status; in step afterwards.</summary>

@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using System.Windows.Forms;
 using MixConfigurator.Modules;
 using Xunit;
@@ -20,14 +22,36 @@ namespace MixConfigurator.Tests
         }
 
         [Fact]
+        public void FcuReloadSettingsWritesTheNewBaudRateBeforeTheReload()
+        {
+            using (var standIn = new TcpStandIn("110", "5.2"))
+            {
+                standIn.Set(17, 1);                         // STOP_BITS
+                Module fcu = standIn.Read(110);
+                TextBox baudrate = (TextBox)TcpStandIn.Find(fcu, "baudrate");
+                Raise(baudrate, "OnEnter");
+                baudrate.Text = "960";
+                Raise(baudrate, "OnLeave");
+                TcpStandIn.ClosingMessageBoxes(() => Raise(TcpStandIn.Find(fcu, "reloadSettings"), "OnClick"), "Yes");   // Online mode is off: write first
+                TcpStandIn.Wait(() => !fcu.IsBusy && standIn.Lines.Exists(l => l.Contains("FC100")), 10000);
+                int write = standIn.Lines.FindIndex(l => l.Contains("FC16 0x0010 x1 = 960"));
+                Assert.InRange(write, 0, standIn.Lines.FindIndex(l => l.Contains("FC100 sub 0x00")));
+            }
+        }
+
+        private static void Raise(Control control, string onEvent)
+        {
+            control.GetType().GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        [Fact]
         public void Fcu18SubtypeOpensTheFcu18PageWithTheDeviceCounters()
         {
             using (var standIn = new TcpStandIn("110", "5.2"))
             {
-                standIn.Set(17, 1); standIn.Set(18, 8);
-                standIn.Set(5, 4321);                       // ERROR_FRAMES_COUNTER (low word)
+                standIn.Set(5, 4321);                       // ERROR_FRAMES_COUNTER (low word); the data bits are the stand-in's 8
                 Assert.IsType<ModuleFCU18>(new TcpModuleTag(1, 110, standIn.Tcp, ModuleFCU18.getSubtypeValue(), 0).module);
-                Assert.Equal("4321", standIn.ReadAndShow(110, "ERROR_FRAMES_COUNTER", ModuleFCU18.getSubtypeValue()));
+                Assert.Equal(new[] { "4321", "5.2" }, standIn.ReadAndShow(110, ModuleFCU18.getSubtypeValue(), "ERROR_FRAMES_COUNTER", "FirmwareVersion"));
             }
         }
 

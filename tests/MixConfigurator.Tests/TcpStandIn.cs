@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -22,6 +23,8 @@ namespace MixConfigurator.Tests
         private readonly Process process;
         public readonly TCP Tcp = new TCP();
         public readonly int Port;
+        /// <summary>The lines the program printed so far (the stand-in: one per served request).</summary>
+        public readonly List<string> Lines = new List<string>();
 
         public TcpStandIn(string type, string version) : this(NewPort(), type, version) { }
 
@@ -51,6 +54,7 @@ namespace MixConfigurator.Tests
             ManualResetEvent started = new ManualResetEvent(false);
             DataReceivedEventHandler read = (s, e) => { if (e.Data != null && e.Data.Contains(ready)) started.Set(); };
             process.OutputDataReceived += read;
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Lines) Lines.Add(e.Data); };
             process.ErrorDataReceived += read;
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
@@ -78,8 +82,8 @@ namespace MixConfigurator.Tests
             }
         }
 
-        /// <summary>Runs the action, closing each message box it shows; returns the caption of the last one.</summary>
-        public static string ClosingMessageBoxes(Action action)
+        /// <summary>Runs the action, closing each message box it shows (or pressing its answer button); returns the caption of the last one.</summary>
+        public static string ClosingMessageBoxes(Action action, string answer = null)
         {
             string shown = null;
             using (Timer closer = new Timer { Interval = 100 })
@@ -90,7 +94,9 @@ namespace MixConfigurator.Tests
                     if (box != null)
                     {
                         shown = box.Text;
-                        box.Close();
+                        Button button = box.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == answer);
+                        if (button != null) button.PerformClick();
+                        else box.Close();
                     }
                 };
                 closer.Start();
