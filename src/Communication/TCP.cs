@@ -76,6 +76,8 @@ namespace MixConfigurator.Communication
                     if (!serverConnectionSuccess)
                         throw new Exception("Timeout");
 
+                    this.socket.EndConnect(serverConnection);
+
                     this.socket.Client.SendTimeout = this.socket.SendTimeout;
                     this.socket.Client.ReceiveTimeout = this.socket.ReceiveTimeout;
 
@@ -594,7 +596,7 @@ namespace MixConfigurator.Communication
 
                 //Function 100 request is 10 + fileName length + 1 bytes
                 byte[] message = new byte[10 + fileName.Length + 1];
-                byte[] response = new byte[1];
+                byte[] response = new byte[10];
 
                 message[8] = 0x02;
                 message[9] = mode;                //CFG_OPEN_CHUNK_W
@@ -634,7 +636,7 @@ namespace MixConfigurator.Communication
 
                 //Function 100 request is 9 bytes
                 byte[] message = new byte[9];
-                byte[] response = new byte[1];
+                byte[] response = new byte[10];
 
                 message[8] = 0x05; // CFG_CLOSE_CHUNK
 
@@ -693,6 +695,12 @@ namespace MixConfigurator.Communication
                     return false;
                 }
 
+
+                if (!CheckResponse(response, false))
+                {
+                    this.tcpStatus = "Response error";
+                    return false;
+                }
 
                 this.tcpStatus = "File Write successful";
                 return true;

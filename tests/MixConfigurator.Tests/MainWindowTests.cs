@@ -16,6 +16,10 @@ namespace MixConfigurator.Tests
                 window.Connect();
                 TcpStandIn.Wait(() => window.deviceList.Items.Count > 0, 20000);
                 Assert.Equal("8I (127.0.0.1:" + standIn.Port + ":1)", window.deviceList.Items[0].ToString());
+
+                // a port nobody listens on: the connection is refused, not opened
+                window.ipPortTextBox.Text = TcpStandIn.NewPort().ToString();
+                Assert.Equal("Connection", TcpStandIn.ClosingMessageBoxes(window.Connect));
             }
         }
 
