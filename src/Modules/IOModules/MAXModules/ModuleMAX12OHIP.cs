@@ -554,8 +554,10 @@ namespace MixConfigurator.Modules.IOModules.MAXModules
 
                     }
                 }
-                ((TextBox)tlp.Find("deviceModbusAddress", true)[0]).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
-                ((TextBox)tlp.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + '/' + 4.ToString();
+                if (registers["MODBUS_DEVICE_ADDRESS"].value != null)
+                    ((TextBox)tlp.Find("deviceModbusAddress", true)[0]).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
+                if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
+                    ((TextBox)tlp.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + '/' + 4.ToString();
             }
 
             silentUpdate = false;
@@ -658,7 +660,7 @@ namespace MixConfigurator.Modules.IOModules.MAXModules
                             if (registers[String.Format("ADDR_DIP_BACNET")].value != null)
                             {
                                 ((TextBox)tlp.Find(String.Format("BacnetId"), true)[0]).Text =
-                                    (826000 + (ushort)registers[String.Format("ADDR_DIP_BACNET")].value).ToString();
+                                    ((isBacNetSlave ? 826126 : 826000) + (ushort)registers[String.Format("ADDR_DIP_BACNET")].value).ToString();
                             }
                         }
                         else
