@@ -1137,9 +1137,12 @@ namespace MixConfigurator.Modules.IOModules.MINIModules.IP
                     TimeSpan time_span = TimeSpan.FromSeconds((uint)((((UInt16)registers["LIVE_TIME_HI"].value) << 16) + (UInt16)registers["LIVE_TIME_LO"].value));
                     (ctrlCollection.Find("LIVE_TIME", true)[0] as TextBox).Text = time_span.CustomTimeSpan();
 
-                    (ctrlCollection.Find("MBUS_RECEIVED_FRAMES_COUNTER", true)[0] as TextBox).Text = ((uint)registers["MBUS_RECEIVED_FRAMES_COUNTER"].value).ToString();
-                    (ctrlCollection.Find("MBUS_TRANSMITTED_FRAMES_COUNTER", true)[0] as TextBox).Text = ((uint)registers["MBUS_TRANSMITTED_FRAMES_COUNTER"].value).ToString();
-                    (ctrlCollection.Find("MBUS_ALARMS_COUNTER", true)[0] as TextBox).Text = ((uint)registers["MBUS_ALARMS_COUNTER"].value).ToString();
+                    if (registers["MBUS_RECEIVED_FRAMES_COUNTER"].value != null)
+                        (ctrlCollection.Find("MBUS_RECEIVED_FRAMES_COUNTER", true)[0] as TextBox).Text = ((uint)registers["MBUS_RECEIVED_FRAMES_COUNTER"].value).ToString();
+                    if (registers["MBUS_TRANSMITTED_FRAMES_COUNTER"].value != null)
+                        (ctrlCollection.Find("MBUS_TRANSMITTED_FRAMES_COUNTER", true)[0] as TextBox).Text = ((uint)registers["MBUS_TRANSMITTED_FRAMES_COUNTER"].value).ToString();
+                    if (registers["MBUS_ALARMS_COUNTER"].value != null)
+                        (ctrlCollection.Find("MBUS_ALARMS_COUNTER", true)[0] as TextBox).Text = ((uint)registers["MBUS_ALARMS_COUNTER"].value).ToString();
                     break;
 
                 case 1: //Network configuration tab (optional, varying layout)
