@@ -680,7 +680,7 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
                         {
                             if (registers[string.Format("ADDR_DIP_BACNET")].value != null)
                             {
-                                (controls.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = "" + (826000 + (ushort)registers[string.Format("ADDR_DIP_BACNET")].value);
+                                (controls.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = "" + ((isBacNetSlave ? 826126 : 826000) + (ushort)registers[string.Format("ADDR_DIP_BACNET")].value);
                             }
                         }
                         else
