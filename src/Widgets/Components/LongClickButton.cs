@@ -13,6 +13,7 @@ namespace MixConfigurator.Widgets.Components
       this.loopTimer.Interval = 10.0;
       this.loopTimer.Enabled = false;
       this.loopTimer.AutoReset = true;
+      this.loopTimer.SynchronizingObject = this;
       this.Appearance = Appearance.Button;
       this.MouseDown += new MouseEventHandler(this.mouseDownEvent);
       this.MouseUp += new MouseEventHandler(this.mouseUpEvent);
