@@ -30,7 +30,7 @@ namespace MixConfigurator.Modules
         private void UpdateFloatTextBox(string controlName, string regName, bool ignoreLocked)
         {
             Reg reg = registers[regName];
-            if (!ignoreLocked && reg.status == RegisterStatus.Blocked) return;
+            if (reg.value == null || (!ignoreLocked && reg.status == RegisterStatus.Blocked)) return;
             byte[] bytes = null;
             switch (reg.size)
             {
