@@ -461,7 +461,7 @@ namespace MixConfigurator.Modules
                         long tbVal = 0;
                         if (!long.TryParse(tb2.Text, out tbVal))
                             tb2.Text = "0";
-                        reg.value = tb2.Text;
+                        reg.value = (ushort)tbVal;
                         registers["USER_BAUDRATE"] = reg;
                         tb2.ForeColor = Color.Red;
                         var controls = GetControls().Controls;
@@ -520,6 +520,8 @@ namespace MixConfigurator.Modules
                             case 1:
                             case 2:
                                 reg.value = (ushort)((s as ComboBox).SelectedIndex + 1);
+                                if (isIpModule && (GetControls().Controls.Find("RS485_BIASING", true)[0] as CheckBox).Checked)
+                                    reg.value = (ushort)((s as ComboBox).SelectedIndex + 1 + 0x0100);
                                 break;
                             case 0x101:
                             case 0x102:
@@ -2056,7 +2058,7 @@ namespace MixConfigurator.Modules
                                 (controls.Find(string.Format("databits"), true)[0] as ComboBox).Enabled = true;
                                 (controls.Find(string.Format("parity"), true)[0] as ComboBox).Enabled = true;
                                 (controls.Find(string.Format("response"), true)[0] as TextBox).Enabled = true;
-                                (controls.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString())) - 1;
+                                (controls.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString()) & 0x00FF) - 1;
                                 (controls.Find(string.Format("databits"), true)[0] as ComboBox).SelectedIndex = (Convert.ToUInt16(registers[string.Format("DATA_BITS")].value.ToString())) - 7;
                                 (controls.Find(string.Format("parity"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[string.Format("PARITY_BITS")].value.ToString());
                                 (controls.Find(string.Format("response"), true)[0] as TextBox).Text = (registers[string.Format("RESPONSE_DELAY")].value.ToString());
