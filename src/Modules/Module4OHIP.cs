@@ -532,7 +532,7 @@ namespace MixConfigurator.Modules
                         if(val == 0xFFFFFFFF) {
                             TextBox backTB = controls.Find($"BacnetId", true)[0] as TextBox;
 
-                            val = (uint)(826000 + (ushort)(registers[$"ADDR_DIP_BACNET"].value));
+                            val = (uint)((isBacNetSlave ? 826126 : 826000) + (ushort)(registers[$"ADDR_DIP_BACNET"].value));
                             backTB.Text = val.ToString();
                         }
                         else {
