@@ -631,7 +631,7 @@ namespace MixConfigurator.Modules
                             if (deviceId == uint.MaxValue)
                             {
                                 TextBox bacnetIdTextBox = (controls.Find(String.Format("BacnetId"), true)[0] as TextBox);
-                                index = 826000 + (ushort)registers["ADDR_DIP_BACNET"].value;
+                                index = (isBacNetSlave ? 826126 : 826000) + (ushort)registers["ADDR_DIP_BACNET"].value;
                                 bacnetIdTextBox.Text = index.ToString();
                             }
                             else
