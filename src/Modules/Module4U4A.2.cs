@@ -953,7 +953,7 @@ namespace MixConfigurator.Modules
                             {
                             case 1:
                             case 2:
-                                reg.value = (UInt16)((s as ComboBox).SelectedIndex + 1);
+                                reg.value = (UInt16)(((s as ComboBox).SelectedIndex + 1) | (Convert.ToUInt16(reg.value) & 256));    // keep RS485 biasing bit
                                 break;
                             case 257:
                             case 258:
