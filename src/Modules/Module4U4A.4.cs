@@ -244,7 +244,7 @@ namespace MixConfigurator.Modules
                             ((ComboBox)controls.Find(String.Format("databits"), searchAllChildren: true)[0]).Enabled = true;
                             ((ComboBox)controls.Find(String.Format("parity"), searchAllChildren: true)[0]).Enabled = true;
                             ((TextBox)controls.Find(String.Format("response"), searchAllChildren: true)[0]).Enabled = true;
-                            ((ComboBox)controls.Find(String.Format("stopbits"), searchAllChildren: true)[0]).SelectedIndex = Convert.ToUInt16(registers[String.Format("STOP_BITS")].value.ToString()) - 1;
+                            ((ComboBox)controls.Find(String.Format("stopbits"), searchAllChildren: true)[0]).SelectedIndex = (Convert.ToUInt16(registers[String.Format("STOP_BITS")].value.ToString()) & 0xFF) - 1;
                             ((ComboBox)controls.Find(String.Format("databits"), searchAllChildren: true)[0]).SelectedIndex = Convert.ToUInt16(registers[String.Format("DATA_BITS")].value.ToString()) - 7;
                             ((ComboBox)controls.Find(String.Format("parity"), searchAllChildren: true)[0]).SelectedIndex = Convert.ToUInt16(registers[String.Format("PARITY_BITS")].value.ToString());
                             ((TextBox)controls.Find(String.Format("response"), searchAllChildren: true)[0]).Text = registers[String.Format("RESPONSE_DELAY")].value.ToString();
