@@ -176,7 +176,8 @@ namespace MixConfigurator.Modules
                                         ((TextBox)CC.Find(string.Format("actualBaudrate"), true)[0]).Text = "115200 baud";
                                         break;
                                     default:
-                                        ((TextBox)CC.Find(string.Format("actualBaudrate"), true)[0]).Text = ((ushort)registers["USER_BAUDRATE"].value * 10).ToString() + " baud";
+                                        if (registers["USER_BAUDRATE"].value != null)
+                                            ((TextBox)CC.Find(string.Format("actualBaudrate"), true)[0]).Text = ((ushort)registers["USER_BAUDRATE"].value * 10).ToString() + " baud";
                                         break;
                                 }
 
