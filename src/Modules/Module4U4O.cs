@@ -999,7 +999,7 @@ namespace MixConfigurator.Modules
                             curCb.Text = "0";
                             return;
                         }
-                        switch (val)
+                        switch (val | (uint)(Convert.ToUInt16(reg.value ?? 0) & 0x100))
                         {
                             case 1:
                             case 2:
