@@ -596,7 +596,7 @@ namespace MixConfigurator.Modules
                             if (BaId == UInt32.MaxValue)
                             {
                                 TextBox pidctrl = ctrl.Find("BacnetId", true)[0] as TextBox;
-                                pidctrl.Text = (826000 + (ushort)this.registers["ADDR_DIP_BACNET"].value).ToString();
+                                pidctrl.Text = ((this.isBacNetSlave ? 826000 + 126 : 826000) + (ushort)this.registers["ADDR_DIP_BACNET"].value).ToString();
                             }
                             else
                             {
