@@ -387,7 +387,7 @@ namespace MixConfigurator.Modules
                         long value = 0;
                         if (!Int64.TryParse(tb.Text, out value))
                             tb.Text = "0";
-                        reg.value = tb.Text;
+                        reg.value = (ushort)value;
                         registers["USER_BAUDRATE"] = reg;
                         tb.ForeColor = Color.Red;
                         var a1 = GetControls().Controls;
@@ -444,7 +444,7 @@ namespace MixConfigurator.Modules
                         {
                             case 1:
                             case 2:
-                                reg.value = (ushort)((s as ComboBox).SelectedIndex + 1);
+                                reg.value = (ushort)((s as ComboBox).SelectedIndex + 1 + ((isIpModule && (GetControls().Controls.Find("RS485_BIASING", true)[0] as CheckBox).Checked) ? 0x100 : 0));
                                 break;
                             case 257:
                             case 258:
@@ -571,11 +571,11 @@ namespace MixConfigurator.Modules
                         Reg reg = registers["STOP_BITS"];
                         if (chb.Checked)
                         {
-                            reg.value = (ushort)reg.value | 0x100;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) | 0x100);
                         }
                         else
                         {
-                            reg.value = (ushort)reg.value & (~0x100);
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) & (~0x100));
                         }
                         reg.status = RegisterStatus.Changed;
                         registers["STOP_BITS"] = reg;
