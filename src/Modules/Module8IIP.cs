@@ -679,7 +679,7 @@ namespace MixConfigurator.Modules
                             | ((uint)(UInt16)registers[string.Format($@"BACNET_DEVICE_ID_LO")].value);
                         if (receivedId == 0xFFFFFFFF) {
                             var addressTextBox = ((TextBox)controls.Find($@"BacnetId", true)[0]);
-                            var value = (uint)(826000 + (UInt16)registers[string.Format($@"ADDR_DIP_BACNET")].value);
+                            var value = (uint)((isBacNetSlave ? 826126 : 826000) + (UInt16)registers[string.Format($@"ADDR_DIP_BACNET")].value);
                             addressTextBox.Text = value.ToString();
                         }
                         else
