@@ -377,10 +377,10 @@ namespace MixConfigurator.Modules
                             new UIConfig(false, Convert.ToUInt16(reg.value), firmwareVersion);
                         if (configModal.ShowDialog() == DialogResult.OK)
                         {
-                            reg.value = UIConfig.SensorTypes.GetModbusRegisterValueFromComboBoxSelectedIndex(configModal.comboBox1.SelectedIndex);
+                            reg.value = (short)UIConfig.SensorTypes.GetModbusRegisterValueFromComboBoxSelectedIndex(configModal.comboBox1.SelectedIndex);
                             if (Convert.ToUInt16(reg.value) < 0x80 && configModal.checkBox1.Checked)
                             {
-                                reg.value = Convert.ToUInt16(reg.value) + 0x80;
+                                reg.value = (short)(Convert.ToUInt16(reg.value) + 0x80);
                             }
 
                             reg.status = RegisterStatus.Changed;
@@ -659,7 +659,7 @@ namespace MixConfigurator.Modules
                     {
                         t.Text = "0";
                     }
-                    reg.value = t.Text;
+                    reg.value = (ushort)val;
                     registers[$"USER_BAUDRATE"] = reg;
 
                     t.ForeColor = Color.Red;
@@ -868,11 +868,11 @@ namespace MixConfigurator.Modules
                         Reg reg = registers["STOP_BITS"];
                         if (send.Checked)
                         {
-                            reg.value = (ushort)reg.value | (1 << 8);
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) | (1 << 8));
                         }
                         else
                         {
-                            reg.value = (ushort)reg.value & (~(1 << 8));
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) & (~(1 << 8)));
                         }
 
                         reg.status = RegisterStatus.Changed;
