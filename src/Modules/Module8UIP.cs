@@ -661,7 +661,7 @@ namespace MixConfigurator.Modules
                             if (ubn == UInt32.MaxValue)
                             {
                                 TextBox t = (c.Find(String.Format("BacnetId"), true)[0] as TextBox);
-                                int x = 826000 + (ushort)this.registers[String.Format("ADDR_DIP_BACNET")].value;
+                                int x = (isBacNetSlave == true ? 826126 : 826000) + (ushort)this.registers[String.Format("ADDR_DIP_BACNET")].value;
                                 t.Text = x.ToString();
                             }
                             else
