@@ -710,7 +710,7 @@ namespace MixConfigurator.Modules
                             if (registers[string.Format("UI{0}_TEMP_CFG", i)].value != null) ((Label)controls.Find(string.Format("UI{0}CfgLbl", i), true)[0]).Text = uiType[(short)registers[string.Format("UI{0}_TEMP_CFG", i)].value & (0b01111111)];
                             if (registers[string.Format("UI{0}_FILTER_CFG", i)].value != null) ((TextBox)controls.Find(string.Format("UI{0}Filter", i), true)[0]).Text = ((ushort)registers[string.Format("UI{0}_FILTER_CFG", i)].value).ToString();
 
-                            if (Convert.ToBoolean((ushort)registers["UNIVERSAL_INPUT_RESOLUTION_FLAG"].value & (1 << i))) {
+                            if (Convert.ToBoolean((ushort)(registers["UNIVERSAL_INPUT_RESOLUTION_FLAG"].value ?? (ushort)0) & (1 << i))) {
                                 ((RadioButton)controls.Find(string.Format("UI{0}Resolution12", i), true)[0]).Checked = false;
                                 ((RadioButton)controls.Find(string.Format("UI{0}Resolution16", i), true)[0]).Checked = true;
                             } else {
