@@ -673,7 +673,7 @@ namespace MixConfigurator.Modules
                             (controls.Find("BacnetId", true)[0] as TextBox).Text = bacnetAddr.ToString();
                     }
 
-                    if(!isIpModule)
+                    if(!isIpModule && registers["ADDR_DIP_SWITCH"].value != null)
                         (controls.Find("ModbusAddress", true)[0] as TextBox).Text = ((UInt16)registers["ADDR_DIP_SWITCH"].value).ToString();
 
                     if (registers["BOUD_RATE"].value != null)
