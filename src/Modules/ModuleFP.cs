@@ -117,7 +117,7 @@ namespace MixConfigurator.Modules
 
         private void AddKeypadRegister(int pageId)
         {
-            registers.Add("KEYPAD_CONFIGURATION", new Reg(pageId, 0xCC, RegisterSize.u16, RegisterType.RW, 9, false));    
+            registers.Add("KEYPAD_CONFIGURATION", new Reg(pageId, 0xCC, RegisterSize.u16, RegisterType.RO, 9, false));    
         }
 
         private void AddTemperatureRegister(int pageId)
@@ -849,7 +849,7 @@ namespace MixConfigurator.Modules
 
         private void BindKeypadTab()
         {
-            BindCheckBox(this.keypadModeSwitch, "KEYPAD_CONFIGURATION", 0x0C, true);
+            BindCheckBox(this.keypadModeSwitch, "DEVICE_CONFIGURATION", 0x0C, true);
         }
 
         private void BindTemperatureTab()
@@ -983,7 +983,7 @@ namespace MixConfigurator.Modules
 
         private void UpdateKeypadTab(bool ignoreLocked)
         {
-            UpdateCheckBox(this.keypadModeSwitch, "KEYPAD_CONFIGURATION", 0x0C, ignoreLocked, true);
+            UpdateCheckBox(this.keypadModeSwitch, "DEVICE_CONFIGURATION", 0x0C, ignoreLocked, true);
         }
 
         

@@ -93,6 +93,20 @@ namespace MixConfigurator.Tests
         }
 
         [Fact]
+        public void FpPanelAndKeypadSwitchesBothReachTheDeviceConfiguration()
+        {
+            using (var standIn = new TcpStandIn("113", "5.2"))
+            {
+                Module fp = standIn.Read(113);              // DEVICE_CONFIGURATION (0xCC) 0: both switches on
+                ((CheckBox)TcpStandIn.Find(fp, "devicePanelModeSwitch")).Checked = false;   // bit 11
+                ((CheckBox)TcpStandIn.Find(fp, "keypadModeSwitch")).Checked = false;        // bit 12, on the keypad tab
+                fp.WriteToDevice();
+                TcpStandIn.Wait(() => !fp.IsBusy, 10000);
+                Assert.Equal(0x1800, standIn.Get(0xCC));
+            }
+        }
+
+        [Fact]
         public void Aac20ShowsTheResponseDelayOfTheDevice()
         {
             using (var standIn = new TcpStandIn("100", "5.2"))
