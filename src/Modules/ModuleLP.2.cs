@@ -34,7 +34,7 @@ namespace MixConfigurator.Modules {
 
             string k_factorString = temp.Text.Trim();
             k_factorString = k_factorString.Replace(',', '.');
-            if(!Regex.IsMatch(k_factorString, @"^-?\d+(\.\d+)?$")) {
+            if(!Regex.IsMatch(k_factorString, @"^\d+(\.\d+)?$")) {
                 temp.Text = oldValue;
                 return;
             }
