@@ -291,6 +291,7 @@ namespace MixConfigurator.Modules
                         (controls.Find("IN_ALARM_LCD_FLASHING", true)[0] as ComboBox).Enabled = true;
                         (controls.Find("IN_ALARM_BUZZER", true)[0] as ComboBox).Enabled = true;
                         (controls.Find("IN_ALARM_SHOW_HIGH", true)[0] as ComboBox).Enabled = true;
+                        (controls.Find("CO2_ALARM_CONFIRM_ENABLE", true)[0] as ComboBox).Enabled = true;
                         (controls.Find("CO2_SENSOR", true)[0] as TextBox).Enabled = true;
                         (controls.Find("CO2_FILTER", true)[0] as TextBox).Enabled = true;
                         (controls.Find("CO2_OFFSET", true)[0] as TextBox).Enabled = true;
@@ -309,6 +310,9 @@ namespace MixConfigurator.Modules
 
                         if ((controls.Find("IN_ALARM_LCD_FLASHING", true)[0] as ComboBox).Text == "Sensor not present")
                             (controls.Find("IN_ALARM_LCD_FLASHING", true)[0] as ComboBox).Text = null;
+
+                        if ((controls.Find("CO2_ALARM_CONFIRM_ENABLE", true)[0] as ComboBox).Text == "Sensor not present")
+                            (controls.Find("CO2_ALARM_CONFIRM_ENABLE", true)[0] as ComboBox).Text = null;
 
                         if (registers["CO2_CONFIGURATION"].value != null)
                         {
