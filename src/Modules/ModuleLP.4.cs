@@ -267,6 +267,7 @@ namespace MixConfigurator.Modules
 							((ComboBox)controls.Find("IN_ALARM_LCD_FLASHING", true)[0]).Enabled = true;
 							((ComboBox)controls.Find("IN_ALARM_BUZZER", true)[0]).Enabled = true;
 							((ComboBox)controls.Find("IN_ALARM_SHOW_HIGH", true)[0]).Enabled = true;
+							((ComboBox)controls.Find("CO2_ALARM_CONFIRM_ENABLE", true)[0]).Enabled = true;
 
 							((TextBox)controls.Find("CO2_SENSOR", true)[0]).Enabled = true;
 							((TextBox)controls.Find("CO2_FILTER", true)[0]).Enabled = true;
@@ -293,6 +294,11 @@ namespace MixConfigurator.Modules
 							if (((ComboBox)controls.Find("IN_ALARM_LCD_FLASHING", true)[0]).Text == "Sensor not present")
 							{
 								((ComboBox)controls.Find("IN_ALARM_LCD_FLASHING", true)[0]).Text = null;
+							}
+
+							if (((ComboBox)controls.Find("CO2_ALARM_CONFIRM_ENABLE", true)[0]).Text == "Sensor not present")
+							{
+								((ComboBox)controls.Find("CO2_ALARM_CONFIRM_ENABLE", true)[0]).Text = null;
 							}
 
 							if (registers["CO2_CONFIGURATION"].value != null && registers["CO2_CONFIGURATION"].status == RegisterStatus.Unblocked)
