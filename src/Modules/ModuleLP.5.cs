@@ -131,7 +131,7 @@ namespace MixConfigurator.Modules
                         temperature_configuration.status = RegisterStatus.Unblocked;
                         registers["TEMPERATURE_OFFSET"] = temperature_configuration;
                     }
-                    temperature_configuration = registers["SETPOINT_CONFIGURATION"];
+                    temperature_configuration = registers["HUMIDITY_CONFIGURATION"];
                     value = Convert.ToInt32(temperature_configuration.value);
                     {
                         int selectedIndex = (controls.Find("HUMIDITY_ACTIVE", true)[0] as ComboBox).SelectedIndex;
