@@ -498,9 +498,9 @@ namespace MixConfigurator.Modules
                 }
 
                 value = seralizableParams.getValueFromKey("setpointOffsetRange");
-                if (value != null && int.TryParse(value.ToString(), out iValue))
+                if (value != null && float.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out float fValue))
                 {
-                    (controls.Find("VAV_CONFIGURATION_SETPOINT", true)[0] as TextBox).Text = iValue.ToString();
+                    (controls.Find("VAV_CONFIGURATION_SETPOINT", true)[0] as TextBox).Text = fValue.ToString(CultureInfo.InvariantCulture);
                 }
 
                 value = seralizableParams.getValueFromKey("co2Source");
