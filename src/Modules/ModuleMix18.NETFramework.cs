@@ -371,7 +371,7 @@ namespace MixConfigurator.Modules
                             {
                                 ((LED)cc.Find($"DI{i}State", true)[0]).Active = (registers[$"DI{i + 1}"].value.ToString() != "0");
                             }
-                            if (registers[$"DI{i + 1}"].value != null)
+                            if (registers[$"DI{i + 1}_COUNTER"].value != null)
                             {
                                 ((TextBox)cc.Find($"DI{i}Counter", true)[0]).Text = registers[$"DI{i + 1}_COUNTER"].value.ToString();
                             }
