@@ -535,7 +535,7 @@ namespace MixConfigurator.Modules
 		{
 			ushort boudRate;
 			UInt16.TryParse(rs485UserBaudrateTextBox.Text, out boudRate);
-			SetUShort("BOUD_RATE", boudRate);
+			if (!isBacnetModule) SetUShort("BOUD_RATE", boudRate);
 			
 			ushort response_delay;
 			UInt16.TryParse(rs485ResponseDelayTextBox.Text, out response_delay);

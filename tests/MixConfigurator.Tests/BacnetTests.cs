@@ -60,6 +60,11 @@ namespace MixConfigurator.Tests
                 Open(window, tag);
                 Assert.Equal("4.7", TcpStandIn.Find(tag.module, "deviceFirmwareVersionLabel").Text);
 
+                // a write leaves the baud rate that the page shows a tenth of (3840) as the device holds it
+                tag.module.WriteToDevice();
+                TcpStandIn.Wait(() => !tag.module.IsBusy, 20000);
+                Assert.Equal("38400", TcpStandIn.Find(tag.module, "rs485ActualBaudrateTextBox").Text);
+
                 // an IP address this computer does not have: the error is shown and written to the error log
                 string log = Path.Combine(PathHelper.AppPath, "Firmware/logFile.txt");
                 File.Delete(log);
