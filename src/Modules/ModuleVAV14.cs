@@ -457,6 +457,7 @@ namespace MixConfigurator.Modules
                 {
                     string resVal;
                     short result;
+                    float floatResult;
                     switch (parameter)
                     {
                         case Settings.ConfigParameters.ReheaterType:
@@ -499,12 +500,12 @@ namespace MixConfigurator.Modules
                         case Settings.ConfigParameters.MaxFlowSetpoint:
                             resVal = this.ReadFromDevice(BacnetObjectTypes.OBJECT_ANALOG_VALUE,
                                     (uint)SANAnalogValueBacnetRegisters.MAX_FLOW_SETPOINT, BacnetPropertyIds.PROP_PRESENT_VALUE);
-                            if (short.TryParse(resVal, out result)) return result;
+                            if (float.TryParse(resVal, out floatResult)) return (int)Math.Round(floatResult);
                             break;
                         case Settings.ConfigParameters.MinFlowSetpoint:
                             resVal = this.ReadFromDevice(BacnetObjectTypes.OBJECT_ANALOG_VALUE,
                                     (uint)SANAnalogValueBacnetRegisters.MIN_FLOW_SETPOINT, BacnetPropertyIds.PROP_PRESENT_VALUE);
-                            if (short.TryParse(resVal, out result)) return result;
+                            if (float.TryParse(resVal, out floatResult)) return (int)Math.Round(floatResult);
                             break;
                         case Settings.ConfigParameters.CO2Range:
                             resVal = this.ReadFromDevice(BacnetObjectTypes.OBJECT_ANALOG_VALUE,
@@ -740,7 +741,7 @@ namespace MixConfigurator.Modules
                 {
                     this.status = "DOWN";
                 }
-                return int.MaxValue.ToString();
+                return " ";
             }
         }
 
