@@ -128,11 +128,11 @@ namespace MixConfigurator
             bool value = Convert.ToBoolean(grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value);
             if (grid.Columns[e.ColumnIndex].Name == "Selected")
             {
-                devices[e.RowIndex].SetChecked(value);
+                ((IListable)grid.Rows[e.RowIndex].Tag).SetChecked(value);
             }
             else if (grid.Columns[e.ColumnIndex].Name == "Balancing")
             {
-                devices[e.RowIndex].SetBalChecked(value);
+                ((IListable)grid.Rows[e.RowIndex].Tag).SetBalChecked(value);
             }
         }
 
@@ -148,8 +148,9 @@ namespace MixConfigurator
                 string status = d.ReadStatus();
                 float? damper = d.GetDamper();
                 float? flowSetpoint = d.GetSettingParameter(SettingsParameters.SetFlow);
-                grid.Rows.Add(d.IsChecked(), d.IsBalChecked(), d.GetPosition(), d.GetName(), d.GetMacAddress(), d.GetVendor(), d.GetModel(), d.GetSWVersion(),
+                int row = grid.Rows.Add(d.IsChecked(), d.IsBalChecked(), d.GetPosition(), d.GetName(), d.GetMacAddress(), d.GetVendor(), d.GetModel(), d.GetSWVersion(),
                     status, d.GetMode(), flowSetpoint.HasValue ? flowSetpoint.Value.ToString(CultureInfo.InvariantCulture) : "", damper.HasValue ? damper.Value.ToString(CultureInfo.InvariantCulture) : "", d.GetMeasuredFlow().ToString(CultureInfo.InvariantCulture));
+                grid.Rows[row].Tag = d;
             }
             grid.CellValueChanged += Grid_CellValueChanged;
         }

@@ -35,13 +35,26 @@ namespace MixConfigurator.Tests
             {
                 try
                 {
-                    ModuleVAV14 vav = new ModuleVAV14(Discover(client, "VAV14"), client, 1);
+                    BacNode node = Discover(client, "VAV14");
+                    ModuleVAV14 vav = new ModuleVAV14(node, client, 1);
                     vav.SetMode(Module.DamperCommand.DAMPER_COMMAND_SET_FLOW, 250f);
                     Assert.True(vav.SetSettingParameter(SettingsParameters.KFactor, 12.5f));
 
                     Assert.Equal("User flow", vav.GetMode());
                     Assert.Equal(250f, vav.GetSettingParameter(SettingsParameters.SetFlow));
                     Assert.Equal(12.5f, vav.GetSettingParameter(SettingsParameters.KFactor));
+
+                    // the list sorted by a column: ticking a row selects the device shown in that row
+                    ModuleVAV14 second = new ModuleVAV14(node, client, 2);
+                    using (VavListWindow window = new VavListWindow(new System.Collections.Generic.List<IListable> { vav, second }))
+                    {
+                        window.RefreshRows();
+                        DataGridView grid = (DataGridView)typeof(VavListWindow).GetField("grid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window);
+                        grid.Sort(grid.Columns["Position"], System.ComponentModel.ListSortDirection.Descending);
+                        grid.Rows[0].Cells["Selected"].Value = true;
+                        Assert.True(second.IsChecked());
+                        Assert.False(vav.IsChecked());
+                    }
                 }
                 finally
                 {
