@@ -1423,7 +1423,7 @@ namespace MixConfigurator.Modules
                                     else
                                     {
                                         TextBox tbBacnetId = (controls.Find(string.Format("BacnetId"), true)[0] as TextBox);
-                                        int value = 826000 + ((ushort)registers[string.Format("ADDR_DIP_SWITCH")].value);
+                                        int value = (isBacNetSlave ? 826126 : 826000) + ((ushort)registers[string.Format("ADDR_DIP_SWITCH")].value);
                                         tbBacnetId.Text = value.ToString();
                                     }
                                 }
@@ -2075,7 +2075,7 @@ namespace MixConfigurator.Modules
                                     else
                                     {
                                         TextBox tbBacnetId = (controls.Find(string.Format("BacnetId"), true)[0] as TextBox);
-                                        int value = 826000 + Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString());
+                                        int value = (isBacNetSlave ? 826126 : 826000) + Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString());
                                         tbBacnetId.Text = value.ToString();
                                     }
                                 }

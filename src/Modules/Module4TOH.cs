@@ -1955,7 +1955,7 @@ namespace MixConfigurator.Modules
                             }
                             else
                             {
-                                (controls.Find(String.Format("BacnetId"), true)[0] as TextBox).Text = (826000 + (ushort)registers[String.Format("ADDR_DIP_SWITCH")].value).ToString();
+                                (controls.Find(String.Format("BacnetId"), true)[0] as TextBox).Text = ((isBacNetSlave ? 826126 : 826000) + (ushort)registers[String.Format("ADDR_DIP_SWITCH")].value).ToString();
                             }
                         }
                         else
@@ -2687,7 +2687,7 @@ namespace MixConfigurator.Modules
                                 }
                                 else
                                 {
-                                    (controls.Find(String.Format("BacnetId"), true)[0] as TextBox).Text = (826000 + Convert.ToUInt16(registers[String.Format("ADDR_DIP_SWITCH")].value.ToString())).ToString();
+                                    (controls.Find(String.Format("BacnetId"), true)[0] as TextBox).Text = ((isBacNetSlave ? 826126 : 826000) + Convert.ToUInt16(registers[String.Format("ADDR_DIP_SWITCH")].value.ToString())).ToString();
                                 }
                             }
                             else

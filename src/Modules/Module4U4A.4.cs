@@ -258,7 +258,7 @@ namespace MixConfigurator.Modules
                                 }
                                 else
                                 {
-                                    int tempInt = 826000 + Convert.ToUInt16(registers[String.Format("ADDR_DIP_SWITCH")].value.ToString());
+                                    int tempInt = (isBacNetSlave ? 826126 : 826000) + Convert.ToUInt16(registers[String.Format("ADDR_DIP_SWITCH")].value.ToString());
                                     ((TextBox)controls.Find(String.Format("BacnetId"), searchAllChildren: true)[0]).Text = tempInt.ToString();
                                 }
                             }

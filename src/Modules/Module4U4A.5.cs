@@ -188,7 +188,7 @@ namespace MixConfigurator.Modules
             {
                 uint deviceId = ((uint)Convert.ToUInt16(registers["BACNET_DEVICE_ID_HI"].value) << 16) + Convert.ToUInt16(registers["BACNET_DEVICE_ID_LO"].value);
                 if (deviceId == 0xFFFFFFFF && registers["ADDR_DIP_BACNET"].value != null)
-                    ((TextBox)controls.Find("BacnetId", true)[0]).Text = (((isBacNetSlave && !isIpModule) ? 826128 : 826000) + Convert.ToUInt16(registers["ADDR_DIP_BACNET"].value)).ToString();
+                    ((TextBox)controls.Find("BacnetId", true)[0]).Text = ((isBacNetSlave ? (isIpModule ? 826126 : 826128) : 826000) + Convert.ToUInt16(registers["ADDR_DIP_BACNET"].value)).ToString();
                 else if (deviceId != 0xFFFFFFFF)
                     ((TextBox)controls.Find("BacnetId", true)[0]).Text = deviceId.ToString();
             }

@@ -258,7 +258,7 @@ namespace MixConfigurator.Modules
                                         if (isBacNetSlave == true && isIpModule == false)
                                             ((TextBox)CC.Find(string.Format("BacnetId"), true)[0]).Text = (826128 + (ushort)registers[string.Format("ADDR_DIP_SWITCH")].value).ToString();
                                         else
-                                            ((TextBox)CC.Find(string.Format("BacnetId"), true)[0]).Text = (826000 + (ushort)registers[string.Format("ADDR_DIP_SWITCH")].value).ToString();
+                                            ((TextBox)CC.Find(string.Format("BacnetId"), true)[0]).Text = ((isBacNetSlave ? 826126 : 826000) + (ushort)registers[string.Format("ADDR_DIP_SWITCH")].value).ToString();
                                 }
                                 else
                                     ((TextBox)CC.Find(string.Format("BacnetId"), true)[0]).Text = deviceId.ToString();

@@ -182,7 +182,7 @@ namespace MixConfigurator.Modules
                                 if (isBacNetSlave && !isIpModule)
                                     (ctrls.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = (826128 + (Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString()))).ToString();
                                 else
-                                    (ctrls.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = (826000 + (Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString()))).ToString();
+                                    (ctrls.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = ((isBacNetSlave ? 826126 : 826000) + (Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString()))).ToString();
                             }
                             else
                                 (ctrls.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = BacnetId.ToString();

@@ -1361,7 +1361,7 @@ namespace MixConfigurator.Modules
                                     tx.Text = cast.ToString();
                                 }
                                 else { TextBox tx = (cc.Find("BacnetId", true)[0] as TextBox);
-                                    var cast = 826000 + (ushort)registers["ADDR_DIP_SWITCH"].value;
+                                    var cast = (isBacNetSlave ? 826126 : 826000) + (ushort)registers["ADDR_DIP_SWITCH"].value;
                                     tx.Text = cast.ToString();
                                 }
                             }
@@ -2007,7 +2007,7 @@ namespace MixConfigurator.Modules
                                     {
                                         (cc.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = (826128 + Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString())).ToString();
                                     }
-                                    else { (cc.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = (826000 + Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString())).ToString(); }
+                                    else { (cc.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = ((isBacNetSlave ? 826126 : 826000) + Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString())).ToString(); }
                                 }
                                 else
                                 {

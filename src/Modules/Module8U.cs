@@ -1778,7 +1778,7 @@ namespace MixConfigurator.Modules
                                     else
                                     {
                                         // Default BACnet Id: 826000 + DIP address.
-                                        (v.Find($"BacnetId", true)[0] as TextBox).Text = ((826000 + (ushort)registers["ADDR_DIP_SWITCH"].value)).ToString();
+                                        (v.Find($"BacnetId", true)[0] as TextBox).Text = (((isBacNetSlave ? 826126 : 826000) + (ushort)registers["ADDR_DIP_SWITCH"].value)).ToString();
                                     }
                                 }
                             }
@@ -2711,7 +2711,7 @@ namespace MixConfigurator.Modules
                                 else
                                 {
                                     // Default BACnet Id: 826000 + DIP address.
-                                    (v.Find($"BacnetId", true)[0] as TextBox).Text = ((826000 +
+                                    (v.Find($"BacnetId", true)[0] as TextBox).Text = (((isBacNetSlave ? 826126 : 826000) +
                                         Convert.ToUInt16(registers[$"ADDR_DIP_SWITCH"].value)).ToString());
                                 }
                             }

@@ -298,7 +298,7 @@ namespace MixConfigurator.Modules
                                     }
                                     else
                                     {
-                                        ((TextBox)cc.Find($"BacnetId", true)[0]).Text = (826000 + (UInt16)registers[$"ADDR_DIP_SWITCH"].value).ToString();
+                                        ((TextBox)cc.Find($"BacnetId", true)[0]).Text = ((isBacNetSlave ? 826126 : 826000) + (UInt16)registers[$"ADDR_DIP_SWITCH"].value).ToString();
                                     }
                                 }
                             }
