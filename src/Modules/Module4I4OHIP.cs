@@ -422,8 +422,10 @@ namespace MixConfigurator.Modules {
                         }
                     }
                 }
-                (controlCollection.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
-                (controlCollection.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                if (this.registers["MODBUS_DEVICE_ADDRESS"].value != null)
+                    (controlCollection.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
+                if (this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
+                    (controlCollection.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
             }
             this.silentUpdate = false;
         }

@@ -578,9 +578,11 @@ namespace MixConfigurator.Modules
                         }
                     }
                 }
-                ((TextBox)controls.Find("deviceModbusAddress", true)[0]).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
-                ((TextBox)controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text =
-                    registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                if (registers["MODBUS_DEVICE_ADDRESS"].value != null)
+                    ((TextBox)controls.Find("deviceModbusAddress", true)[0]).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
+                if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
+                    ((TextBox)controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text =
+                        registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
             }
             silentUpdate = false;
         }

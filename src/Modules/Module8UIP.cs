@@ -533,8 +533,10 @@ namespace MixConfigurator.Modules
                         }
                     }
                 }
-                (c.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
-                (c.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                if (this.registers["MODBUS_DEVICE_ADDRESS"].value != null)
+                    (c.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
+                if (this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
+                    (c.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
             }
 
             this.silentUpdate = false;

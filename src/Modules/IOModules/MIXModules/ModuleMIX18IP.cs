@@ -574,8 +574,10 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
                         }
                     }
                 }
-                (controls.Find("deviceModbusAddress", true)[0] as TextBox).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
-                (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4;
+                if (registers["MODBUS_DEVICE_ADDRESS"].value != null)
+                    (controls.Find("deviceModbusAddress", true)[0] as TextBox).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
+                if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
+                    (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4;
             }
             silentUpdate = false;
         }
