@@ -2673,7 +2673,7 @@ namespace MixConfigurator.Modules
                             (controls.Find(String.Format("parity"), true)[0] as ComboBox).Enabled = true;
                             (controls.Find(String.Format("response"), true)[0] as TextBox).Enabled = true;
 
-                            (controls.Find(String.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[String.Format("STOP_BITS")].value.ToString()) - 1;
+                            (controls.Find(String.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (Convert.ToUInt16(registers[String.Format("STOP_BITS")].value.ToString()) & 0xFF) - 1;
                             (controls.Find(String.Format("databits"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[String.Format("DATA_BITS")].value.ToString()) - 7;
                             (controls.Find(String.Format("parity"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[String.Format("PARITY_BITS")].value.ToString());
                             ((controls.Find(String.Format("response"), true)[0] as TextBox).Text) = registers[String.Format("RESPONSE_DELAY")].value.ToString();

@@ -171,7 +171,7 @@ namespace MixConfigurator.Modules
                             (ctrls.Find(string.Format("parity"), true)[0] as ComboBox).Enabled = true;
                             (ctrls.Find(string.Format("response"), true)[0] as TextBox).Enabled = true;
 
-                            (ctrls.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString()) - 1;
+                            (ctrls.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString()) & 0xFF) - 1;
                             (ctrls.Find(string.Format("databits"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[string.Format("DATA_BITS")].value.ToString()) - 7;
                             (ctrls.Find(string.Format("parity"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[string.Format("PARITY_BITS")].value.ToString());
                             (ctrls.Find(string.Format("response"), true)[0] as TextBox).Text = registers[string.Format("RESPONSE_DELAY")].value.ToString();

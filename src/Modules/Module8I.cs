@@ -1996,7 +1996,7 @@ namespace MixConfigurator.Modules
                                 (cc.Find(string.Format("databits"), true)[0] as ComboBox).Enabled = true;
                                 (cc.Find(string.Format("parity"), true)[0] as ComboBox).Enabled = true;
                                 (cc.Find(string.Format("response"), true)[0] as TextBox).Enabled = true;
-                                (cc.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (UInt16)Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString()) - 1;
+                                (cc.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (UInt16)(Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString()) & 0xFF) - 1;
                                 (cc.Find(string.Format("databits"), true)[0] as ComboBox).SelectedIndex = (UInt16)Convert.ToUInt16(registers[string.Format("DATA_BITS")].value.ToString()) - 7;
                                 (cc.Find(string.Format("parity"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[string.Format("PARITY_BITS")].value.ToString());
                                 (cc.Find(string.Format("response"), true)[0] as TextBox).Text = registers[string.Format("RESPONSE_DELAY")].value.ToString();

@@ -2689,7 +2689,7 @@ namespace MixConfigurator.Modules
 
 
                             (v.Find($"stopbits", true)[0] as ComboBox).SelectedIndex =
-                                Convert.ToUInt16(registers[$"STOP_BITS"].value) - 1;
+                                (Convert.ToUInt16(registers[$"STOP_BITS"].value) & 0xFF) - 1;
                             (v.Find($"databits", true)[0] as ComboBox).SelectedIndex =
                                 Convert.ToUInt16(registers[$"DATA_BITS"].value) - 7;
                             (v.Find($"parity", true)[0] as ComboBox).SelectedIndex =
