@@ -819,7 +819,7 @@ namespace MixConfigurator.Modules
                             tb.Text = "0";
                             return;
                         }
-                        switch (value)
+                        switch (value | (uint)(Convert.ToUInt16(reg.value ?? 0) & 0x100))
                         {
                             case 1:
                             case 2:

@@ -720,7 +720,7 @@ namespace MixConfigurator.Modules
                         return;
                     }
 
-                    switch (val)
+                    switch (val | (uint)(Convert.ToUInt16(reg.value ?? 0) & 0x100))
                     {
                         case 1:
                         case 2:
