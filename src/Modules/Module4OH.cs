@@ -654,10 +654,10 @@ namespace MixConfigurator.Modules
 
                         if (cb2.Checked)
                         {
-                            reg.value = (ushort)reg.value | 0x0100;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) | 0x0100);
                         }
                         else
-                            reg.value = (ushort)reg.value & (~0x0100);
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) & (~0x0100));
 
                         reg.status = RegisterStatus.Changed;
                         registers["STOP_BITS"] = reg;

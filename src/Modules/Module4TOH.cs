@@ -981,11 +981,11 @@ namespace MixConfigurator.Modules
                         var reg = registers["STOP_BITS"];
                         if (selectedCheckbox.Checked)
                         {
-                            reg.value = (ushort)reg.value | 0x0100;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) | 0x0100);
                         }
                         else
                         {
-                            reg.value = (ushort)reg.value & ~0x0100;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) & ~0x0100);
                         }
                         reg.status = Module.RegisterStatus.Changed;
                         registers["STOP_BITS"] = reg;

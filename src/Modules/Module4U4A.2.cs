@@ -1104,9 +1104,9 @@ namespace MixConfigurator.Modules
                             Reg reg = registers["STOP_BITS"];
 
                             if (chb.Checked)
-                                reg.value = (UInt16)reg.value | 256;
+                                reg.value = (UInt16)(Convert.ToUInt16(reg.value) | 256);
                             else
-                                reg.value = (UInt16)reg.value & ~256;
+                                reg.value = (UInt16)(Convert.ToUInt16(reg.value) & ~256);
 
                             reg.status = RegisterStatus.Changed;
                             registers["STOP_BITS"] = reg;

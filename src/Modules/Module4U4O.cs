@@ -1144,11 +1144,11 @@ namespace MixConfigurator.Modules
                         Reg reg = registers["STOP_BITS"];
                         if (check.Checked)
                         {
-                            reg.value = (ushort)reg.value | 0x100;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) | 0x100);
                         }
                         else
                         {
-                            reg.value = (ushort)reg.value & 0xFEFF;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) & 0xFEFF);
                         }
                         reg.status = RegisterStatus.Changed;
                         registers["STOP_BITS"] = reg;
