@@ -270,10 +270,10 @@ namespace MixConfigurator.Modules
                         UIConfig uiConfigDlg = new UIConfig(false, Convert.ToUInt16(reg.value), firmwareVersion);
                         if (uiConfigDlg.ShowDialog() == DialogResult.OK)
                         {
-                            reg.value = UIConfig.SensorTypes.GetModbusRegisterValueFromComboBoxSelectedIndex(uiConfigDlg.comboBox1.SelectedIndex);
+                            reg.value = (short)UIConfig.SensorTypes.GetModbusRegisterValueFromComboBoxSelectedIndex(uiConfigDlg.comboBox1.SelectedIndex);
                             if (Convert.ToUInt16(reg.value) < 128 && uiConfigDlg.checkBox1.Checked)
                             {
-                                reg.value = Convert.ToUInt16(reg.value) + 128;
+                                reg.value = (short)(Convert.ToUInt16(reg.value) + 128);
                             }
                             reg.status = RegisterStatus.Changed;
                             registers[string.Format("UI{0}_TEMP_CFG", index + 1)] = reg;
@@ -941,7 +941,7 @@ namespace MixConfigurator.Modules
                         {
                             curTb.Text = "0";
                         }
-                        reg.value = curTb.Text;
+                        reg.value = (ushort)val;
                         registers["USER_BAUDRATE"] = reg;
                         // Notify of changed
                         curTb.ForeColor = Color.Red;
