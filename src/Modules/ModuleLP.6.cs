@@ -165,6 +165,7 @@ namespace MixConfigurator.Modules {
                         (ctrs.Find("IN_ALARM_LCD_FLASHING", true)[0] as ComboBox).Enabled = true;
                         (ctrs.Find("IN_ALARM_BUZZER", true)[0] as ComboBox).Enabled = true;
                         (ctrs.Find("IN_ALARM_SHOW_HIGH", true)[0] as ComboBox).Enabled = true;
+                        (ctrs.Find("CO2_ALARM_CONFIRM_ENABLE", true)[0] as ComboBox).Enabled = true;
                         (ctrs.Find("CO2_SENSOR", true)[0] as TextBox).Enabled = true;
                         (ctrs.Find("CO2_FILTER", true)[0] as TextBox).Enabled = true;
                         (ctrs.Find("CO2_OFFSET", true)[0] as TextBox).Enabled = true;
