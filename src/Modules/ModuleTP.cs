@@ -617,7 +617,7 @@ namespace MixConfigurator.Modules
 
 		private void AddLCDRegister(int pageId)
 		{
-			registers.Add("LCD_CONFIGURATION", new Reg(pageId, 0xCC, RegisterSize.u32, RegisterType.RW, 0b1001));
+			registers.Add("LCD_CONFIGURATION", new Reg(pageId, 0xCC, RegisterSize.u32, RegisterType.RO, 0b1001));
 			registers.Add("LCD_ILLUMINATION_CURRENT_VALUE", new Reg(pageId, 0xC8, RegisterSize.u16, RegisterType.RO));
 			registers.Add("LCD_ILLUMINATION_FOR_ACTIVE_MODE", new Reg(pageId, 0xCE, RegisterSize.u16, RegisterType.RW, 60));
 			registers.Add("LCD_ILLUMINATION_FOR_IDLE_MODE", new Reg(pageId, 0xCF, RegisterSize.u16, RegisterType.RW, 40));
@@ -628,7 +628,7 @@ namespace MixConfigurator.Modules
 
 		private void AddKeypadRegister(int pageId)
 		{
-			registers.Add("KEYPAD_CONFIGURATION", new Reg(pageId, 0xCC, RegisterSize.u32, RegisterType.RW, 0b1001));
+			registers.Add("KEYPAD_CONFIGURATION", new Reg(pageId, 0xCC, RegisterSize.u32, RegisterType.RO, 0b1001));
 			registers.Add("KEYPAD_ILLUMINATION_CURRENT_VALUE", new Reg(pageId, 0xC9, RegisterSize.u16, RegisterType.RO));
 			registers.Add("KEYPAD_ILLUMINATION_FOR_ACTIVE_MODE", new Reg(pageId, 0xD3, RegisterSize.u16, RegisterType.RW, 10));
 			registers.Add("KEYPAD_ILLUMINATION_FOR_IDLE_MODE", new Reg(pageId, 0xD4, RegisterSize.u16, RegisterType.RW, 40));
@@ -665,7 +665,7 @@ namespace MixConfigurator.Modules
 			registers.Add("CO2_ALARM_SETPOINT", new Reg(pageId, 0xE1, RegisterSize.u16, RegisterType.RW, 1500));
 			registers.Add("CO2_ALARM_HYSTERESIS", new Reg(pageId, 0xE2, RegisterSize.u16, RegisterType.RW, 50));
 			registers.Add("CO2_ALARM_STATUS", new Reg(pageId, 0xE5, RegisterSize.u16, RegisterType.RO));
-			registers.Add("CO2_ADDITIONAL", new Reg(pageId, 0xCC, RegisterSize.u16, RegisterType.RW, 0b1001));
+			registers.Add("CO2_ADDITIONAL", new Reg(pageId, 0xCC, RegisterSize.u16, RegisterType.RO, 0b1001));
 		}
 
 		private void AddVOCRegister(int pageId)
@@ -1655,7 +1655,7 @@ namespace MixConfigurator.Modules
 			}
 			else
 			{
-				this.BindCheckBox(this.lcdIlluminationSwitch, "LCD_CONFIGURATION", 3);
+				this.BindCheckBox(this.lcdIlluminationSwitch, "DEVICE_CONFIGURATION", 3);
 			}
 		}
 
@@ -1674,8 +1674,8 @@ namespace MixConfigurator.Modules
 			}
 			else
 			{
-				this.BindCheckBox(this.keypadModeSwitch, "KEYPAD_CONFIGURATION", 12, true);
-				this.BindCheckBox(this.keypadIlluminationSwitch, "KEYPAD_CONFIGURATION", 4);
+				this.BindCheckBox(this.keypadModeSwitch, "DEVICE_CONFIGURATION", 12, true);
+				this.BindCheckBox(this.keypadIlluminationSwitch, "DEVICE_CONFIGURATION", 4);
 			}
 		}
 
@@ -1725,8 +1725,8 @@ namespace MixConfigurator.Modules
 			else
 			{
 				this.BindCheckBox(this.co2ActiveSwitch, "CO2_CONFIGURATION", 0);
-				this.BindCheckBox(this.co2AlarmLCDSwitch, "CO2_ADDITIONAL", 5);
-				this.BindCheckBox(this.co2AlarmBuzzerSwitch, "CO2_ADDITIONAL", 6);
+				this.BindCheckBox(this.co2AlarmLCDSwitch, "DEVICE_CONFIGURATION", 5);
+				this.BindCheckBox(this.co2AlarmBuzzerSwitch, "DEVICE_CONFIGURATION", 6);
 			}
 		}
 
@@ -1976,7 +1976,7 @@ namespace MixConfigurator.Modules
 			}
 			else
 			{
-				this.UpdateCheckBox(this.lcdIlluminationSwitch, "LCD_CONFIGURATION", 3, ignoreLocked);
+				this.UpdateCheckBox(this.lcdIlluminationSwitch, "DEVICE_CONFIGURATION", 3, ignoreLocked);
 			}
 		}
 
@@ -1995,8 +1995,8 @@ namespace MixConfigurator.Modules
 			}
 			else
 			{
-				this.UpdateCheckBox(this.keypadModeSwitch, "KEYPAD_CONFIGURATION", 12, ignoreLocked, invert:true);
-				this.UpdateCheckBox(this.keypadIlluminationSwitch, "KEYPAD_CONFIGURATION", 4, ignoreLocked);
+				this.UpdateCheckBox(this.keypadModeSwitch, "DEVICE_CONFIGURATION", 12, ignoreLocked, invert:true);
+				this.UpdateCheckBox(this.keypadIlluminationSwitch, "DEVICE_CONFIGURATION", 4, ignoreLocked);
 			}
 			this.UpdateTextBox(this.keypadCurrentValueTextBox, "KEYPAD_ILLUMINATION_CURRENT_VALUE", ignoreLocked);
 			this.UpdateTextBox(this.keypadActiveValueTextBox, "KEYPAD_ILLUMINATION_FOR_ACTIVE_MODE", ignoreLocked);
@@ -2078,8 +2078,8 @@ namespace MixConfigurator.Modules
 			}
 			else
 			{
-				this.UpdateCheckBox(this.co2AlarmBuzzerSwitch, "CO2_ADDITIONAL", 6, ignoreLocked);
-				this.UpdateCheckBox(this.co2AlarmLCDSwitch, "CO2_ADDITIONAL", 5, ignoreLocked);
+				this.UpdateCheckBox(this.co2AlarmBuzzerSwitch, "DEVICE_CONFIGURATION", 6, ignoreLocked);
+				this.UpdateCheckBox(this.co2AlarmLCDSwitch, "DEVICE_CONFIGURATION", 5, ignoreLocked);
 				this.UpdateCheckBox(this.co2ActiveSwitch, "CO2_CONFIGURATION", 0, ignoreLocked);
 			}
 		}
