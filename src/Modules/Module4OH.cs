@@ -461,7 +461,7 @@ namespace MixConfigurator.Modules
                         long tbVal = 0;
                         if (!long.TryParse(tb2.Text, out tbVal))
                             tb2.Text = "0";
-                        reg.value = tb2.Text;
+                        reg.value = (ushort)tbVal;
                         registers["USER_BAUDRATE"] = reg;
                         tb2.ForeColor = Color.Red;
                         var controls = GetControls().Controls;
@@ -520,6 +520,8 @@ namespace MixConfigurator.Modules
                             case 1:
                             case 2:
                                 reg.value = (ushort)((s as ComboBox).SelectedIndex + 1);
+                                if (isIpModule && (GetControls().Controls.Find("RS485_BIASING", true)[0] as CheckBox).Checked)
+                                    reg.value = (ushort)((s as ComboBox).SelectedIndex + 1 + 0x0100);
                                 break;
                             case 0x101:
                             case 0x102:
@@ -652,10 +654,10 @@ namespace MixConfigurator.Modules
 
                         if (cb2.Checked)
                         {
-                            reg.value = (ushort)reg.value | 0x0100;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) | 0x0100);
                         }
                         else
-                            reg.value = (ushort)reg.value & (~0x0100);
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) & (~0x0100));
 
                         reg.status = RegisterStatus.Changed;
                         registers["STOP_BITS"] = reg;
@@ -1421,7 +1423,7 @@ namespace MixConfigurator.Modules
                                     else
                                     {
                                         TextBox tbBacnetId = (controls.Find(string.Format("BacnetId"), true)[0] as TextBox);
-                                        int value = 826000 + ((ushort)registers[string.Format("ADDR_DIP_SWITCH")].value);
+                                        int value = (isBacNetSlave ? 826126 : 826000) + ((ushort)registers[string.Format("ADDR_DIP_SWITCH")].value);
                                         tbBacnetId.Text = value.ToString();
                                     }
                                 }
@@ -2056,7 +2058,7 @@ namespace MixConfigurator.Modules
                                 (controls.Find(string.Format("databits"), true)[0] as ComboBox).Enabled = true;
                                 (controls.Find(string.Format("parity"), true)[0] as ComboBox).Enabled = true;
                                 (controls.Find(string.Format("response"), true)[0] as TextBox).Enabled = true;
-                                (controls.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString())) - 1;
+                                (controls.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString()) & 0x00FF) - 1;
                                 (controls.Find(string.Format("databits"), true)[0] as ComboBox).SelectedIndex = (Convert.ToUInt16(registers[string.Format("DATA_BITS")].value.ToString())) - 7;
                                 (controls.Find(string.Format("parity"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[string.Format("PARITY_BITS")].value.ToString());
                                 (controls.Find(string.Format("response"), true)[0] as TextBox).Text = (registers[string.Format("RESPONSE_DELAY")].value.ToString());
@@ -2073,7 +2075,7 @@ namespace MixConfigurator.Modules
                                     else
                                     {
                                         TextBox tbBacnetId = (controls.Find(string.Format("BacnetId"), true)[0] as TextBox);
-                                        int value = 826000 + Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString());
+                                        int value = (isBacNetSlave ? 826126 : 826000) + Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString());
                                         tbBacnetId.Text = value.ToString();
                                     }
                                 }

@@ -819,7 +819,7 @@ namespace MixConfigurator.Modules
                             tb.Text = "0";
                             return;
                         }
-                        switch (value)
+                        switch (value | (uint)(Convert.ToUInt16(reg.value ?? 0) & 0x100))
                         {
                             case 1:
                             case 2:
@@ -981,11 +981,11 @@ namespace MixConfigurator.Modules
                         var reg = registers["STOP_BITS"];
                         if (selectedCheckbox.Checked)
                         {
-                            reg.value = (ushort)reg.value | 0x0100;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) | 0x0100);
                         }
                         else
                         {
-                            reg.value = (ushort)reg.value & ~0x0100;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) & ~0x0100);
                         }
                         reg.status = Module.RegisterStatus.Changed;
                         registers["STOP_BITS"] = reg;
@@ -1955,7 +1955,7 @@ namespace MixConfigurator.Modules
                             }
                             else
                             {
-                                (controls.Find(String.Format("BacnetId"), true)[0] as TextBox).Text = (826000 + (ushort)registers[String.Format("ADDR_DIP_SWITCH")].value).ToString();
+                                (controls.Find(String.Format("BacnetId"), true)[0] as TextBox).Text = ((isBacNetSlave ? 826126 : 826000) + (ushort)registers[String.Format("ADDR_DIP_SWITCH")].value).ToString();
                             }
                         }
                         else
@@ -2673,7 +2673,7 @@ namespace MixConfigurator.Modules
                             (controls.Find(String.Format("parity"), true)[0] as ComboBox).Enabled = true;
                             (controls.Find(String.Format("response"), true)[0] as TextBox).Enabled = true;
 
-                            (controls.Find(String.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[String.Format("STOP_BITS")].value.ToString()) - 1;
+                            (controls.Find(String.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (Convert.ToUInt16(registers[String.Format("STOP_BITS")].value.ToString()) & 0xFF) - 1;
                             (controls.Find(String.Format("databits"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[String.Format("DATA_BITS")].value.ToString()) - 7;
                             (controls.Find(String.Format("parity"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[String.Format("PARITY_BITS")].value.ToString());
                             ((controls.Find(String.Format("response"), true)[0] as TextBox).Text) = registers[String.Format("RESPONSE_DELAY")].value.ToString();
@@ -2687,7 +2687,7 @@ namespace MixConfigurator.Modules
                                 }
                                 else
                                 {
-                                    (controls.Find(String.Format("BacnetId"), true)[0] as TextBox).Text = (826000 + Convert.ToUInt16(registers[String.Format("ADDR_DIP_SWITCH")].value.ToString())).ToString();
+                                    (controls.Find(String.Format("BacnetId"), true)[0] as TextBox).Text = ((isBacNetSlave ? 826126 : 826000) + Convert.ToUInt16(registers[String.Format("ADDR_DIP_SWITCH")].value.ToString())).ToString();
                                 }
                             }
                             else

@@ -176,7 +176,8 @@ namespace MixConfigurator.Modules
                                         ((TextBox)CC.Find(string.Format("actualBaudrate"), true)[0]).Text = "115200 baud";
                                         break;
                                     default:
-                                        ((TextBox)CC.Find(string.Format("actualBaudrate"), true)[0]).Text = ((ushort)registers["USER_BAUDRATE"].value * 10).ToString() + " baud";
+                                        if (registers["USER_BAUDRATE"].value != null)
+                                            ((TextBox)CC.Find(string.Format("actualBaudrate"), true)[0]).Text = ((ushort)registers["USER_BAUDRATE"].value * 10).ToString() + " baud";
                                         break;
                                 }
 
@@ -257,7 +258,7 @@ namespace MixConfigurator.Modules
                                         if (isBacNetSlave == true && isIpModule == false)
                                             ((TextBox)CC.Find(string.Format("BacnetId"), true)[0]).Text = (826128 + (ushort)registers[string.Format("ADDR_DIP_SWITCH")].value).ToString();
                                         else
-                                            ((TextBox)CC.Find(string.Format("BacnetId"), true)[0]).Text = (826000 + (ushort)registers[string.Format("ADDR_DIP_SWITCH")].value).ToString();
+                                            ((TextBox)CC.Find(string.Format("BacnetId"), true)[0]).Text = ((isBacNetSlave ? 826126 : 826000) + (ushort)registers[string.Format("ADDR_DIP_SWITCH")].value).ToString();
                                 }
                                 else
                                     ((TextBox)CC.Find(string.Format("BacnetId"), true)[0]).Text = deviceId.ToString();

@@ -171,7 +171,7 @@ namespace MixConfigurator.Modules
                             (ctrls.Find(string.Format("parity"), true)[0] as ComboBox).Enabled = true;
                             (ctrls.Find(string.Format("response"), true)[0] as TextBox).Enabled = true;
 
-                            (ctrls.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString()) - 1;
+                            (ctrls.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString()) & 0xFF) - 1;
                             (ctrls.Find(string.Format("databits"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[string.Format("DATA_BITS")].value.ToString()) - 7;
                             (ctrls.Find(string.Format("parity"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[string.Format("PARITY_BITS")].value.ToString());
                             (ctrls.Find(string.Format("response"), true)[0] as TextBox).Text = registers[string.Format("RESPONSE_DELAY")].value.ToString();
@@ -182,7 +182,7 @@ namespace MixConfigurator.Modules
                                 if (isBacNetSlave && !isIpModule)
                                     (ctrls.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = (826128 + (Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString()))).ToString();
                                 else
-                                    (ctrls.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = (826000 + (Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString()))).ToString();
+                                    (ctrls.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = ((isBacNetSlave ? 826126 : 826000) + (Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString()))).ToString();
                             }
                             else
                                 (ctrls.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = BacnetId.ToString();

@@ -270,10 +270,10 @@ namespace MixConfigurator.Modules
                         UIConfig uiConfigDlg = new UIConfig(false, Convert.ToUInt16(reg.value), firmwareVersion);
                         if (uiConfigDlg.ShowDialog() == DialogResult.OK)
                         {
-                            reg.value = UIConfig.SensorTypes.GetModbusRegisterValueFromComboBoxSelectedIndex(uiConfigDlg.comboBox1.SelectedIndex);
+                            reg.value = (short)UIConfig.SensorTypes.GetModbusRegisterValueFromComboBoxSelectedIndex(uiConfigDlg.comboBox1.SelectedIndex);
                             if (Convert.ToUInt16(reg.value) < 128 && uiConfigDlg.checkBox1.Checked)
                             {
-                                reg.value = Convert.ToUInt16(reg.value) + 128;
+                                reg.value = (short)(Convert.ToUInt16(reg.value) + 128);
                             }
                             reg.status = RegisterStatus.Changed;
                             registers[string.Format("UI{0}_TEMP_CFG", index + 1)] = reg;
@@ -941,7 +941,7 @@ namespace MixConfigurator.Modules
                         {
                             curTb.Text = "0";
                         }
-                        reg.value = curTb.Text;
+                        reg.value = (ushort)val;
                         registers["USER_BAUDRATE"] = reg;
                         // Notify of changed
                         curTb.ForeColor = Color.Red;
@@ -999,7 +999,7 @@ namespace MixConfigurator.Modules
                             curCb.Text = "0";
                             return;
                         }
-                        switch (val)
+                        switch (val | (uint)(Convert.ToUInt16(reg.value ?? 0) & 0x100))
                         {
                             case 1:
                             case 2:
@@ -1144,11 +1144,11 @@ namespace MixConfigurator.Modules
                         Reg reg = registers["STOP_BITS"];
                         if (check.Checked)
                         {
-                            reg.value = (ushort)reg.value | 0x100;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) | 0x100);
                         }
                         else
                         {
-                            reg.value = (ushort)reg.value & 0xFEFF;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) & 0xFEFF);
                         }
                         reg.status = RegisterStatus.Changed;
                         registers["STOP_BITS"] = reg;

@@ -387,7 +387,7 @@ namespace MixConfigurator.Modules
                         long value = 0;
                         if (!Int64.TryParse(tb.Text, out value))
                             tb.Text = "0";
-                        reg.value = tb.Text;
+                        reg.value = (ushort)value;
                         registers["USER_BAUDRATE"] = reg;
                         tb.ForeColor = Color.Red;
                         var a1 = GetControls().Controls;
@@ -444,7 +444,7 @@ namespace MixConfigurator.Modules
                         {
                             case 1:
                             case 2:
-                                reg.value = (ushort)((s as ComboBox).SelectedIndex + 1);
+                                reg.value = (ushort)((s as ComboBox).SelectedIndex + 1 + ((isIpModule && (GetControls().Controls.Find("RS485_BIASING", true)[0] as CheckBox).Checked) ? 0x100 : 0));
                                 break;
                             case 257:
                             case 258:
@@ -571,11 +571,11 @@ namespace MixConfigurator.Modules
                         Reg reg = registers["STOP_BITS"];
                         if (chb.Checked)
                         {
-                            reg.value = (ushort)reg.value | 0x100;
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) | 0x100);
                         }
                         else
                         {
-                            reg.value = (ushort)reg.value & (~0x100);
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) & (~0x100));
                         }
                         reg.status = RegisterStatus.Changed;
                         registers["STOP_BITS"] = reg;
@@ -1361,7 +1361,7 @@ namespace MixConfigurator.Modules
                                     tx.Text = cast.ToString();
                                 }
                                 else { TextBox tx = (cc.Find("BacnetId", true)[0] as TextBox);
-                                    var cast = 826000 + (ushort)registers["ADDR_DIP_SWITCH"].value;
+                                    var cast = (isBacNetSlave ? 826126 : 826000) + (ushort)registers["ADDR_DIP_SWITCH"].value;
                                     tx.Text = cast.ToString();
                                 }
                             }
@@ -1996,7 +1996,7 @@ namespace MixConfigurator.Modules
                                 (cc.Find(string.Format("databits"), true)[0] as ComboBox).Enabled = true;
                                 (cc.Find(string.Format("parity"), true)[0] as ComboBox).Enabled = true;
                                 (cc.Find(string.Format("response"), true)[0] as TextBox).Enabled = true;
-                                (cc.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (UInt16)Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString()) - 1;
+                                (cc.Find(string.Format("stopbits"), true)[0] as ComboBox).SelectedIndex = (UInt16)(Convert.ToUInt16(registers[string.Format("STOP_BITS")].value.ToString()) & 0xFF) - 1;
                                 (cc.Find(string.Format("databits"), true)[0] as ComboBox).SelectedIndex = (UInt16)Convert.ToUInt16(registers[string.Format("DATA_BITS")].value.ToString()) - 7;
                                 (cc.Find(string.Format("parity"), true)[0] as ComboBox).SelectedIndex = Convert.ToUInt16(registers[string.Format("PARITY_BITS")].value.ToString());
                                 (cc.Find(string.Format("response"), true)[0] as TextBox).Text = registers[string.Format("RESPONSE_DELAY")].value.ToString();
@@ -2007,7 +2007,7 @@ namespace MixConfigurator.Modules
                                     {
                                         (cc.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = (826128 + Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString())).ToString();
                                     }
-                                    else { (cc.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = (826000 + Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString())).ToString(); }
+                                    else { (cc.Find(string.Format("BacnetId"), true)[0] as TextBox).Text = ((isBacNetSlave ? 826126 : 826000) + Convert.ToUInt16(registers[string.Format("ADDR_DIP_SWITCH")].value.ToString())).ToString(); }
                                 }
                                 else
                                 {

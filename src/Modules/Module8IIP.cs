@@ -578,9 +578,11 @@ namespace MixConfigurator.Modules
                         }
                     }
                 }
-                ((TextBox)controls.Find("deviceModbusAddress", true)[0]).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
-                ((TextBox)controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text =
-                    registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                if (registers["MODBUS_DEVICE_ADDRESS"].value != null)
+                    ((TextBox)controls.Find("deviceModbusAddress", true)[0]).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
+                if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
+                    ((TextBox)controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text =
+                        registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
             }
             silentUpdate = false;
         }
@@ -679,7 +681,7 @@ namespace MixConfigurator.Modules
                             | ((uint)(UInt16)registers[string.Format($@"BACNET_DEVICE_ID_LO")].value);
                         if (receivedId == 0xFFFFFFFF) {
                             var addressTextBox = ((TextBox)controls.Find($@"BacnetId", true)[0]);
-                            var value = (uint)(826000 + (UInt16)registers[string.Format($@"ADDR_DIP_BACNET")].value);
+                            var value = (uint)((isBacNetSlave ? 826126 : 826000) + (UInt16)registers[string.Format($@"ADDR_DIP_BACNET")].value);
                             addressTextBox.Text = value.ToString();
                         }
                         else

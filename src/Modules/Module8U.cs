@@ -377,10 +377,10 @@ namespace MixConfigurator.Modules
                             new UIConfig(false, Convert.ToUInt16(reg.value), firmwareVersion);
                         if (configModal.ShowDialog() == DialogResult.OK)
                         {
-                            reg.value = UIConfig.SensorTypes.GetModbusRegisterValueFromComboBoxSelectedIndex(configModal.comboBox1.SelectedIndex);
+                            reg.value = (short)UIConfig.SensorTypes.GetModbusRegisterValueFromComboBoxSelectedIndex(configModal.comboBox1.SelectedIndex);
                             if (Convert.ToUInt16(reg.value) < 0x80 && configModal.checkBox1.Checked)
                             {
-                                reg.value = Convert.ToUInt16(reg.value) + 0x80;
+                                reg.value = (short)(Convert.ToUInt16(reg.value) + 0x80);
                             }
 
                             reg.status = RegisterStatus.Changed;
@@ -659,7 +659,7 @@ namespace MixConfigurator.Modules
                     {
                         t.Text = "0";
                     }
-                    reg.value = t.Text;
+                    reg.value = (ushort)val;
                     registers[$"USER_BAUDRATE"] = reg;
 
                     t.ForeColor = Color.Red;
@@ -720,7 +720,7 @@ namespace MixConfigurator.Modules
                         return;
                     }
 
-                    switch (val)
+                    switch (val | (uint)(Convert.ToUInt16(reg.value ?? 0) & 0x100))
                     {
                         case 1:
                         case 2:
@@ -868,11 +868,11 @@ namespace MixConfigurator.Modules
                         Reg reg = registers["STOP_BITS"];
                         if (send.Checked)
                         {
-                            reg.value = (ushort)reg.value | (1 << 8);
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) | (1 << 8));
                         }
                         else
                         {
-                            reg.value = (ushort)reg.value & (~(1 << 8));
+                            reg.value = (ushort)(Convert.ToUInt16(reg.value) & (~(1 << 8)));
                         }
 
                         reg.status = RegisterStatus.Changed;
@@ -1778,7 +1778,7 @@ namespace MixConfigurator.Modules
                                     else
                                     {
                                         // Default BACnet Id: 826000 + DIP address.
-                                        (v.Find($"BacnetId", true)[0] as TextBox).Text = ((826000 + (ushort)registers["ADDR_DIP_SWITCH"].value)).ToString();
+                                        (v.Find($"BacnetId", true)[0] as TextBox).Text = (((isBacNetSlave ? 826126 : 826000) + (ushort)registers["ADDR_DIP_SWITCH"].value)).ToString();
                                     }
                                 }
                             }
@@ -2689,7 +2689,7 @@ namespace MixConfigurator.Modules
 
 
                             (v.Find($"stopbits", true)[0] as ComboBox).SelectedIndex =
-                                Convert.ToUInt16(registers[$"STOP_BITS"].value) - 1;
+                                (Convert.ToUInt16(registers[$"STOP_BITS"].value) & 0xFF) - 1;
                             (v.Find($"databits", true)[0] as ComboBox).SelectedIndex =
                                 Convert.ToUInt16(registers[$"DATA_BITS"].value) - 7;
                             (v.Find($"parity", true)[0] as ComboBox).SelectedIndex =
@@ -2711,7 +2711,7 @@ namespace MixConfigurator.Modules
                                 else
                                 {
                                     // Default BACnet Id: 826000 + DIP address.
-                                    (v.Find($"BacnetId", true)[0] as TextBox).Text = ((826000 +
+                                    (v.Find($"BacnetId", true)[0] as TextBox).Text = (((isBacNetSlave ? 826126 : 826000) +
                                         Convert.ToUInt16(registers[$"ADDR_DIP_SWITCH"].value)).ToString());
                                 }
                             }

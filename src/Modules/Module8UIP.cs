@@ -533,8 +533,10 @@ namespace MixConfigurator.Modules
                         }
                     }
                 }
-                (c.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
-                (c.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                if (this.registers["MODBUS_DEVICE_ADDRESS"].value != null)
+                    (c.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
+                if (this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
+                    (c.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
             }
 
             this.silentUpdate = false;
@@ -661,7 +663,7 @@ namespace MixConfigurator.Modules
                             if (ubn == UInt32.MaxValue)
                             {
                                 TextBox t = (c.Find(String.Format("BacnetId"), true)[0] as TextBox);
-                                int x = 826000 + (ushort)this.registers[String.Format("ADDR_DIP_BACNET")].value;
+                                int x = (isBacNetSlave == true ? 826126 : 826000) + (ushort)this.registers[String.Format("ADDR_DIP_BACNET")].value;
                                 t.Text = x.ToString();
                             }
                             else
