@@ -326,7 +326,7 @@ namespace MixConfigurator.Modules {
                             MessageBoxIcon.Warning
                         ) == DialogResult.Yes) {
                             if(this.readWriteWorker.IsBusy == false) {
-                                this.readWriteWorker.RunWorkerAsync(1);
+                                this.readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                                 Thread.Sleep(100);
                             } else {
                                 MessageBox.Show(

@@ -358,7 +358,7 @@ namespace MixConfigurator.Modules
                             if(!onlineSwitch.Checked) {
                                 if(MessageBox.Show("Online mode is not turned on - it is needed to force write data to the device before performing reload action. Do you want to write data to the device and then reload settings?", "Online Mode", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.Yes) {
                                     if(!readWriteWorker.IsBusy) {
-                                        readWriteWorker.RunWorkerAsync(1);
+                                        readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                                         Thread.Sleep(100);
                                     }
                                     else {

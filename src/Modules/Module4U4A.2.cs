@@ -1662,7 +1662,7 @@ namespace MixConfigurator.Modules
                         {
                             if (!readWriteWorker.IsBusy)
                             {
-                                readWriteWorker.RunWorkerAsync(1);
+                                readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                                 System.Threading.Thread.Sleep(1500);
                             }
                             else

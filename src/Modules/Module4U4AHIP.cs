@@ -465,7 +465,7 @@ namespace MixConfigurator.Modules
                             // he does, force write
                             if (!readWriteWorker.IsBusy)
                             {
-                                readWriteWorker.RunWorkerAsync(1);
+                                readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                                 Thread.Sleep(100);
                             }
                             else

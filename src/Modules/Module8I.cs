@@ -1108,7 +1108,7 @@ namespace MixConfigurator.Modules
                         if (!readWriteWorker.IsBusy)
                         {
                             //write
-                            readWriteWorker.RunWorkerAsync(1);
+                            readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                             Thread.Sleep(1500);
                         }
                         else { MessageBox.Show("Another read/write operation in progress. Please try again.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); return; }

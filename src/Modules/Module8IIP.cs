@@ -456,7 +456,7 @@ namespace MixConfigurator.Modules
                         {
                             if (!readWriteWorker.IsBusy)
                             {
-                                readWriteWorker.RunWorkerAsync(1);
+                                readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                                 Thread.Sleep(100);
                             }
                             else

@@ -1446,7 +1446,7 @@ namespace MixConfigurator.Modules
                     {
                         if (!readWriteWorker.IsBusy)
                         {                            
-                            readWriteWorker.RunWorkerAsync(1);
+                            readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                             Thread.Sleep(1500);
                         }
                         else

@@ -403,7 +403,7 @@ namespace MixConfigurator.Modules
                         {
                             if (!this.readWriteWorker.IsBusy)
                             {
-                                this.readWriteWorker.RunWorkerAsync(1);
+                                this.readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                                 System.Threading.Thread.Sleep(100);
                             }
                             else

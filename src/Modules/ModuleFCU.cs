@@ -712,7 +712,7 @@ namespace MixConfigurator.Modules
 					DialogResult answer = MessageBox.Show("Online mode is not turned on - it is needed to force write data to the device before performing reload action. Do you want to write data to the device and then reload settings?", "Online Mode", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
 					if(answer == System.Windows.Forms.DialogResult.Yes) {
 						if(!readWriteWorker.IsBusy) {
-							readWriteWorker.RunWorkerAsync(1);
+							readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
 							Thread.Sleep(1500);
 						} else {
 							MessageBox.Show("Another read/write operation in progress. Please try again.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Stop);

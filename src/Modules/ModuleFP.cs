@@ -655,7 +655,7 @@ namespace MixConfigurator.Modules
                 {
                     if (!this.readWriteWorker.IsBusy)
                     {
-                        base.readWriteWorker.RunWorkerAsync(1);
+                        base.readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                         System.Threading.Thread.Sleep(1500);
                     }
                     else
@@ -688,7 +688,7 @@ namespace MixConfigurator.Modules
                 {
                     if (!this.readWriteWorker.IsBusy)
                     {
-                        base.readWriteWorker.RunWorkerAsync(1);
+                        base.readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                         System.Threading.Thread.Sleep(1500);
                     }
                     else

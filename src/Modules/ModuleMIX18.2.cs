@@ -1813,7 +1813,7 @@ namespace MixConfigurator.Modules
                     {
                         if (readWriteWorker.IsBusy == false)
                         {
-                            readWriteWorker.RunWorkerAsync(1);
+                            readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                             System.Threading.Thread.Sleep(1500);
 
                         }

@@ -1371,7 +1371,7 @@ namespace MixConfigurator.Modules
 				{
 					if (!readWriteWorker.IsBusy)
 					{
-						readWriteWorker.RunWorkerAsync(1);
+						readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
 						// this is a hack, because asynchronous execution doesn't ensure correct order
 						// apparently
 						System.Threading.Thread.Sleep(1500);
@@ -1410,7 +1410,7 @@ namespace MixConfigurator.Modules
 				{
 					if (!readWriteWorker.IsBusy)
 					{
-						readWriteWorker.RunWorkerAsync(1);
+						readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
 						// this is a hack, because asynchronous execution doesn't ensure correct order
 						// apparently
 						System.Threading.Thread.Sleep(1500);

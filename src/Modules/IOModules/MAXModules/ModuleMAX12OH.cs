@@ -331,7 +331,7 @@ namespace MixConfigurator.Modules.IOModules.MAXModules
                         MessageBox.Show("Another read/write operation in progress. Please try again.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return;
                     }
-                    readWriteWorker.RunWorkerAsync(1);
+                    readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                     System.Threading.Thread.Sleep(1500);
                 }
                 reloadModule();

@@ -429,7 +429,7 @@ namespace MixConfigurator.Modules.IOModules.MAXModules
                         {
                             if (!readWriteWorker.IsBusy)
                             {
-                                readWriteWorker.RunWorkerAsync(1);
+                                readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                                 System.Threading.Thread.Sleep(100);
                             }
                             else

@@ -370,7 +370,7 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
                    {
                        if (readWriteWorker.IsBusy == false)
                        {
-                           readWriteWorker.RunWorkerAsync((int)1);
+                           readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                            Thread.Sleep(100);
                        }
                        else

@@ -448,7 +448,7 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
                         {
                             if (!readWriteWorker.IsBusy)
                             {
-                                readWriteWorker.RunWorkerAsync(1);
+                                readWriteWorker.RunWorkerAsync((int)LoopId.READ_WRITE_ALL);
                                 Thread.Sleep(100);
                             }
                             else
