@@ -425,7 +425,7 @@ namespace MixConfigurator.Modules {
                 if (this.registers["MODBUS_DEVICE_ADDRESS"].value != null)
                     (controlCollection.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
                 if (this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
-                    (controlCollection.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                    (controlCollection.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
             }
             this.silentUpdate = false;
         }
@@ -462,7 +462,7 @@ namespace MixConfigurator.Modules {
                         }
                     }
                     (controlCollection.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
-                    (controlCollection.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                    (controlCollection.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
                     if(this.registers["CFG_PROTOCOL_TYPE"].value != null) {
                         ushort reg = (ushort)this.registers["CFG_PROTOCOL_TYPE"].value;
                         this.isBacNetSlave = false;

@@ -539,7 +539,7 @@ namespace MixConfigurator.Modules
                 if (registers["MODBUS_DEVICE_ADDRESS"].value != null)
                     (controls.Find("deviceModbusAddress", true)[0] as TextBox).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
                 if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
-                    (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4;
+                    (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER;
             }
             silentUpdate = false;
         }
@@ -598,7 +598,7 @@ namespace MixConfigurator.Modules
                             }
                         }
                         (controls.Find("deviceModbusAddress", true)[0] as TextBox).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
-                        (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4;
+                        (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER;
                         if (registers[String.Format("CFG_PROTOCOL_TYPE")].value != null)
                         {
                             var protocolType = (ushort)registers[String.Format("CFG_PROTOCOL_TYPE")].value;

@@ -612,7 +612,7 @@ namespace MixConfigurator.Modules
                     (controls.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
                 if (this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
                     (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text =
-                         this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                         this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
                 
             }
 
@@ -714,7 +714,7 @@ namespace MixConfigurator.Modules
 
                         (controls.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
                         (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text =
-                            this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                            this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
 
                         if (this.registers[$"CFG_PROTOCOL_TYPE"].value != null)
                         {

@@ -501,7 +501,7 @@ namespace MixConfigurator.Modules
                 if (this.registers["MODBUS_DEVICE_ADDRESS"].value != null)
                     (ctrl.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
                 if (this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
-                    (ctrl.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                    (ctrl.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
             }
             silentUpdate = false;
         }
@@ -573,7 +573,7 @@ namespace MixConfigurator.Modules
                         }
 
                         (ctrl.Find("deviceModbusAddress", true)[0] as TextBox).Text = this.registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
-                        (ctrl.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                        (ctrl.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = this.registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
 
                         if (this.registers["CFG_PROTOCOL_TYPE"].value != null)
                         {

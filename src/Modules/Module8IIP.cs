@@ -582,7 +582,7 @@ namespace MixConfigurator.Modules
                     ((TextBox)controls.Find("deviceModbusAddress", true)[0]).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
                 if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
                     ((TextBox)controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text =
-                        registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                        registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
             }
             silentUpdate = false;
         }
@@ -645,7 +645,7 @@ namespace MixConfigurator.Modules
                     ((TextBox)controls.Find("deviceModbusAddress", true)[0]).Text =
                         registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
                     ((TextBox)controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text =
-                        registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                        registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
                     var key = "CFG_PROTOCOL_TYPE";
                     if (registers[string.Format($@"{key}")].value != null)
                     {

@@ -557,7 +557,7 @@ namespace MixConfigurator.Modules.IOModules.MAXModules
                 if (registers["MODBUS_DEVICE_ADDRESS"].value != null)
                     ((TextBox)tlp.Find("deviceModbusAddress", true)[0]).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
                 if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
-                    ((TextBox)tlp.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + '/' + 4.ToString();
+                    ((TextBox)tlp.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + '/' + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
             }
 
             silentUpdate = false;
@@ -615,7 +615,7 @@ namespace MixConfigurator.Modules.IOModules.MAXModules
                     if (registers["MODBUS_DEVICE_ADDRESS"].value != null)
                         ((TextBox)tlp.Find("deviceModbusAddress", true)[0]).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
                     if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
-                        ((TextBox)tlp.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + '/' + 4.ToString();
+                        ((TextBox)tlp.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0]).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + '/' + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
 
                     if (registers[String.Format("CFG_PROTOCOL_TYPE")].value != null)
                     {

@@ -556,7 +556,7 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
               
                 if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
                 {
-                    (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                    (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
                 }
                 
             }
@@ -635,7 +635,7 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
 
                     if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
                     {
-                        (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                        (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
                     }
 
                     if (registers[string.Format("CFG_PROTOCOL_TYPE")].value != null)

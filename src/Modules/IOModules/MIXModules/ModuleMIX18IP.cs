@@ -577,7 +577,7 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
                 if (registers["MODBUS_DEVICE_ADDRESS"].value != null)
                     (controls.Find("deviceModbusAddress", true)[0] as TextBox).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
                 if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
-                    (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4;
+                    (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER;
             }
             silentUpdate = false;
         }
@@ -659,7 +659,7 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
                         // regular registers
                         (controls.Find("deviceModbusAddress", true)[0] as TextBox).Text = registers["MODBUS_DEVICE_ADDRESS"].value.ToString();
                         (controls.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text =
-                            registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4.ToString();
+                            registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER.ToString();
                         
                         //ProtocolTypeEntry
                         if (registers[String.Format("CFG_PROTOCOL_TYPE")].value != null)

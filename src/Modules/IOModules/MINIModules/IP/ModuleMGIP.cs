@@ -1226,7 +1226,7 @@ namespace MixConfigurator.Modules.IOModules.MINIModules.IP
             // Free Modbus TCP sockets
             if (registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value != null)
             {
-                (ctrlCollection.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + 4;
+                (ctrlCollection.Find("FREE_MODBUS_TCP_SOCKETS_COUNTER", true)[0] as TextBox).Text = registers["FREE_MODBUS_TCP_SOCKETS_COUNTER"].value.ToString() + "/" + FREE_MODBUS_TCP_SOCKETS_COUNTER;
             }
 
             foreach (string key in new List<string>(specialRegisters.Keys))
