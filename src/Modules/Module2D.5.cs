@@ -156,7 +156,7 @@ namespace MixConfigurator.Modules
             bool sent = writeCommandTo2D1B(regKey);
             if (sent)
             {
-                Thread.Sleep((int)devInterface == 0 ? 750 : 250);
+                Thread.Sleep(devInterface == DeviceInterface.USART ? 750 : 250);
                 result |= 1 << SHL;
                 tmp.value = result;
                 registers[regKey] = tmp;

@@ -28,7 +28,7 @@ namespace MixConfigurator.Modules
             registers[regKey] = tmp;
             if (writeCommandTo2D1B(regKey))
             {
-                Thread.Sleep((int)devInterface == 0 ? 750 : 250);
+                Thread.Sleep(devInterface == DeviceInterface.USART ? 750 : 250);
                 result = ((result) | (1 << SHL));
                 tmp.value = result;
                 registers[regKey] = tmp;
