@@ -1058,7 +1058,7 @@ namespace MixConfigurator.Modules
             l.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right | AnchorStyles.Bottom;
             tlpMainLLCConfig.Controls.Add(l, 5, 0);
 
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < MAX_LLC_ZONE_COUNT; i++)
             {
                 l = new Label();
                 l.Text = string.Format("Zone {0}", i + 1);

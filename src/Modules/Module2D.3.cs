@@ -12,7 +12,7 @@ namespace MixConfigurator.Modules
         {
             UpdateComboBox("LLC_ZONE_COUNT", ignoreLocked, -1);
 
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < MAX_LLC_ZONE_COUNT; i++)
             {
                 UpdateTextBox("LLC_SETPOINT_ZONE_" + (i + 1), ignoreLocked);
                 UpdateFloatTextBox("LLC_KP_ZONE_" + (i + 1), ignoreLocked);
