@@ -388,16 +388,16 @@ namespace MixConfigurator.Modules
                 Reg reg = registers["DALI_COIL_REG_2_LIGHTING_1"];
 
                 // convert to binary form
-                int eeeeeeee = Convert.ToInt32(reg.value.ToString());
+                int bits = Convert.ToInt32(reg.value.ToString());
 
                 // apply bits - note - bit for index 0 is the very right one
                 if ((a as CheckBox).Checked == false)
-                    eeeeeeee |= 1 << 0;
+                    bits |= 1 << 0;
                 else
-                    eeeeeeee &= ~(1 << 0);
+                    bits &= ~(1 << 0);
 
                 // save back
-                reg.value = eeeeeeee;
+                reg.value = bits;
 
                 reg.status = RegisterStatus.Changed;
 
@@ -554,17 +554,17 @@ namespace MixConfigurator.Modules
                     Reg reg = registers["DALI_1_BALLAST_BLINK"];
 
                     // convert to binary form
-                    int eeeeeeee = Convert.ToInt32(reg.value.ToString());
+                    int bits = Convert.ToInt32(reg.value.ToString());
 
                     // apply bits - note - bit for index 0 is the very right one
                     if ((s as ComboBox).SelectedIndex != 0)
-                        eeeeeeee |= 1 << (index);
+                        bits |= 1 << (index);
                     else
-                        eeeeeeee &= ~(1 << (index));
+                        bits &= ~(1 << (index));
 
                     // save back
                     reg.status = RegisterStatus.Changed;
-                    reg.value = eeeeeeee;
+                    reg.value = bits;
 
                     registers["DALI_1_BALLAST_BLINK"] = reg;
                 });
@@ -1127,16 +1127,16 @@ namespace MixConfigurator.Modules
                 Reg reg = registers["DALI_COIL_REG_3"];
 
                 // convert to binary form
-                int eeeeeeee = Convert.ToInt32(reg.value.ToString());
+                int bits = Convert.ToInt32(reg.value.ToString());
 
                 // apply bits - note - bit for index 0 is the very right one
                 if ((a as CheckBox).Checked == false)
-                    eeeeeeee |= 1 << 0;
+                    bits |= 1 << 0;
                 else
-                    eeeeeeee &= ~(1 << 0);
+                    bits &= ~(1 << 0);
 
                 // save back
-                reg.value = eeeeeeee;
+                reg.value = bits;
 
                 reg.status = RegisterStatus.Changed;
 
@@ -1294,17 +1294,17 @@ namespace MixConfigurator.Modules
                     Reg reg = registers["DALI_2_BALLAST_BLINK"];
 
                     // convert to binary form
-                    int eeeeeeee = Convert.ToInt32(reg.value);
+                    int bits = Convert.ToInt32(reg.value);
 
                     // apply bits - note - bit for index 0 is the very right one
                     if ((s as ComboBox).SelectedIndex != 0)
-                        eeeeeeee |= 1 << (index);
+                        bits |= 1 << (index);
                     else
-                        eeeeeeee &= ~(1 << (index));
+                        bits &= ~(1 << (index));
 
                     // save back
                     reg.status = RegisterStatus.Changed;
-                    reg.value = eeeeeeee;
+                    reg.value = bits;
 
                     registers["DALI_2_BALLAST_BLINK"] = reg;
                 });
@@ -1839,16 +1839,16 @@ namespace MixConfigurator.Modules
                     Reg reg = registers[string.Format("SI{0}_INPUT_BLOCKING", index - 1)];
 
                     // convert to binary form
-                    int eeeeeeee = Convert.ToInt32(reg.value);
+                    int bits = Convert.ToInt32(reg.value);
 
                     // apply bits - note - bit for index 0 is the very right one
                     if ((a as CheckBox).Checked == true)
-                        eeeeeeee |= 1 << 3;
+                        bits |= 1 << 3;
                     else
-                        eeeeeeee &= ~(1 << 3);
+                        bits &= ~(1 << 3);
 
                     // save back
-                    reg.value = eeeeeeee;
+                    reg.value = bits;
 
                     reg.status = RegisterStatus.Changed;
                     registers[string.Format("SI{0}_INPUT_BLOCKING", index - 1)] = reg;
@@ -2119,16 +2119,16 @@ namespace MixConfigurator.Modules
                         Reg reg = registers[string.Format("DI{0}_DIMMING", index)];
 
                         // convert to binary form
-                        int eeeeeeee = Convert.ToInt32(reg.value);
+                        int bits = Convert.ToInt32(reg.value);
 
                         // apply bits - note - bit for index 0 is the very right one
                         if ((a as CheckBox).Checked == true)
-                            eeeeeeee &= ~(1 << 4);
+                            bits &= ~(1 << 4);
                         else
-                            eeeeeeee |= 1 << 4;
+                            bits |= 1 << 4;
 
                         // save back
-                        reg.value = eeeeeeee;
+                        reg.value = bits;
 
                         reg.status = RegisterStatus.Changed;
                         registers[string.Format("DI{0}_DIMMING", index)] = reg;

@@ -311,18 +311,18 @@ namespace MixConfigurator.Modules
                                     regBacId.status = RegisterStatus.Changed;
                                     Reg regBacIdHi = registers[$"BACNET_DEVICE_ID_HI"];
                                     regBacIdHi.status = RegisterStatus.Changed;
-                                    uint bAMciD = 0;
-                                    Boolean operationResult = uint.TryParse((sender as TextBox).Text, out bAMciD);
+                                    uint newId = 0;
+                                    Boolean operationResult = uint.TryParse((sender as TextBox).Text, out newId);
                                     try {
-                                        if ((bAMciD == (isBacNetSlave ? 826126 : 826000) + (ushort)(registers[$"ADDR_DIP_BACNET"].value)) || !operationResult) {
+                                        if ((newId == (isBacNetSlave ? 826126 : 826000) + (ushort)(registers[$"ADDR_DIP_BACNET"].value)) || !operationResult) {
                                             regBacId.value = (ushort)0xFFFF;
                                             regBacIdHi.value = (ushort)0xFFFF;
                                         } else {
                                             throw new Exception();
                                         }
                                     } catch (Exception){
-                                        regBacId.value = (ushort)(bAMciD & 0xffff);
-                                        regBacIdHi.value = (ushort)((bAMciD >> 16) & 0xffff);
+                                        regBacId.value = (ushort)(newId & 0xffff);
+                                        regBacIdHi.value = (ushort)((newId >> 16) & 0xffff);
                                     }
 
                                     registers["BACNET_DEVICE_ID_LO"] = regBacId;

@@ -12,7 +12,7 @@ namespace MixConfigurator.Modules
     public partial class Module4U4A : Module
     {
         /// <summary>
-        /// <para>Specified code to read settings from GUI controls (TextBoxes, CheckBoxes etc.) and save them as Registers in the megaBinDataContainedHere.</para>
+        /// <para>Specified code to read settings from GUI controls (TextBoxes, CheckBoxes etc.) and save them as Registers in the registers.</para>
         /// </summary>
         protected override void readControls()
         {
@@ -28,9 +28,9 @@ namespace MixConfigurator.Modules
                 for (i = 0; i < noOfUI; i++)
                 {
                     Reg reg = registers[string.Format("UI{0}_FILTER_CFG", i + 1)];
-                    ushort bla = 0;
-                    ushort.TryParse(((TextBox)controls.Find(string.Format("UI{0}Filter", i), searchAllChildren: true)[0]).Text, out bla);
-                    reg.value = bla;
+                    ushort filter = 0;
+                    ushort.TryParse(((TextBox)controls.Find(string.Format("UI{0}Filter", i), searchAllChildren: true)[0]).Text, out filter);
+                    reg.value = filter;
                     registers[string.Format("UI{0}_FILTER_CFG", i + 1)] = reg;
                     if (((RadioButton)controls.Find(string.Format("UI{0}Resolution16", i), searchAllChildren: true)[0]).Checked)
                     {
@@ -52,18 +52,18 @@ namespace MixConfigurator.Modules
                         ANALOG_OUTPUT_FLAG |= (ushort)(1 << j);
                     }
                     Reg ao_reg = registers[string.Format("AO{0}_VALUE", j + 1)];
-                    ushort bla = 0;
-                    ushort.TryParse(((TextBox)controls.Find(string.Format("AO{0}Value", j), searchAllChildren: true)[0]).Text, out bla);
-                    ao_reg.value = bla;
+                    ushort value = 0;
+                    ushort.TryParse(((TextBox)controls.Find(string.Format("AO{0}Value", j), searchAllChildren: true)[0]).Text, out value);
+                    ao_reg.value = value;
                     registers[string.Format("AO{0}_VALUE", j + 1)] = ao_reg;
                     if (((CheckBox)controls.Find(string.Format("AO{0}DefState", j), searchAllChildren: true)[0]).Checked)
                     {
                         ANALOG_OUTPUT_ON_POWERUP_FLAG |= (ushort)(1 << j);
                     }
                     ao_reg = registers[string.Format("AO{0}_VALUE_ONPOWERUP", j + 1)];
-                    bla = 0;
-                    ushort.TryParse(((TextBox)controls.Find(string.Format("AO{0}DefValue", j), searchAllChildren: true)[0]).Text, out bla);
-                    ao_reg.value = bla;
+                    value = 0;
+                    ushort.TryParse(((TextBox)controls.Find(string.Format("AO{0}DefValue", j), searchAllChildren: true)[0]).Text, out value);
+                    ao_reg.value = value;
                     registers[string.Format("AO{0}_VALUE_ONPOWERUP", j + 1)] = ao_reg;
                 }
 
@@ -106,7 +106,7 @@ namespace MixConfigurator.Modules
         }
 
         /// <summary>
-        /// <para>Specified code to update the GUI controls (TextBoxes, CheckBoxes etc.) using the current megaBinDataContainedHere.</para>
+        /// <para>Specified code to update the GUI controls (TextBoxes, CheckBoxes etc.) using the current registers.</para>
         /// </summary>
         /// <param name="fileLoadedFromModbusDevice">Boolean that specifies whether the updated was done after reading data from a file (or the default data included in the tool), or whether it was done after reading data from a device.</param>
         /// <param name="page">Linearized index of the register subrange. Used to decide which update code to execute. (eg. 32-65 could mean that we are updating the AO13-24 section)</param>

@@ -81,10 +81,10 @@ namespace MixConfigurator.Modules {
             foreach(string str in convertor)
                 if(tempBox.Name.Equals(str))
                     convert = true;
-            Regex myStupidRegex = new Regex(@"^-?\d*$"); //can be "-", "23", "320"
-            Regex myStupidNumberTemp = new Regex(@"^-?\d*[,.][0-9]$"); //can be "-23,1", "23.4"
+            Regex integerRegex = new Regex(@"^-?\d*$"); //can be "-", "23", "320"
+            Regex oneDecimalRegex = new Regex(@"^-?\d*[,.][0-9]$"); //can be "-23,1", "23.4"
             string temp = "";
-            if(myStupidRegex.IsMatch(tempBox.Text)) {
+            if(integerRegex.IsMatch(tempBox.Text)) {
                 if(convert) {
                     temp = tempBox.Text + "0";
                     if(tempBox.Name == "SETPOINT_STEP")
@@ -96,7 +96,7 @@ namespace MixConfigurator.Modules {
 
                 // if it's integer just convert it
             }
-            else if(myStupidNumberTemp.IsMatch(tempBox.Text)) {
+            else if(oneDecimalRegex.IsMatch(tempBox.Text)) {
                 if(convert) {
                     List<char> charsToRemove = new List<char>() { ',', '.' };
                     temp = string.Concat(tempBox.Text.Split(charsToRemove.ToArray()));
