@@ -5,7 +5,7 @@ using MixConfigurator.Communication;
 namespace MixConfigurator.Modules
 {
     /// <summary>
-    /// <para>Main piece of the 4U4O-H module: fields, constructors, identification and the register map (Modbus and BACnet).</para>
+    /// <para>The 4U4O-H module: fields, constructors, identification and the register map (Modbus and BACnet).</para>
     /// <para>Pages: 0 = universal inputs, 1 = digital outputs, 2 = communication (3 = network settings of the IP variant).</para>
     /// </summary>
     public partial class Module4U4O : Module

@@ -353,7 +353,7 @@ namespace MixConfigurator.Modules
 
         /// <summary>
         /// Label and TextBox named <paramref name="name"/>; an editable one is named as its register
-        /// and goes through the pieces' textBoxEnter/textBoxLeave.
+        /// and goes through textBoxEnter/textBoxLeave.
         /// </summary>
         private TextBox AddLpTextBox(TableLayoutPanel tlp, ref int row, string text, string name, bool editable)
         {

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace MixConfigurator.Tests
 {
-    public class ModulePiecesTests
+    public class PartialModulePagesTests
     {
         [Fact]
         public void Module4U4OShowsTheWatchdogAndFirmwareOfTheDevice()
