@@ -136,7 +136,7 @@ namespace MixConfigurator
 
             scanWorker.WorkerReportsProgress = true;
             scanWorker.DoWork += ScanWorker_DoWork;
-            scanWorker.ProgressChanged += (s, e) => { toolStripProgressBar1.Value = e.ProgressPercentage; if (e.UserState != null) AddModuleTag((ModuleTag)((Func<ModuleTag>)e.UserState)()); };
+            scanWorker.ProgressChanged += (s, e) => { toolStripProgressBar1.Value = e.ProgressPercentage; if (e.UserState != null) AddModuleTag(((Func<ModuleTag>)e.UserState)()); };
             scanWorker.RunWorkerCompleted += (s, e) => { toolStripProgressBar1.Value = 0; connectButton.Enabled = true; SetStatus(e.Error != null ? e.Error.Message : deviceList.Items.Count + " module(s) found"); };
 
             taskbarNotifier1 = new TaskbarNotifier();

@@ -52,7 +52,7 @@ namespace MixConfigurator.Modules
             {
                 if (openForm.Name == "MainWindow")
                 {
-                    ((MainWindow)openForm).taskbarNotifier1.Invoke((Delegate)(Action)(() =>
+                    ((MainWindow)openForm).taskbarNotifier1.Invoke((Action)(() =>
                     {
                         ((MainWindow)openForm).toolStripProgressBar1.Value = 0;
                         switch ((BootloaderResult)e.Result)
@@ -86,11 +86,11 @@ namespace MixConfigurator.Modules
             {
                 return;
             }
-            e.Result = (object)BootloaderResult.Successful;
+            e.Result = BootloaderResult.Successful;
             string argument = e.Argument as string;
             if (argument == null)
             {
-                e.Result = (object)BootloaderResult.InvalidDevice;
+                e.Result = BootloaderResult.InvalidDevice;
             }
             else
             {
@@ -99,20 +99,20 @@ namespace MixConfigurator.Modules
                     byte[] sendBuffer = new byte[usbHandler.usbHidPort.SpecifiedDevice.OutputReportLength];
                     byte[] numArray = usbHandler.ReadDevice(0, 2);
                     string currentFirmwareVersion = string.Format("{0}.{1}", numArray[1] / 10, numArray[1] % 10);
-                    usbHandler.SendSpecialNoResponse((byte)3);
-                    byte[] buffer = (byte[])null;
+                    usbHandler.SendSpecialNoResponse(3);
+                    byte[] buffer = null;
                     string str = firmwareUpdater.newestFirmwareFileFor(argument, new Version(currentFirmwareVersion), true);
                     if (File.Exists(str))
                     {
                         int length = File.ReadAllBytes(str).Length;
                         buffer = new byte[length % 256 == 0 ? length : length / 256 * 256 + 256];
-                        Array.Copy((Array)File.ReadAllBytes(str), (Array)buffer, File.ReadAllBytes(str).Length);
+                        Array.Copy(File.ReadAllBytes(str), buffer, File.ReadAllBytes(str).Length);
                         for (int index = 0; index < buffer.Length; index += 32)
                         {
                             sendBuffer[1] = (byte)4;
-                            sendBuffer[2] = (byte)32;
-                            BitConverter.GetBytes(index).CopyTo((Array)sendBuffer, 3);
-                            Array.Copy((Array)buffer, index, (Array)sendBuffer, 7, 32);
+                            sendBuffer[2] = 32;
+                            BitConverter.GetBytes(index).CopyTo(sendBuffer, 3);
+                            Array.Copy(buffer, index, sendBuffer, 7, 32);
                             usbHandler.SendUpdateNoResponse(sendBuffer);
                             updater.ReportProgress(index * 100 / buffer.Length);
                         }
@@ -120,13 +120,13 @@ namespace MixConfigurator.Modules
                     }
                     else
                     {
-                        e.Result = (object)BootloaderResult.FileNotExists;
+                        e.Result = BootloaderResult.FileNotExists;
                     }
                 }
                 catch (Exception ex)
                 {
                     ErrorLogger.LogErrorFile(ex.ToString());
-                    e.Result = (object)BootloaderResult.CommunicationError;
+                    e.Result = BootloaderResult.CommunicationError;
                 }
             }
         }

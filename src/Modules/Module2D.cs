@@ -33,7 +33,7 @@ namespace MixConfigurator.Modules
 
         public static byte getId()
         {
-            return (byte)115;
+            return 115;
         }
 
         public override string getName()

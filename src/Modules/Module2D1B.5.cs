@@ -31,7 +31,7 @@ namespace MixConfigurator.Modules
                     if (registers["DALI_1_DIPSWITCH"].value != null && registers["DALI_1_DIPSWITCH"].status == ModuleRegAttribute.StatusEnum.Actual)
                     {
                         uint lighting1DipswitchValue = Convert.ToUInt32(registers["DALI_1_DIPSWITCH"].value);
-                        (controls.Find("LIGHTING_1_MODE", true)[0] as TextBox).Text = (lighting1DipswitchValue & 0x20) == (uint)0x20 ? "Digital Mode" : "DALI Mode";
+                        (controls.Find("LIGHTING_1_MODE", true)[0] as TextBox).Text = (lighting1DipswitchValue & 0x20) == 0x20 ? "Digital Mode" : "DALI Mode";
                         (controls.Find("DALI_1_SWITCH_TYPE", true)[0] as TextBox).Text = (lighting1DipswitchValue & 0x01) == (uint)0x01 ? "Bistable" : "Monostable";
                         (controls.Find("DALI_1_SWITCH_CONTROL", true)[0] as TextBox).Text = (lighting1DipswitchValue & 0x02) == (uint)0x02 ? "DALI 1 + DALI 2" : "DALI 1 Only";
                     }
@@ -142,7 +142,7 @@ namespace MixConfigurator.Modules
                     if (registers["DALI_2_DIPSWITCH"].value != null && registers["DALI_2_DIPSWITCH"].status == ModuleRegAttribute.StatusEnum.Actual)
                     {
                         uint lighting2DipswitchValue = Convert.ToUInt32(registers["DALI_2_DIPSWITCH"].value);
-                        (controls.Find("LIGHTING_2_MODE", true)[0] as TextBox).Text = (lighting2DipswitchValue & 0x20) == (uint)0x20 ? "Digital Mode" : "DALI Mode";
+                        (controls.Find("LIGHTING_2_MODE", true)[0] as TextBox).Text = (lighting2DipswitchValue & 0x20) == 0x20 ? "Digital Mode" : "DALI Mode";
                         (controls.Find("DALI_2_SWITCH_TYPE", true)[0] as TextBox).Text = (lighting2DipswitchValue & 0x01) == (uint)0x01 ? "Bistable" : "Monostable";
                         (controls.Find("DALI_2_SWITCH_CONTROL", true)[0] as TextBox).Text = (lighting2DipswitchValue & 0x08) == (uint)0x08 ? "DALI 1 + DALI 2" : "DALI 2 Only";
                     }

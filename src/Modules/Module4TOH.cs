@@ -1329,7 +1329,7 @@ namespace MixConfigurator.Modules
                         if (cbx.Checked)
                         {
                             reg = registers[cbx.Name];
-                            reg.value = (Boolean)true;
+                            reg.value = true;
                             reg.status = Module.RegisterStatus.Changed;
                             registers[cbx.Name] = reg;
                         }

@@ -268,7 +268,7 @@ namespace MixConfigurator.Modules
                         if (silentUpdate)
                             return;
 
-                        Control.ControlCollection ctrls = (this as Module).GetControls().Controls;
+                        Control.ControlCollection ctrls = GetControls().Controls;
                         UInt16 bits;
                         Byte b;
                         Reg reg;
@@ -490,7 +490,7 @@ namespace MixConfigurator.Modules
                         if (silentUpdate)
                             return;
 
-                        Control.ControlCollection ctrls = (this as Module).GetControls().Controls;
+                        Control.ControlCollection ctrls = GetControls().Controls;
                         UInt16 bits;
                         Byte b_;
                         Reg reg;
@@ -583,7 +583,7 @@ namespace MixConfigurator.Modules
                         if (silentUpdate)
                             return;
 
-                        Control.ControlCollection ctrls = (this as Module).GetControls().Controls;
+                        Control.ControlCollection ctrls = GetControls().Controls;
                         UInt16 bits;
                         Byte b_;
                         Reg reg;

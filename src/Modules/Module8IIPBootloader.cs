@@ -7,7 +7,7 @@ namespace MixConfigurator.Modules
     {
         public Module8IIPBootloader(USB usb) : base(usb)
         {
-            updater.RunWorkerAsync((object)"8I-IP");
+            updater.RunWorkerAsync("8I-IP");
         }
 
         public Module8IIPBootloader(BacNode node, System.IO.BACnet.BacnetClient comm) : base(node, comm) { }

@@ -5,6 +5,6 @@ namespace MixConfigurator.Widgets.Components
 {
   internal class FocusableTabPage : TabPage
   {
-    public FocusableTabPage() => this.Click += (EventHandler) ((sender, args) => (sender as Control).Focus());
+    public FocusableTabPage() => this.Click += (sender, args) => (sender as Control).Focus();
   }
 }

@@ -5,6 +5,6 @@ namespace MixConfigurator.Widgets.Components
 {
   internal class FocusableTableLayoutPanel: TableLayoutPanel
   {
-    public FocusableTableLayoutPanel() => this.Click += (EventHandler) ((sender, args) => (sender as Control).Focus());
+    public FocusableTableLayoutPanel() => this.Click += (sender, args) => (sender as Control).Focus();
   }
 }

@@ -377,8 +377,8 @@ namespace MixConfigurator.Modules.IOModules.MAXModules
                     {
                         if ((int)res == (isBacNetSlave ? 826126 : 826000) + (ushort)registers["ADDR_DIP_BACNET"].value || !check)
                         {
-                            reg_lo.value = (Object)((ushort)0xffff);
-                            reg_hi.value = (Object)((ushort)0xffff);
+                            reg_lo.value = (ushort)0xffff;
+                            reg_hi.value = (ushort)0xffff;
                         }
                         else {
                             throw new Exception();
@@ -386,8 +386,8 @@ namespace MixConfigurator.Modules.IOModules.MAXModules
                     }
                     catch (Exception)
                     {
-                        reg_lo.value = (Object)((ushort)(res & 0xffff));
-                        reg_hi.value = (Object)((ushort)((res >> 16) & 0xffff));
+                        reg_lo.value = (ushort)(res & 0xffff);
+                        reg_hi.value = (ushort)((res >> 16) & 0xffff);
                     }
 
                     registers["BACNET_DEVICE_ID_LO"] = reg_lo;
