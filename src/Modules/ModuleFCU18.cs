@@ -185,8 +185,10 @@ namespace MixConfigurator.Modules
                     Reg temp = registers["BOUD_RATE"];
                     temp.status = RegisterStatus.Changed;
                     UInt16 val = 0;
-                    UInt16.TryParse((s as TextBox).Text, out val);
-                    temp.value = val;
+                    if (UInt16.TryParse((s as TextBox).Text, out val))
+                        temp.value = val;
+                    else
+                        (s as TextBox).Text = Convert.ToString(temp.value);
                     registers["BOUD_RATE"] = temp;
                 };
                 tlpCOMM.Controls.Add(baudrate, 1, row);

@@ -52,6 +52,16 @@ namespace MixConfigurator.Tests
                 standIn.Set(5, 4321);                       // ERROR_FRAMES_COUNTER (low word); the data bits are the stand-in's 8
                 Assert.IsType<ModuleFCU18>(new TcpModuleTag(1, 110, standIn.Tcp, ModuleFCU18.getSubtypeValue(), 0).module);
                 Assert.Equal(new[] { "4321", "5.2" }, standIn.ReadAndShow(110, ModuleFCU18.getSubtypeValue(), "ERROR_FRAMES_COUNTER", "FirmwareVersion"));
+
+                standIn.Set(16, 960);                       // BOUD_RATE; a user baud rate that is no number leaves it
+                Module fcu18 = standIn.Read(110, ModuleFCU18.getSubtypeValue());
+                TextBox baudrate = (TextBox)TcpStandIn.Find(fcu18, "baudrate");
+                Raise(baudrate, "OnEnter");
+                baudrate.Text = "abc";
+                Raise(baudrate, "OnLeave");
+                fcu18.WriteToDevice();
+                TcpStandIn.Wait(() => !fcu18.IsBusy, 10000);
+                Assert.Equal(960, standIn.Get(16));
             }
         }
 
