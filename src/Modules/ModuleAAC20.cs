@@ -452,7 +452,7 @@ namespace MixConfigurator.Modules
                 };
                 baudrate.Enter += (s, e) => { Reg r = registers[string.Format("BOUD_RATE")]; r.status = RegisterStatus.Blocked; registers["BOUD_RATE"] = r; };
                 baudrate.Leave += (s, e) => { Reg r = registers[string.Format("BOUD_RATE")]; r.status = RegisterStatus.Changed; ushort val = 0; 
-                    ushort.TryParse(((TextBox)s).Text, out val); r.value = val; registers["BOUD_RATE"] = r; };
+                    if (ushort.TryParse(((TextBox)s).Text, out val)) r.value = val; else ((TextBox)s).Text = Convert.ToString(r.value); registers["BOUD_RATE"] = r; };
                 stcommGrid.Controls.Add(baudrate, 1, 1);
 
                 lbl = new Label(); lbl.AutoSize = true; lbl.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right; lbl.Name = "baudrateLbl"; lbl.Text = string.Format("0 baud"); lbl.TextAlign = System.Drawing.ContentAlignment.MiddleCenter; stcommGrid.Controls.Add(lbl, 2, 1);
@@ -527,8 +527,8 @@ namespace MixConfigurator.Modules
                     } catch { }
                 };
                 baudrate2.Enter += (s, e) => { Reg r = registers[string.Format("BOUD_RATE2")]; r.status = RegisterStatus.Blocked; registers["BOUD_RATE2"] = r; };
-                baudrate2.Leave += (s, e) => { Reg r = registers[string.Format("BOUD_RATE2")]; r.status = RegisterStatus.Changed; ushort val = 0; ushort.TryParse(((TextBox)s).Text,
-                        out val); r.value = val; registers["BOUD_RATE2"] = r; };
+                baudrate2.Leave += (s, e) => { Reg r = registers[string.Format("BOUD_RATE2")]; r.status = RegisterStatus.Changed; ushort val = 0; if (ushort.TryParse(((TextBox)s).Text,
+                        out val)) r.value = val; else ((TextBox)s).Text = Convert.ToString(r.value); registers["BOUD_RATE2"] = r; };
                 com2Grid.Controls.Add(baudrate2, 1, 1);
 
                 lbl = new Label(); lbl.AutoSize = true; lbl.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right; lbl.Name = "baudrateLbl2"; lbl.Text = string.Format("0 baud"); lbl.TextAlign = System.Drawing.ContentAlignment.MiddleCenter; com2Grid.Controls.Add(lbl, 2, 1);
