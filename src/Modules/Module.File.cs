@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 
 namespace MixConfigurator.Modules
 {
@@ -33,8 +34,9 @@ namespace MixConfigurator.Modules
             File.WriteAllText(path, sb.ToString(), Encoding.UTF8);
         }
 
-        /// <summary>Reads a file written by SaveToFile into the registers of this module (names it does not have are skipped);
-        /// writable values become Changed. Then every page is shown through updateControlsWithDataFromFile.</summary>
+        /// <summary>Reads a file written by SaveToFile into the registers of this module (names it does not have, and console
+        /// settings shown read-only such as the MAC address, are skipped); writable values become Changed. Then every page
+        /// is shown through updateControlsWithDataFromFile.</summary>
         public virtual void LoadFromFile(string path)
         {
             string[] lines = File.ReadAllLines(path, Encoding.UTF8);
@@ -55,7 +57,7 @@ namespace MixConfigurator.Modules
                     reg.status = reg.isVirtual ? RegisterStatus.Unblocked : RegisterStatus.Changed;
                     registers[name] = reg;
                 }
-                else if (f[0] == "S" && specialRegisters.ContainsKey(name))
+                else if (f[0] == "S" && specialRegisters.ContainsKey(name) && !(FindControl<TextBox>(name)?.ReadOnly ?? false))
                 {
                     SpecialReg sr = specialRegisters[name];
                     sr.value = text;

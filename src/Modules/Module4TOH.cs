@@ -2737,7 +2737,7 @@ namespace MixConfigurator.Modules
                                     else if (controls.Find(key, true)[0] is CheckBox)
                                     {
                                         (controls.Find(key, true)[0] as CheckBox).Checked =
-                                                specialRegisters[key].value.ToString().Equals("1") ? true : false;
+                                                specialRegisters[key].value.ToString().Equals(key.Contains("DHCP") ? "2" : "1") ? true : false;
                                     }
                                 }
                             }

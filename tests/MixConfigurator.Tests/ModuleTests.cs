@@ -199,5 +199,26 @@ namespace MixConfigurator.Tests
                 finally { File.Delete(path); }
             }
         }
+
+        [Fact]
+        public void AFileLoadedIntoAnIpModuleKeepsDhcpOnAndLeavesTheMacAddress()
+        {
+            string path = Path.GetTempFileName();
+            using (var standIn = new TcpStandIn("92", "7.0"))
+            {
+                try
+                {
+                    Module page = standIn.Read(92);                   // 4O-H-IP, DHCP on is "2"
+                    ((CheckBox)TcpStandIn.Find(page, "DHCP")).Checked = true;
+                    Run(page, x => x.WriteToDevice());
+                    page.SaveToFile(path);
+                    page.LoadFromFile(path);
+                    Run(page, x => x.WriteToDevice());
+                    Assert.EndsWith(".set DHCP 2 -> 2", standIn.Lines.FindLast(l => l.Contains(".set DHCP")));
+                    Assert.DoesNotContain(standIn.Lines, l => l.Contains(".set MAC"));  // the MAC address is the device's own
+                }
+                finally { File.Delete(path); }
+            }
+        }
     }
 }
