@@ -68,6 +68,7 @@ namespace MixConfigurator.Tests
         public void ModuleMAX24IPShowsTheModbusAddressOfTheDevice()
         {
             Assert.Equal("7", Shown("99", "deviceModbusAddress", null, null, 1, 7));    // MODBUS_DEVICE_ADDRESS
+            Assert.Equal("1234", Shown("99", "BacnetId", null, null, 133, 1234));      // BACNET_DEVICE_ID_LO, on the IP tab
         }
     }
 }

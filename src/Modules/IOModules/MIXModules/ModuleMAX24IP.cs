@@ -562,6 +562,9 @@ namespace MixConfigurator.Modules.IOModules.MIXModules
             }
 
             silentUpdate = false;
+            // the protocol type and BACnet id of this page are shown as in online mode
+            if (page == specialRegisterPage)
+                updateControls(page);
         }
 
         protected override void updateControls(int pageId)
