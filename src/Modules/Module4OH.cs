@@ -365,8 +365,10 @@ namespace MixConfigurator.Modules
                 Reg reg = registers["WATCHDOG_TIME_CFG"];
                 reg.status = RegisterStatus.Changed;
                 ushort val = 0;
-                ushort.TryParse((s as TextBox).Text, out val);
-                reg.value = val;
+                if (ushort.TryParse((s as TextBox).Text, out val))
+                    reg.value = val;
+                else
+                    (s as TextBox).Text = Convert.ToString(reg.value);
                 registers["WATCHDOG_TIME_CFG"] = reg;
             };
             tlpDO.Controls.Add(tb, 1, 1 + noOfDO);
@@ -690,8 +692,10 @@ namespace MixConfigurator.Modules
                     Reg reg = registers["RESPONSE_DELAY"];
                     reg.status = RegisterStatus.Changed;
                     ushort val = 0;
-                    ushort.TryParse((s as TextBox).Text, out val);
-                    reg.value = val;
+                    if (ushort.TryParse((s as TextBox).Text, out val))
+                        reg.value = val;
+                    else
+                        (s as TextBox).Text = Convert.ToString(reg.value);
                     registers["RESPONSE_DELAY"] = reg;
                 };
                 tlpCOMM.Controls.Add(tbResponse, 1, tlpCOMM_row++);

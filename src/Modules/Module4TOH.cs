@@ -423,8 +423,11 @@ namespace MixConfigurator.Modules
                     var id = Convert.ToInt16((s as TextBox).Name.Substring(2, 1));
                     var reg = registers[String.Format("TO{0}_VALUE", id + 1)];
                     reg.status = Module.RegisterStatus.Changed;
-                    uint val; uint.TryParse((s as TextBox).Text, out val);
-                    reg.value = val;
+                    uint val;
+                    if (uint.TryParse((s as TextBox).Text, out val))
+                        reg.value = val;
+                    else
+                        (s as TextBox).Text = Convert.ToString(reg.value);
                     registers[String.Format("TO{0}_VALUE", id + 1)] = reg;
                 };
                 tlpAO.Controls.Add(tb, 2, i + 1);
@@ -503,8 +506,11 @@ namespace MixConfigurator.Modules
                     var id = Convert.ToInt16((s as TextBox).Name.Substring(2, 1));
                     var reg = registers[String.Format("TO{0}_VALUE_ONPOWERUP", id + 1)];
                     reg.status = Module.RegisterStatus.Changed;
-                    uint val; uint.TryParse((s as TextBox).Text, out val);
-                    reg.value = val;
+                    uint val;
+                    if (uint.TryParse((s as TextBox).Text, out val))
+                        reg.value = val;
+                    else
+                        (s as TextBox).Text = Convert.ToString(reg.value);
                     registers[String.Format("TO{0}_VALUE_ONPOWERUP", id + 1)] = reg;
                 };
                 tlpAO.Controls.Add(tb, 6, i + 1);
@@ -638,8 +644,10 @@ namespace MixConfigurator.Modules
                 Reg reg = registers["WATCHDOG_TIME_CFG"];
                 reg.status = Module.RegisterStatus.Changed;
                 ushort val = 0;
-                ushort.TryParse((s as TextBox).Text, out val);
-                reg.value = val;
+                if (ushort.TryParse((s as TextBox).Text, out val))
+                    reg.value = val;
+                else
+                    (s as TextBox).Text = Convert.ToString(reg.value);
                 registers["WATCHDOG_TIME_CFG"] = reg;
             };
             tlpAO.Controls.Add(watchdog, 1, 1 + noOfAO);
@@ -1021,8 +1029,10 @@ namespace MixConfigurator.Modules
                     Reg reg = registers["RESPONSE_DELAY"];
                     reg.status = Module.RegisterStatus.Changed;
                     ushort val = 0;
-                    ushort.TryParse((s as TextBox).Text, out val);
-                    reg.value = val;
+                    if (ushort.TryParse((s as TextBox).Text, out val))
+                        reg.value = val;
+                    else
+                        (s as TextBox).Text = Convert.ToString(reg.value);
                     registers["RESPONSE_DELAY"] = reg;
                 };
 

@@ -240,8 +240,10 @@ namespace MixConfigurator.Modules
                         UInt16 parsed = 0;
 
                         reg.status = RegisterStatus.Changed;
-                        UInt16.TryParse((s as TextBox).Text, out parsed);
-                        reg.value = parsed;
+                        if (UInt16.TryParse((s as TextBox).Text, out parsed))
+                            reg.value = parsed;
+                        else
+                            (s as TextBox).Text = Convert.ToString(reg.value);
                         registers[string.Format("UI{0}_FILTER_CFG", boxNr + 1)] = reg;
                     }
                 );
@@ -545,8 +547,10 @@ namespace MixConfigurator.Modules
                         UInt32 parsed = 0;
 
                         reg.status = RegisterStatus.Changed;
-                        UInt32.TryParse((s as TextBox).Text, out parsed);
-                        reg.value = parsed;
+                        if (UInt32.TryParse((s as TextBox).Text, out parsed))
+                            reg.value = parsed;
+                        else
+                            (s as TextBox).Text = Convert.ToString(reg.value);
                         registers[string.Format("AO{0}_VALUE", boxNr + 1)] = reg;
                     }
                 );
@@ -638,8 +642,10 @@ namespace MixConfigurator.Modules
                         UInt32 parsed = 0;
 
                         reg.status = RegisterStatus.Changed;
-                        UInt32.TryParse((s as TextBox).Text, out parsed);
-                        reg.value = parsed;
+                        if (UInt32.TryParse((s as TextBox).Text, out parsed))
+                            reg.value = parsed;
+                        else
+                            (s as TextBox).Text = Convert.ToString(reg.value);
                         registers[string.Format("AO{0}_VALUE_ONPOWERUP", boxNr + 1)] = reg;
                     }
                 );
@@ -781,8 +787,10 @@ namespace MixConfigurator.Modules
                     reg.status = RegisterStatus.Changed;
                     UInt16 parsed = 0;
 
-                    UInt16.TryParse((s as TextBox).Text, out parsed);
-                    reg.value = parsed;
+                    if (UInt16.TryParse((s as TextBox).Text, out parsed))
+                        reg.value = parsed;
+                    else
+                        (s as TextBox).Text = Convert.ToString(reg.value);
                     registers["WATCHDOG-AO"] = reg;
                 }
             );
@@ -1147,8 +1155,10 @@ namespace MixConfigurator.Modules
                         reg.status = RegisterStatus.Changed;
                         UInt16 parsed = 0;
 
-                        UInt16.TryParse((s as TextBox).Text, out parsed);
-                        reg.value = parsed;
+                        if (UInt16.TryParse((s as TextBox).Text, out parsed))
+                            reg.value = parsed;
+                        else
+                            (s as TextBox).Text = Convert.ToString(reg.value);
                         registers[string.Format("RESPONSE_DELAY")] = reg;
                     }
                 );

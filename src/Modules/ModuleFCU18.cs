@@ -323,8 +323,10 @@ namespace MixConfigurator.Modules
                     Reg temp = registers["REPLY_DELAY"];
                     temp.status = RegisterStatus.Changed;
                     UInt16 val = 0;
-                    UInt16.TryParse((s as TextBox).Text, out val);
-                    temp.value = val;
+                    if (UInt16.TryParse((s as TextBox).Text, out val))
+                        temp.value = val;
+                    else
+                        (s as TextBox).Text = Convert.ToString(temp.value);
                     registers["REPLY_DELAY"] = temp;
                 };
                 tlpCOMM.Controls.Add(response, 1, row++);
@@ -384,8 +386,10 @@ namespace MixConfigurator.Modules
                         Reg temp = registers["BACNET_DEVICE_ID"];
                         temp.status = RegisterStatus.Changed;
                         UInt32 val = 0;
-                        UInt32.TryParse((s as TextBox).Text, out val);
-                        temp.value = val;
+                        if (UInt32.TryParse((s as TextBox).Text, out val))
+                            temp.value = val;
+                        else
+                            (s as TextBox).Text = Convert.ToString(temp.value);
                         registers["BACNET_DEVICE_ID"] = temp;
                     };
                     tlpCOMM.Controls.Add(bacnetId, 1, row++);

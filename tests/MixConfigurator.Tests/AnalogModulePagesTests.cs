@@ -1,5 +1,7 @@
+using System.Windows.Forms;
 using MixConfigurator.Modules;
 using Xunit;
+using Module = MixConfigurator.Modules.Module;
 
 namespace MixConfigurator.Tests
 {
@@ -35,6 +37,20 @@ namespace MixConfigurator.Tests
         public void Module4TOHShowsTheResponseDelay()
         {
             Assert.Equal("25", Shown("87", "5.2", "response", 139, 25));
+        }
+
+        [Fact]
+        public void Module4TOHKeepsTheOutputValueWhenTheTypedOneIsNoWholeNumber()
+        {
+            using (var standIn = new TcpStandIn("87", "5.2"))
+            {
+                standIn.Set(137, 8); standIn.Set(0x78, 40);            // DATA_BITS, TO1_VALUE
+                Module page = standIn.Read(87);
+                TcpStandIn.Type((TextBox)TcpStandIn.Find(page, "AO0Value"), "12.5");
+                page.WriteToDevice();
+                TcpStandIn.Wait(() => !page.IsBusy, 10000);
+                Assert.Equal(40, standIn.Get(0x78));
+            }
         }
 
         [Fact]

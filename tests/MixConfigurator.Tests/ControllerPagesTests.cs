@@ -55,10 +55,7 @@ namespace MixConfigurator.Tests
 
                 standIn.Set(16, 960);                       // BOUD_RATE; a user baud rate that is no number leaves it
                 Module fcu18 = standIn.Read(110, ModuleFCU18.getSubtypeValue());
-                TextBox baudrate = (TextBox)TcpStandIn.Find(fcu18, "baudrate");
-                Raise(baudrate, "OnEnter");
-                baudrate.Text = "abc";
-                Raise(baudrate, "OnLeave");
+                TcpStandIn.Type((TextBox)TcpStandIn.Find(fcu18, "baudrate"), "abc");
                 fcu18.WriteToDevice();
                 TcpStandIn.Wait(() => !fcu18.IsBusy, 10000);
                 Assert.Equal(960, standIn.Get(16));

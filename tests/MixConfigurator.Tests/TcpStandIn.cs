@@ -137,6 +137,14 @@ namespace MixConfigurator.Tests
             return (Control)module.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module);
         }
 
+        /// <summary>Enters the box, sets its text and leaves it, as a user typing into it does.</summary>
+        public static void Type(TextBox box, string text)
+        {
+            foreach (string onEvent in new[] { "OnEnter", null, "OnLeave" })
+                if (onEvent == null) box.Text = text;
+                else typeof(Control).GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { EventArgs.Empty });
+        }
+
         /// <summary>A register value the stand-in holds.</summary>
         public short Get(ushort address)
         {

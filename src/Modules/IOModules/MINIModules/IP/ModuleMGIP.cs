@@ -234,8 +234,10 @@ namespace MixConfigurator.Modules.IOModules.MINIModules.IP
                 var x = registers["BOUD_RATE"];
                 x.status = RegisterStatus.Changed;
                 UInt16 val = 0x00;
-                UInt16.TryParse((s as TextBox).Text, out val);
-                x.value = val;
+                if (UInt16.TryParse((s as TextBox).Text, out val))
+                    x.value = val;
+                else
+                    (s as TextBox).Text = Convert.ToString(x.value);
                 registers["BOUD_RATE"] = x;
                 reloadHighlightTrigger(s);
             };
