@@ -540,7 +540,7 @@ namespace MixConfigurator.Modules
                     registers[String.Format("TO{0}_CFG", id + 1)] = reg;
                     if (ac.ShowDialog() == DialogResult.OK)
                     {
-                        if (ac.comboBox1.SelectedIndex == 3)
+                        if (!isBacnetModule && ac.comboBox1.SelectedIndex == 3)
                         {
                             MessageBox.Show("Not Supported", "Not Supported", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             return;

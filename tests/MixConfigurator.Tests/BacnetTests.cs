@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using FCU_Updater.Helpers;
 using MixConfigurator.Modules;
 using Xunit;
+using Timer = System.Windows.Forms.Timer;
 
 namespace MixConfigurator.Tests
 {
@@ -96,6 +98,22 @@ namespace MixConfigurator.Tests
                     Open(window, tag);
                     Assert.Equal("38400", TcpStandIn.Find(tag.module, "baudrateBacnet").Text);
                 }, () => pty.StartStandIn("--type eldaLio-B-8I --version 5.6 --mac 0 --mstp"));
+        }
+
+        [Fact]
+        public void Module4TOHTakesPwm01HzFromItsConfigureDialog()
+        {
+            ConnectedOverIp("--type eldaLio-B-4TO-H-IP --version 5.6", (window, tag) =>
+            {
+                Open(window, tag);
+                using (Timer picker = new Timer { Interval = 10 })      // picks "PWM 0.1Hz" before the OK is pressed
+                {
+                    picker.Tick += (s, e) => { foreach (AOConfig dialog in Application.OpenForms.OfType<AOConfig>()) dialog.comboBox1.SelectedIndex = 3; };
+                    picker.Start();
+                    TcpStandIn.ClosingMessageBoxes(() => TcpStandIn.Raise(TcpStandIn.Find(tag.module, "AO0Cfg"), "OnClick"), "OK");
+                }
+                Assert.Equal("PWM 0.1Hz", TcpStandIn.Find(tag.module, "AO0CfgLbl").Text);
+            });
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Windows.Forms;
 using MixConfigurator.Modules;
 using Xunit;
@@ -29,19 +28,12 @@ namespace MixConfigurator.Tests
                 standIn.Set(17, 1);                         // STOP_BITS
                 Module fcu = standIn.Read(110);
                 TextBox baudrate = (TextBox)TcpStandIn.Find(fcu, "baudrate");
-                Raise(baudrate, "OnEnter");
-                baudrate.Text = "960";
-                Raise(baudrate, "OnLeave");
-                TcpStandIn.ClosingMessageBoxes(() => Raise(TcpStandIn.Find(fcu, "reloadSettings"), "OnClick"), "Yes");   // Online mode is off: write first
+                TcpStandIn.Type(baudrate, "960");
+                TcpStandIn.ClosingMessageBoxes(() => TcpStandIn.Raise(TcpStandIn.Find(fcu, "reloadSettings"), "OnClick"), "Yes");   // Online mode is off: write first
                 TcpStandIn.Wait(() => !fcu.IsBusy && standIn.Lines.Exists(l => l.Contains("FC100")), 10000);
                 int write = standIn.Lines.FindIndex(l => l.Contains("FC16 0x0010 x1 = 960"));
                 Assert.InRange(write, 0, standIn.Lines.FindIndex(l => l.Contains("FC100 sub 0x00")));
             }
-        }
-
-        private static void Raise(Control control, string onEvent)
-        {
-            control.GetType().GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
         }
 
         [Fact]

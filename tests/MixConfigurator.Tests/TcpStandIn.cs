@@ -137,12 +137,18 @@ namespace MixConfigurator.Tests
             return (Control)module.GetType().GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module);
         }
 
+        /// <summary>Raises the control's event through its On… method (OnClick, OnEnter, …), as a user's action does.</summary>
+        public static void Raise(Control control, string onEvent)
+        {
+            control.GetType().GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
         /// <summary>Enters the box, sets its text and leaves it, as a user typing into it does.</summary>
         public static void Type(TextBox box, string text)
         {
-            foreach (string onEvent in new[] { "OnEnter", null, "OnLeave" })
-                if (onEvent == null) box.Text = text;
-                else typeof(Control).GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { EventArgs.Empty });
+            Raise(box, "OnEnter");
+            box.Text = text;
+            Raise(box, "OnLeave");
         }
 
         /// <summary>A register value the stand-in holds.</summary>
