@@ -105,8 +105,9 @@ namespace MixConfigurator.Modules
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>File text → the boxed type the modules' updateControlsWithDataFromFile unbox: int for u16, s16 and s32,
-        /// uint for u32, float for flt, string for str; tool-only values are int when they are whole numbers, else text.</summary>
+        /// <summary>File text → the boxed type the modules' updateControlsWithDataFromFile unbox: int for u16, s16 and s32
+        /// (float for a BACnet value with a fraction), uint for u32, float for flt, string for str; tool-only values are int
+        /// when they are whole numbers, else text.</summary>
         private static object FromText(Reg reg, string text)
         {
             int i;
@@ -121,7 +122,7 @@ namespace MixConfigurator.Modules
                     case RegisterSize.u32: return (uint)ToLong(text);
                     case RegisterSize.flt: return (float)ToDouble(text);
                     case RegisterSize.str: return text;
-                    default: return (int)ToLong(text);
+                    default: return reg.isBacnet && ToDouble(text) % 1 != 0 ? (object)(float)ToDouble(text) : (int)ToLong(text);
                 }
             }
             catch (FormatException)

@@ -249,7 +249,7 @@ namespace MixConfigurator.Modules
             }
         }
 
-        /// <summary>The BACnet value of a register: the type of its last read, else REAL for flt and analog present values,
+        /// <summary>The BACnet value of a register: the type of its last read, else REAL for flt, analog present values and COV increments,
         /// CHARACTER_STRING for str, ENUMERATED for binary objects, SIGNED_INT for s16/s32, UNSIGNED_INT otherwise.</summary>
         private static BacnetValue ToBacnetValue(Reg reg)
         {
@@ -261,7 +261,7 @@ namespace MixConfigurator.Modules
             bool binary = t == BacnetObjectTypes.OBJECT_BINARY_INPUT || t == BacnetObjectTypes.OBJECT_BINARY_OUTPUT || t == BacnetObjectTypes.OBJECT_BINARY_VALUE;
             bool presentValue = reg.property == BacnetPropertyIds.PROP_PRESENT_VALUE || reg.property == BacnetPropertyIds.PROP_RELINQUISH_DEFAULT
                 || reg.property == BacnetPropertyIds.PROP_HIGH_LIMIT || reg.property == BacnetPropertyIds.PROP_LOW_LIMIT;
-            if (reg.size == RegisterSize.flt || (analog && presentValue && !(v is string)))
+            if (reg.size == RegisterSize.flt || (analog && presentValue && !(v is string)) || reg.property == BacnetPropertyIds.PROP_COV_INCREMENT)
                 return new BacnetValue(BacnetApplicationTags.BACNET_APPLICATION_TAG_REAL, (float)ToDouble(v));
             if (reg.size == RegisterSize.str || v is string && !IsNumber((string)v))
             {

@@ -101,7 +101,7 @@ namespace MixConfigurator.Tests
         }
 
         [Fact]
-        public void Module4TOHTakesPwm01HzFromItsConfigureDialog()
+        public void Module4TOHTakesPwm01HzAndAFractionalCovIncrement()
         {
             ConnectedOverIp("--type eldaLio-B-4TO-H-IP --version 5.6", (window, tag) =>
             {
@@ -113,6 +113,27 @@ namespace MixConfigurator.Tests
                     TcpStandIn.ClosingMessageBoxes(() => TcpStandIn.Raise(TcpStandIn.Find(tag.module, "AO0Cfg"), "OnClick"), "OK");
                 }
                 Assert.Equal("PWM 0.1Hz", TcpStandIn.Find(tag.module, "AO0CfgLbl").Text);
+
+                // the COV increment is a REAL: 0.5 reaches the device and is read back as such
+                TcpStandIn.Type((TextBox)TcpStandIn.Find(tag.module, "ACI1"), "0.5");
+                tag.module.WriteToDevice();
+                TcpStandIn.Wait(() => !tag.module.IsBusy, 20000);
+                tag.module.StartReading();
+                TcpStandIn.Wait(() => !tag.module.IsBusy, 20000);
+                Assert.Equal("0.5", TcpStandIn.Find(tag.module, "ACI1").Text);
+
+                // and so it is in a configuration file loaded and written
+                string path = Path.GetTempFileName();
+                try
+                {
+                    tag.module.SaveToFile(path);
+                    TcpStandIn.Type((TextBox)TcpStandIn.Find(tag.module, "ACI1"), "2");
+                    tag.module.LoadFromFile(path);
+                    tag.module.WriteToDevice();
+                    TcpStandIn.Wait(() => !tag.module.IsBusy, 20000);
+                    Assert.Equal("0.5", TcpStandIn.Find(tag.module, "ACI1").Text);
+                }
+                finally { File.Delete(path); }
             });
         }
 
