@@ -2124,7 +2124,7 @@ namespace MixConfigurator.Modules
                                     if ((controls.Find(key, true)[0] as TextBox) != null)
                                         (controls.Find(key, true)[0] as TextBox).Text = specialRegisters[key].value.ToString();
                                     else if ((controls.Find(key, true)[0] as CheckBox) != null)
-                                        (controls.Find(key, true)[0] as CheckBox).Checked = (specialRegisters[key].value.ToString().Equals(key.Contains("DHCP") ? "2" : "1")) ? true : false;
+                                        (controls.Find(key, true)[0] as CheckBox).Checked = (specialRegisters[key].value.ToString().Equals(SwitchOnValue(key))) ? true : false;
                                 }
                             }
 

@@ -2747,7 +2747,7 @@ namespace MixConfigurator.Modules
                                     else if (controls.Find(key, true)[0] is CheckBox)
                                     {
                                         (controls.Find(key, true)[0] as CheckBox).Checked =
-                                                specialRegisters[key].value.ToString().Equals(key.Contains("DHCP") ? "2" : "1") ? true : false;
+                                                specialRegisters[key].value.ToString().Equals(SwitchOnValue(key)) ? true : false;
                                     }
                                 }
                             }

@@ -306,7 +306,7 @@ namespace MixConfigurator.Modules
                                     }
                                     else if (controls.Find(sreg, searchAllChildren: true)[0] is CheckBox)
                                     {
-                                        ((CheckBox)controls.Find(sreg, searchAllChildren: true)[0]).Checked = specialRegisters[sreg].value.ToString().Equals(sreg.Contains("DHCP") ? "2" : "1") ? true : false;
+                                        ((CheckBox)controls.Find(sreg, searchAllChildren: true)[0]).Checked = specialRegisters[sreg].value.ToString().Equals(SwitchOnValue(sreg)) ? true : false;
                                     }
                                 }
                             }

@@ -226,7 +226,7 @@ namespace MixConfigurator.Modules
                                     }
                                     else if (ctrls.Find(item, true)[0] is CheckBox)
                                     {
-                                        (ctrls.Find(item, true)[0] as CheckBox).Checked = specialRegisters[item].value.ToString().Equals(item.Contains("DHCP") ? "2" : "1") ? true : false;
+                                        (ctrls.Find(item, true)[0] as CheckBox).Checked = specialRegisters[item].value.ToString().Equals(SwitchOnValue(item)) ? true : false;
                                     }
 
                                 }

@@ -2051,7 +2051,7 @@ namespace MixConfigurator.Modules
                                     }
                                     else if ((cc.Find(key, true)[0] is CheckBox))
                                     {
-                                        (cc.Find(key, true)[0] as CheckBox).Checked = (specialRegisters[key].value.ToString().Equals(key.Contains("DHCP") ? "2" : "1")) ? true : false;
+                                        (cc.Find(key, true)[0] as CheckBox).Checked = (specialRegisters[key].value.ToString().Equals(SwitchOnValue(key))) ? true : false;
                                     }
                                 }
                             }

@@ -2760,7 +2760,7 @@ namespace MixConfigurator.Modules
                                     }
                                     else if (v.Find(key, true)[0] is CheckBox)
                                     {
-                                        (v.Find(key, true)[0] as CheckBox).Checked = specialRegisters[key].value.ToString().Equals(key.Contains("DHCP") ? "2" : "1") ? true : false;
+                                        (v.Find(key, true)[0] as CheckBox).Checked = specialRegisters[key].value.ToString().Equals(SwitchOnValue(key)) ? true : false;
                                     }
                                 }
                             }
